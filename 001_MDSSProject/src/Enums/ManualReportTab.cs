@@ -1,0 +1,11 @@
+namespace MDSS_Project
+{
+    public enum ManualReportTab
+    {
+        Segments,
+        Environment,
+        Maintenance,
+        Timing,
+        Review
+	}
+}

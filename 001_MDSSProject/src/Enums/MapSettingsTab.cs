@@ -1,0 +1,9 @@
+namespace MDSS_Project
+{
+	public enum MapSettingsTab
+	{
+		Routes,
+		Overlays,
+		Observations
+	}
+}

@@ -1,0 +1,11 @@
+namespace MDSS_Project
+{
+    public enum RouteTab
+    {
+        None,
+        Alerts,
+        Conditions,
+        Maintainence,
+        Forecast
+	}
+}

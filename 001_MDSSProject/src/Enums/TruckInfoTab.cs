@@ -1,0 +1,8 @@
+namespace MDSS_Project
+{
+    public enum TruckInfoTab
+    {
+        Details,
+        Images
+	}
+}

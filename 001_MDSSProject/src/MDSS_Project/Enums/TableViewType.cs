@@ -1,0 +1,10 @@
+namespace MDSS_Project
+{
+    public enum TableViewType : int
+    {
+        RouteView,
+		Metar,
+        Rwis,
+        CyneDor
+    }
+}

@@ -1,0 +1,11 @@
+namespace MDSS_Project.Models
+{
+    public class ManualReportViewModelParameter
+    {
+        public string SegmentIdent { get; private set; }
+
+        public ManualReportViewModelParameter()
+        {
+        }
+    }
+}

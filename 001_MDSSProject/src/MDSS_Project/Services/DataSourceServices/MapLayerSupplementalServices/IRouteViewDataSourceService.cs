@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace MDSS_Project
+{
+    public enum HomeTab
+    {
+        None, Nearby, Recent, Favorites
+    }
+}

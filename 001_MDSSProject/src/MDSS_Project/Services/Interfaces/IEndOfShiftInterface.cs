@@ -1,0 +1,7 @@
+namespace MDSS_Project
+{
+    public interface IEndOfShiftInterface
+    {
+        void EndOfShiftLoaded();
+    }
+}

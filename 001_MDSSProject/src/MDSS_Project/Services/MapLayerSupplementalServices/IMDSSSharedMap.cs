@@ -1,0 +1,11 @@
+namespace MDSS_Project
+{
+    public interface IMDSSSharedMap
+    {
+        void ApplyTimestamp();
+
+        void RemoveLayer();
+
+        void AddLayer();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MDSS_Project
+{
+    public interface IMapBoxConfigService
+    {
+        void Init();
+    }
+}

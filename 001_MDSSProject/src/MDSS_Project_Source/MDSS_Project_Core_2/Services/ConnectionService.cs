@@ -1,0 +1,266 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using MvvmCross;
+
+namespace MDSS_Project
+{
+    public class ConnectionService : IConnectionService
+    {
+     private HttpClient Client;
+        private HttpClientHandler Handler;
+
+        private readonly ICommonService _commonService;
+
+        public ConnectionService(ICommonService commonService)
+        {
+            _commonService = commonService;
+            CreateClient();
+        }
+
+        private void CreateClient()
+        {
+            Handler = new HttpClientHandler()
+            {
+                CookieContainer = new CookieContainer(),
+                AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
+                AllowAutoRedirect = true
+            };
+
+            Client = new HttpClient(Handler);
+
+            Client.Timeout = new TimeSpan(0, 0, 60);
+        }
+
+        public void SetCookie(string name, string value, string path, string domain)
+        {
+            Handler.CookieContainer.Add(new Cookie(name, value, path, domain));
+       }
+
+        public string GetCookie(string domain, string name)
+        {
+            CookieCollection cookies = Handler.CookieContainer.GetCookies(new Uri(domain));
+            if(cookies.Count > 0 && cookies[0].Name.Equals(name))
+            {
+                return cookies[0].Value;
+            }
+            return null;
+        }
+
+        public void DropCookies()
+        {
+            CreateClient();
+        }
+
+        public async Task<string> PostAsync(string url, HttpContent content)
+        {
+            string message = "";
+            HttpResponseMessage response = null;
+
+            int retries = 0;
+            while (response == null && retries++ < _commonService.GlobalRequestRetryCount)
+            {
+                try
+                {
+                    response = await Client.PostAsync(url, content);
+                }
+                catch (Exception)
+                {
+
+                }
+
+            }
+
+            if (response != null)
+            {
+                try
+                {
+                    message = await response.Content.ReadAsStringAsync();
+                }
+                catch (Exception)
+                {
+
+                }
+
+                response.Content.Dispose();
+                response.Dispose();
+            }
+
+            return message;
+        }
+
+        public async Task<string> PostAsyncWithDisposable(string url, HttpContent content, Dictionary<string, string> customHeaders)
+        {
+            HttpResponseMessage response = null;
+
+            var handler = new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
+            HttpClient client = new HttpClient(handler) { Timeout = new TimeSpan(0, 0, 20) };
+
+            foreach (var customHeader in customHeaders)
+            {
+                client.DefaultRequestHeaders.Add(customHeader.Key, customHeader.Value);
+            }
+
+            try
+            {
+                response = await client.PostAsync(url, content);
+            }
+            catch (Exception)
+            {
+
+            }
+
+            string message = "";
+
+            if (response != null)
+            {
+                try
+                {
+                    message = await response.Content.ReadAsStringAsync();
+                }
+                catch (Exception)
+                {
+
+                }
+
+                response.Content.Dispose();
+                response.Dispose();
+            }
+
+            return message;
+        }
+
+        public async Task<string> GetNoCache(string url)
+        {
+            string message = "";
+            HttpResponseMessage response = null;
+
+            int retries = 0;
+            while (response == null && retries++ < _commonService.GlobalRequestRetryCount)
+            {
+                try
+                {
+                    response = await Client.GetAsync(url);
+                }
+                catch (Exception)
+                {
+
+                }
+
+            }
+
+            if (response != null)
+            {
+                try
+                {
+                    message = await response.Content.ReadAsStringAsync();
+                }
+                catch (Exception)
+                {
+
+                }
+
+                response.Content.Dispose();
+                response.Dispose();
+            }
+
+            return message;
+        }
+        public async Task<string> GetWithDisposable(string url, Dictionary<string, string> customHeaders)
+        {
+            string message = "";
+            var handler = new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
+            HttpClient client = new HttpClient(handler) { Timeout = new TimeSpan(0, 0, 20) };
+
+            foreach (var customHeader in customHeaders)
+            {
+                client.DefaultRequestHeaders.Add(customHeader.Key, customHeader.Value);
+            }
+
+            try
+            {
+                message = await GetCache(url, client);
+            }
+            catch (Exception)
+            {
+
+            }
+            client.Dispose();
+
+            return message;
+        }
+
+        public async Task<string> GetWithCache(string url)
+        {
+            return await GetCache(url, this.Client);
+        }
+
+        public async Task<string> GetCache(string url, HttpClient client)
+        {
+            string message = null;
+            if (message == null || !_commonService.CacheOn)
+            {
+                HttpResponseMessage response = null;
+
+                int retries = 0;
+                while (response == null && retries++ < _commonService.GlobalRequestRetryCount)
+                {
+                    try
+                    {
+                        response = await client.GetAsync(url);
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+
+                }
+
+                if (response == null)
+                {
+                    return "";
+                }
+
+                int delay = 0;
+                try
+                {
+                    var Age = response.Headers.GetValues("Age");
+                    var MastAge = response.Headers.GetValues("Cache-Control");
+                    int age = 0, mastAge = 0;
+
+                    foreach (var v in Age)
+                    {
+                        age = int.Parse(v);
+                        break;
+                    }
+
+                    foreach (var v in MastAge)
+                    {
+                        if (v.Contains("max-age"))
+                        {
+                            mastAge = int.Parse(v.Split('=')[1]);
+                            break;
+                        }
+                    }
+
+                    delay = mastAge - age;
+                }
+                catch (Exception)
+                {
+
+                }
+
+                message = await response.Content.ReadAsStringAsync();
+
+                response.Content.Dispose();
+                response.Dispose();
+
+                DateTime.Now.AddSeconds(delay);
+            }
+
+            return message;
+        }
+    }
+}

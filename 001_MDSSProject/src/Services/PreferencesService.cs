@@ -1,0 +1,18 @@
+using Akavache;
+using MvvmCross.Logging;
+
+using MDSS_Project.Core;
+
+using Newtonsoft.Json.Linq;
+
+namespace MDSS_Project
+{
+    public interface IPreferencesService
+    {
+        void SetPreference(string prefPrefix, string prefName, string prefValue);
+        string GetPreference(string prefPrefix, string prefName);
+        bool DeletePreference(string prefPrefix, string prefName);
+        bool DeletePreferenceGroup(string prefPrefix);
+        bool DeleteAllPreferences();
+    }
+}
