@@ -211,7 +211,7 @@ namespace MDSS_Project
             var metarColorResult = METARDataLayerService.ColorGeom(CurrentMapTimestamp);
             var rwisColorResult = RWISDataLayerService.ColorGeom(CurrentMapTimestamp);
             var trucksColorResult = TrucksDataLayerService.ColorGeom(CurrentMapTimestamp);
-            var camerasColorResult = CamerasDataLayerService.ColorGeom(-1);
+            CamerasDataLayerService.ColorGeom(-1);
 
             await routeColorResult;
             await metarColorResult;

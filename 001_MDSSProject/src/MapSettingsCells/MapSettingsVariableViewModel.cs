@@ -42,11 +42,11 @@ namespace MDSS_Project
             List<Dictionary<string, string>> variables = null;
             if (Parameter.Equals("metar"))
             {
-                variables = METARService.MetarVariables;
+                variables = MDSS_Project.METARService.MetarVariables;
             }
 			else if(Parameter.Equals("rwis"))
             {
-                variables = RWISService.RwisVariables;
+                variables = MDSS_Project.RWISService.RwisVariables;
 			}
 
             if (variables == null)

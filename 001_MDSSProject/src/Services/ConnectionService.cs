@@ -18,7 +18,7 @@ namespace MDSS_Project
         Task<String> PostAsyncWithDisposable(string url, HttpContent content, Dictionary<String, String> customHeaders);
         Task<String> GetNoCache(string url);
         Task<String> GetWithCache(string url);
-        Task<String> GetWithDisposable(string url, Dictionary<String, String> customHeaders);
+        Task<String> GetWithDisposable(string url, Dictionary<String, String> headers);
         void DropCookies();
     }
 }

@@ -1,7 +1,6 @@
 using Akavache;
 using MvvmCross.Logging;
 
-using MDSS_Project.Core;
 
 using Newtonsoft.Json.Linq;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using FFImageLoading;
-using FFImageLoading.Work;
 using MDSS_Project.Models.Messages;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

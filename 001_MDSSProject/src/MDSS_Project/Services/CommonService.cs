@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 
-using MDSS_Project.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

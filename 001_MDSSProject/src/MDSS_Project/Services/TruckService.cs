@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using FFImageLoading;
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

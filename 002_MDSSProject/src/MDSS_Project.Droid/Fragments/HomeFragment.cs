@@ -13,7 +13,6 @@ using Com.Mapbox.Mapboxsdk.Camera;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Layers;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
-using MDSS_Project.Controls;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
@@ -72,7 +71,7 @@ namespace MDSS_Project.Droid
             var bindings = this.CreateBindingSet<HomeFragment, HomeViewModel>();
             bindings.Bind<HomeFragment>(this).For(v => v.Coordinate).To(vm => vm.Coordinate);
             bindings.Apply();
-            HomeViewModel.LocationItem += (sender, args) =>
+            ViewModel.LocationItem += (sender, args) =>
             {
                 ViewModel.DoManualLocation();
                 ApplyLocation();

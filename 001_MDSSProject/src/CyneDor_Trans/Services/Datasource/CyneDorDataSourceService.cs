@@ -6,30 +6,6 @@ using System.Threading.Tasks;
 
 namespace MDSS_Project
 {
-    public interface ICyneDorDataSourceService : IMDSSTableViewListener
-    {
-        List<string> DataHourlyTimestamps { get; }
-        List<string> DataDailyDates { get; }
-        JObject DataCurrent { get; }
-
-        Task LoadData(float latitude, float longitude);
-        Task LoadCurrentConditions(float latitude, float longitude);
-
-        string GetIcon(string date, string dayOrNight, string variable, string value);
-        string GetIconCurrent(string variable, string value);
-        string GetDataImage(string timestamp, string variable, bool isDescriptor);
-        string GetDate(int dayNightIndex);
-        string GetDailyVariable(string date, string dayOrNight, string variable, string value);
-
-        int[] ColorForCell(int column, int row, string forceCategory = null);
-        string TextForCell(int column, int row);
-
-        string HeaderForColumn(int forColumnAtIndex);
-        string HeaderForRow(int inRow);
-
-        string GetLandmark();
-
-    }
 
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using MDSS_Project.Util;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
@@ -319,11 +318,11 @@ namespace MDSS_Project
 
             if (((string)data["type"]).Equals("metar"))
             {
-                varList = METARService.MetarVariables.Where(arg => arg["variable"].Equals(variable));
+                varList = MDSS_Project.METARService.MetarVariables.Where(arg => arg["variable"].Equals(variable));
             }
             else if (((string)data["type"]).Equals("rwis"))
             {
-                varList = RWISService.RwisVariables.Where(arg => arg["variable"].Equals(variable));
+                varList = MDSS_Project.RWISService.RwisVariables.Where(arg => arg["variable"].Equals(variable));
             }
 
             if (varList != null)

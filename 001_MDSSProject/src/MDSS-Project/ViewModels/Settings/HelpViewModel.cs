@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using MDSS_Project.Util;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -9,7 +9,6 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.ViewModels;
-using MDSS_Project.UI.Themes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MvvmCross.Navigation;

@@ -1,9 +1,5 @@
 namespace MDSS_Project
 {
-    public enum MDSSTableCellType
-    {
-        image, text
-    }
 
     public interface IMDSSTableViewListener
     {

@@ -34,14 +34,26 @@ namespace MDSS_Project
             Client.Timeout = new TimeSpan(0, 0, 60);
         }
 
+        /// <summary>
+        /// With the environment variable MDSS_SERVER_URL set, sends https://HOST/PATH?Q (or http) to MDSS_SERVER_URL/HOST/PATH?Q.
+        /// </summary>
+        private static string ServerUrl(string url)
+        {
+            var serverUrl = Environment.GetEnvironmentVariable("MDSS_SERVER_URL");
+            var hostStart = url.IndexOf("://", StringComparison.Ordinal) + 3;
+            return string.IsNullOrEmpty(serverUrl) || hostStart < 3 ? url : serverUrl.TrimEnd('/') + "/" + url.Substring(hostStart);
+        }
+
         public void SetCookie(string name, string value, string path, string domain)
         {
+            var serverUrl = Environment.GetEnvironmentVariable("MDSS_SERVER_URL");
+            domain = string.IsNullOrEmpty(serverUrl) ? domain : new Uri(serverUrl).Host;
             Handler.CookieContainer.Add(new Cookie(name, value, path, domain));
        }
 
         public string GetCookie(string domain, string name)
         {
-            CookieCollection cookies = Handler.CookieContainer.GetCookies(new Uri(domain));
+            CookieCollection cookies = Handler.CookieContainer.GetCookies(new Uri(ServerUrl(domain)));
             if(cookies.Count > 0 && cookies[0].Name.Equals(name))
             {
                 return cookies[0].Value;
@@ -64,7 +76,7 @@ namespace MDSS_Project
             {
                 try
                 {
-                    response = await Client.PostAsync(url, content);
+                    response = await Client.PostAsync(ServerUrl(url), content);
                 }
                 catch (Exception)
                 {
@@ -105,7 +117,7 @@ namespace MDSS_Project
 
             try
             {
-                response = await client.PostAsync(url, content);
+                response = await client.PostAsync(ServerUrl(url), content);
             }
             catch (Exception)
             {
@@ -142,7 +154,7 @@ namespace MDSS_Project
             {
                 try
                 {
-                    response = await Client.GetAsync(url);
+                    response = await Client.GetAsync(ServerUrl(url));
                 }
                 catch (Exception)
                 {
@@ -209,7 +221,7 @@ namespace MDSS_Project
                 {
                     try
                     {
-                        response = await client.GetAsync(url);
+                        response = await client.GetAsync(ServerUrl(url));
                     }
                     catch (Exception)
                     {

@@ -8,23 +8,6 @@ using Newtonsoft.Json.Linq;
 namespace MDSS_Project
 {
 
-    public interface ICameraService
-    {
-        JObject Metadata { get; }
-        JArray Features { get; }
-        string RawGeom { get;  }
-        JObject MobileLookup { get; }
-
-        void ClearAll();
-        Task<bool> FetchCameraMetadata(IList<string> groups);
-        List<JObject> GetNearby(double latitude, double longitude, int count);
-        Task<bool> FetchMobileCameraMetadata();
-        string GetUrlForCamera(string ident, string camNum, long timestamp);
-        Task<JObject> GetCameraLatestOnly(long latestStartTime, JArray deviceGuids);
-        JObject GetSiteWithGuid(string guid);
-        JArray GetOrderedCameraDevices(JObject site);
-
-    }
 
 
     /// <summary>

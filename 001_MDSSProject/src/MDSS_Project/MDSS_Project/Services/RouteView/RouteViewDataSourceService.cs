@@ -378,6 +378,12 @@ namespace MDSS_Project
             return (int) CommonService.RouteTableConf[(string)RouteConf[column]]["cell_width"];
         }
 
+        public string ImageURLForCell(int column, int row)
+        {
+            // Route tables show text and local images only
+            return null;
+        }
+
         public MDSSTableCellType TypeForCell(int column, int row)
         {
             string localImage = (string) CommonService.RouteTableConf[(string)RouteConf[column]]["local_image"];

@@ -1,9 +1,8 @@
-using FFImageLoading.Work;
 namespace MDSS_Project
 {
 	public class TruckDefaultCellViewModel : BaseCellViewModel
 	{
-		public TruckDefaultCellViewModel(string title, string data)
+		public TruckDefaultCellViewModel(string title, string data = null)
 		{
 			Title = title;
 			Data = data;

@@ -1,16 +1,12 @@
 using Android.Graphics;
-using MDSS_Project.Shared.Service.Interface.DataLayers;
 using MvvmCross;
 using MvvmCross.Base;
 using MvvmCross.Platforms.Android;
 using System;
 using System.Threading.Tasks;
-using MDSS_Project.Shared.Service.Interface.Authentication;
-using MDSS_Project.Shared.Service.Interface.Base;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Layers;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
-using MDSS_Project.Shared.DataLayers;
 
 namespace MDSS_Project.Droid
 {
@@ -81,13 +77,13 @@ namespace MDSS_Project.Droid
                             var sImg = BitmapFactory.DecodeResource(context.Resources, Resource.Drawable.camera);
                             if (sImg != null)
                             {
-                                MMapView.Style.AddImage(Shared.Constants.icon_camera, sImg);
+                                MMapView.Style.AddImage(MDSS_Project.Constants.icon_camera, sImg);
                                 CameraSource =
                                     new GeoJsonSource("camera-source", _cameraService.RawGeom);
                                 MMapView.Style.AddSource(CameraSource);
                                 CameraLayer = new SymbolLayer("camera-layer", "camera-source");
                                 CameraLayer.SetProperties(
-                                    PropertyFactory.IconImage(Shared.Constants.icon_camera),
+                                    PropertyFactory.IconImage(MDSS_Project.Constants.icon_camera),
                                     NVis
                                 );
                                 MMapView.Style.AddLayer(CameraLayer);

@@ -12,7 +12,6 @@ using MvvmCross;
 using MvvmCross.Platforms.Android;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
-using Favorite = MDSS_Project.Favorite;
 
 namespace MDSS_Project.Droid
 {

@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using MDSS_Project.Shared;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using static Android.Widget.LinearLayout;
 using Android.Support.V4.Content.Res;

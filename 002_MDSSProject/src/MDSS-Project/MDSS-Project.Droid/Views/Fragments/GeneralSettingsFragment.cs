@@ -12,7 +12,6 @@ using MvvmCross.Platforms.Android;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using static MDSS_Project.TruckInfoViewModel;
-using Favorite = MDSS_Project.Favorite;
 
 namespace MDSS_Project.Droid
 {

@@ -1,7 +1,6 @@
 using Android.OS;
 using Android.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
-using Favorite = MDSS_Project.Favorite;
 
 namespace MDSS_Project.Droid
 {

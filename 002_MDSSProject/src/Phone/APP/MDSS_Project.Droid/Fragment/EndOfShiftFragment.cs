@@ -1,7 +1,6 @@
 using Android.OS;
 using Android.Views;
 using Android.Webkit;
-using MDSS_Project.Droid.Constants;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 namespace MDSS_Project.Droid

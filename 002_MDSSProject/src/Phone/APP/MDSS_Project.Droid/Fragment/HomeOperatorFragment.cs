@@ -1,6 +1,5 @@
 using Android.OS;
 using Android.Views;
-using MDSS_Project.Droid.Constants;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 namespace MDSS_Project.Droid

@@ -3,19 +3,15 @@ using System.Threading.Tasks;
 
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
-using MDSS_Project.Models.MapLayers;
 
 using Acr.UserDialogs;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MDSS_Project.Models.Messages;
-using MDSS_Project.ViewModels.Popups.Common;
 using MDSS_Project.Models;
-using MDSS_Project.Utilities;
 
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using MDSS_Project.Models.Entities.Stores;
 
 namespace MDSS_Project
 {
