@@ -71,6 +71,21 @@ namespace Android.App
             return content.FindViewById<T>(id);
         }
 
+        // The device grants every permission the manifest declares.
+        public Content.PM.Permission CheckSelfPermission(string permission)
+        {
+            return Content.PM.Permission.Granted;
+        }
+
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => CheckSelfPermission(p)).ToArray());
+        }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults)
+        {
+        }
+
         public void RunOnUiThread(Action action)
         {
             action();

@@ -1,5 +1,6 @@
 // Stand-in for Android's Context and Intent: the app's resources, package name and the way to start screens.
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
@@ -18,6 +19,14 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context ?? this;
 
         public virtual Resources.Theme Theme => DeviceTheme;
+
+        // Reads the string from Resources/values/strings.xml.
+        public string GetString(int resId)
+        {
+            string name = ResourceTable.NameOf("string", resId);
+            string path = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "values", "strings.xml");
+            return System.Xml.Linq.XDocument.Load(path).Root.Elements("string").First(e => (string)e.Attribute("name") == name).Value;
+        }
 
         public Drawable GetDrawable(int id)
         {

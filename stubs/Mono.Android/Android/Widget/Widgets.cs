@@ -16,6 +16,11 @@ namespace Android.Widget
         {
         }
 
+        public TextView(Context context, Android.Util.IAttributeSet attrs)
+            : base(context, attrs)
+        {
+        }
+
         public string Text { get; set; }
 
         public float TextSize { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross's binding context: the view model a view binds to, and the bindings made against it.
 using System.Collections.Generic;
+using MvvmCross.Binding.Bindings.Target.Construction;
 
 namespace MvvmCross.Binding.BindingContext
 {
@@ -32,6 +33,15 @@ namespace MvvmCross.Binding.BindingContext
                     binding.Attach(value);
                 }
             }
+        }
+
+        // Binds target.targetProperty to the view model's sourceProperty by name, as a layout's MvxBind attribute asks.
+        public void Bind(object target, string targetProperty, string sourceProperty)
+        {
+            var registry = Mvx.IoCProvider != null && Mvx.IoCProvider.CanResolve<IMvxTargetBindingFactoryRegistry>() ? Mvx.Resolve<IMvxTargetBindingFactoryRegistry>() : null;
+            var custom = registry?.CreateBinding(target, targetProperty);
+            var property = target.GetType().GetProperty(targetProperty);
+            Add(new MvxPropertyBinding(sourceProperty, source => source.GetType().GetProperty(sourceProperty).GetValue(source), custom != null ? custom.SetValue : value => property.SetValue(target, value)));
         }
 
         internal void Add(MvxPropertyBinding binding)
