@@ -61,6 +61,7 @@ namespace MDSS_Project.Droid
             public const int temp = 0x7F040016;
             public const int timeSlider = 0x7F040017;
             public const int winds = 0x7F040018;
+            public const int table = 0x7F040019;
         }
 
         public partial class Layout
@@ -96,6 +97,8 @@ namespace MDSS_Project.Droid
             public const int fragment_truckinfo = 0x7F05001C;
             public const int menu_fragment = 0x7F05001D;
             public const int splash_screen = 0x7F05001E;
+            public const int fragment_table = 0x7F05001F;
+            public const int fragment_help = 0x7F050020;
         }
 
         public partial class Menu
