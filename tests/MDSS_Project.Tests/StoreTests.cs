@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Akavache;
 using MDSS_Project;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -11,11 +10,6 @@ namespace MDSS_Project.Tests
 {
     public class StoreTests
     {
-        static StoreTests()
-        {
-            BlobCache.ApplicationName = "MDSS.Tests";
-        }
-
         private static async Task<RecentStore> EmptyRecentStore()
         {
             var store = new RecentStore();

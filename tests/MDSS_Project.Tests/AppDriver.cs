@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Acr.UserDialogs;
+using Android.App;
+using MDSS_Project.Droid;
+using MdssServer;
+using MvvmCross;
+
+namespace MDSS_Project.Tests
+{
+    /// <summary>
+    /// Starts the replacement server once, and the app as Android does; then acts and waits as a user does.
+    /// </summary>
+    public static class AppDriver
+    {
+        public const string User = "demo@garsavik.example";
+        public const string DeniedUser = "denied@garsavik.example";
+        public const string Password = "plow2026";
+
+        private static readonly Lazy<ServerHost> server = new Lazy<ServerHost>(() => ServerHost.Start("http://127.0.0.1:0"));
+
+        public static ServerHost Server => server.Value;
+
+        [ModuleInitializer]
+        internal static void KeepAppDataApart()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "mdss-tests-" + Guid.NewGuid().ToString("N")));
+        }
+
+        /// <summary>
+        /// Launches the app with no session, against the server, at the given location (null: none).
+        /// </summary>
+        public static void Launch(string location = "44.95,-93.1")
+        {
+            Environment.SetEnvironmentVariable("MDSS_SERVER_URL", Server.Url);
+            Environment.SetEnvironmentVariable("MDSS_LOCATION", location);
+            UserDialogs.Answers.Clear();
+            UserDialogs.Shown.Clear();
+            Application.Launch<MainApplication>();
+            Top<LoginActivity>();
+        }
+
+        public static T Top<T>() where T : Activity
+        {
+            WaitFor(() => ActivityStack.Top is T);
+            return (T)ActivityStack.Top;
+        }
+
+        public static T Fragment<T>() where T : Fragment
+        {
+            T fragment = null;
+            WaitFor(() => (fragment = ActivityStack.Activities.SelectMany(a => a.Fragments).OfType<T>().LastOrDefault()) != null);
+            return fragment;
+        }
+
+        public static void LogIn(string user = User)
+        {
+            var login = Top<LoginActivity>().ViewModel;
+            login.UserName = user;
+            login.Password = Password;
+            login.SignInCommand.Execute();
+        }
+
+        public static bool Shown(string text)
+        {
+            return UserDialogs.Shown.Any(shown => shown.Contains(text));
+        }
+
+        public static void LogOut()
+        {
+            Mvx.Resolve<IAuthenticationService>().PerformLogout();
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                {
+                    throw new TimeoutException("Waited " + seconds + " s; top activity: " + ActivityStack.Top?.GetType().Name + "; dialogs: " + string.Join(" / ", UserDialogs.Shown));
+                }
+                Thread.Sleep(50);
+            }
+        }
+    }
+}
