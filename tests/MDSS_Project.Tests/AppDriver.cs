@@ -64,6 +64,20 @@ namespace MDSS_Project.Tests
             login.SignInCommand.Execute();
         }
 
+        /// <summary>
+        /// Logs in and, where the group offers operator mode and none is chosen yet, chooses the main mode.
+        /// </summary>
+        public static HomeFragment LogInToHome()
+        {
+            LogIn();
+            WaitFor(() => ActivityStack.Top is AppModeActivity || ActivityStack.Top is MainActivity);
+            if (ActivityStack.Top is AppModeActivity appMode)
+            {
+                appMode.ViewModel.MainModeCommand.Execute();
+            }
+            return Fragment<HomeFragment>();
+        }
+
         public static bool Shown(string text)
         {
             return UserDialogs.Shown.Any(shown => shown.Contains(text));
