@@ -51,6 +51,72 @@ namespace MDSS_Project.Tests
             }
         }
 
+        [Fact]
+        public void ManualReportIsCheckedAtReviewThenSubmittedAndClosed()
+        {
+            AppDriver.Launch();
+            AppDriver.LogInToHome();
+            try
+            {
+                long now = DateTimeOffset.Now.ToUnixTimeSeconds();
+                long time = now - now % 900 - 3600;
+                var fragment = OpenFromMenu<ManualReportFragment>("Make Report");
+                var report = fragment.ViewModel;
+                AppDriver.WaitFor(() => report.ListItems?.Count > 2);
+
+                report.ReviewSelectedCommand.Execute();
+                Assert.True(AppDriver.Shown("You must choose at least one segment"));
+                Assert.True(report.SegmentsUnderlineVisible);
+                fragment.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("hwy 62 i-494", false);
+                Assert.Equal(3, report.ListItems.Count);
+                Tap(report, 2);
+                report.ReviewSelectedCommand.Execute();
+                Assert.True(AppDriver.Shown("You must choose to report at least one condition"));
+                Assert.True(report.EnvironmentUnderlineVisible);
+
+                Tap(report, 0);
+                Tap(report, 1, "Icy");
+                Tap(report, 2);
+                Tap(report, 3, "Light Snow");
+                report.MaintenanceSelectedCommand.Execute();
+                Tap(report, 0);
+                Tap(report, 2, "Down");
+                Tap(report, 4);
+                Tap(report, 5, "Prewet");
+                Tap(report, 6, "Salt / Sand Mix");
+                Tap(report, 7, "200");
+                Tap(report, 9, "by percentage");
+                ((TwoEditableTextBoxCellViewModel)report.ListItems[10]).TextBoxText1 = "25";
+                Tap(report, 11, "Calcium Chloride");
+                Tap(report, 12, "10");
+                report.TimingSelectedCommand.Execute();
+                Tap(report, 0, DateUtil.TimestampToTableHeaderString(time));
+                report.ReviewSelectedCommand.Execute();
+                Assert.Contains(report.ListItems, cell => (cell as AlternatingInfoCellViewModel)?.Info == "Icy");
+
+                UserDialogs.Answers.Enqueue("Submit Report");
+                report.SubmitCommand.Execute();
+                AppDriver.WaitFor(() => AppDriver.Shown("Report Submitted Successfully"));
+                AppDriver.WaitFor(() => !AppDriver.Top<MainActivity>().Fragments.Contains(fragment));
+                var sent = AppDriver.Server.ManualReports.Last();
+                Assert.Equal(new[] { "I35W-GAR-02", time.ToString(), "ICE", "LSNOW", "1", "PREWET", "NACL", "50", "150", "CACL2", "10" },
+                    new[] { "route0", "timestamp_user", "road", "weather", "truck_plow", "truck_chemform", "truck_chemtype", "truck_chemrate", "truck_gritrate", "truck_chem_prewet_type", "truck_chem_prewet_rate" }.Select(key => (string)sent[key]));
+            }
+            finally
+            {
+                AppDriver.LogOut();
+            }
+        }
+
+        private static void Tap(ManualReportViewModel list, int row, string answer = null)
+        {
+            if (answer != null)
+            {
+                UserDialogs.Answers.Enqueue(answer);
+            }
+            list.ItemSelectedCommand.ExecuteAsync(list.ListItems[row]).Wait();
+        }
+
         private static T OpenFromMenu<T>(string title) where T : Android.App.Fragment
         {
             AppDriver.Top<MainActivity>().ViewModel.ShowMenuCommand.Execute();
