@@ -20,7 +20,8 @@ namespace MDSS_Project.Tests
             AppDriver.LogInToHome();
             try
             {
-                var search = OpenFromMenu<SearchFragment>("Search");
+                RunMenuItem("Search");
+                var search = AppDriver.Fragment<SearchFragment>();
                 var query = search.View.FindViewById<SearchView>(Resource.Id.searchview);
 
                 query.SetQuery("snelling I-94", false);
@@ -58,9 +59,8 @@ namespace MDSS_Project.Tests
             AppDriver.LogInToHome();
             try
             {
-                long now = DateTimeOffset.Now.ToUnixTimeSeconds();
-                long time = now - now % 900 - 3600;
-                var fragment = OpenFromMenu<ManualReportFragment>("Make Report");
+                RunMenuItem("Make Report");
+                var fragment = AppDriver.Fragment<ManualReportFragment>();
                 var report = fragment.ViewModel;
                 AppDriver.WaitFor(() => report.ListItems?.Count > 2);
 
@@ -90,7 +90,9 @@ namespace MDSS_Project.Tests
                 Tap(report, 11, "Calcium Chloride");
                 Tap(report, 12, "10");
                 report.TimingSelectedCommand.Execute();
-                Tap(report, 0, DateUtil.TimestampToTableHeaderString(time));
+                Tap(report, 0);
+                string time = UserDialogs.Shown.Last().Split(" | ")[6];
+                Tap(report, 0, time);
                 report.ReviewSelectedCommand.Execute();
                 Assert.Contains(report.ListItems, cell => (cell as AlternatingInfoCellViewModel)?.Info == "Icy");
 
@@ -99,13 +101,64 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => AppDriver.Shown("Report Submitted Successfully"));
                 AppDriver.WaitFor(() => !AppDriver.Top<MainActivity>().Fragments.Contains(fragment));
                 var sent = AppDriver.Server.ManualReports.Last();
-                Assert.Equal(new[] { "I35W-GAR-02", time.ToString(), "ICE", "LSNOW", "1", "PREWET", "NACL", "50", "150", "CACL2", "10" },
-                    new[] { "route0", "timestamp_user", "road", "weather", "truck_plow", "truck_chemform", "truck_chemtype", "truck_chemrate", "truck_gritrate", "truck_chem_prewet_type", "truck_chem_prewet_rate" }.Select(key => (string)sent[key]));
+                Assert.Equal(new[] { "I35W-GAR-02", time, "ICE", "LSNOW", "1", "PREWET", "NACL", "50", "150", "CACL2", "10" },
+                    new[] { "route0", "timestamp_user", "road", "weather", "truck_plow", "truck_chemform", "truck_chemtype", "truck_chemrate", "truck_gritrate", "truck_chem_prewet_type", "truck_chem_prewet_rate" }.Select(key => key == "timestamp_user" ? DateUtil.TimestampToTableHeaderString((long)sent[key]) : (string)sent[key]));
             }
             finally
             {
                 AppDriver.LogOut();
             }
+        }
+
+        [Fact]
+        public void OperatorAcceptsAndDeclinesRecommendationsAndTheServerReceivesTheAssessments()
+        {
+            AppDriver.Launch();
+            AppDriver.LogInToHome();
+            var common = Mvx.Resolve<ICommonService>();
+            try
+            {
+                RunMenuItem("Switch to Operator Mode");
+                var trucks = AppDriver.Top<OperatorTruckSelectionActivity>().ViewModel;
+                UserDialogs.Answers.Enqueue("Yes");
+                trucks.ItemSelectedCommand.ExecuteAsync(trucks.ListItems[0]).Wait();
+                AppDriver.Fragment<HomeOperatorFragment>().ViewModel.NearbyRoutesCommand.Execute();
+                var nearby = AppDriver.Fragment<NearbyRouteFragment>().ViewModel;
+                AppDriver.WaitFor(() => nearby.ListItems?.Count > 0);
+                nearby.ItemSelectedCommand.Execute(nearby.ListItems.Cast<SegmentListingCellViewModel>().First(cell => cell.Route.StartsWith("I-94")));
+                var route = AppDriver.Fragment<RouteInfoFragment>().ViewModel;
+                AppDriver.WaitFor(() => route.ListItems?.Count > 0);
+                route.MaintainenceSelectedCommand.Execute();
+                AppDriver.WaitFor(() => route.ListItems?.OfType<RouteMaintCellViewModel>().Any() == true);
+                var rows = route.ListItems.OfType<RouteMaintCellViewModel>().ToList();
+                Assert.Null(rows.First(row => row.Title == RouteInfoViewModel.Completed).AcceptCommand);
+
+                Assess(rows.First(row => row.Info.Contains("8 gal/ton")).AcceptCommand, "Apply salt brine @ 45 gal", "Recommendation appropriate", "Submit");
+                Assess(rows.First(row => row.Info.Contains("blowing")).DeclineCommand, "Recommendation rate was too heavy", "Submit");
+
+                Assert.True(AppDriver.Shown("Assessment Submitted"));
+                var sent = AppDriver.Server.Evaluations.TakeLast(2).Select(evaluation => evaluation["eval"]).ToList();
+                Assert.Equal(new[] { "1", "rec_appropriate", "True", "1", common.CurrentOperatorTruck },
+                    new[] { "accept", "accept_reason", "is_alt", "alt_index", "truck" }.Select(key => (string)sent[0][key]));
+                Assert.Equal("rec_inappropriate_rate_too_heavy", (string)sent[1]["decline_reasons"][0]);
+                Assert.StartsWith("I94-GAR", (string)sent[1]["segment"]);
+            }
+            finally
+            {
+                common.StopOperatorMode();
+                common.AppMode = "";
+                common.SavePreferences();
+                AppDriver.LogOut();
+            }
+        }
+
+        private static void Assess(MvvmCross.Commands.IMvxCommand command, params string[] answers)
+        {
+            foreach (var answer in answers)
+            {
+                UserDialogs.Answers.Enqueue(answer);
+            }
+            ((MvvmCross.Commands.IMvxAsyncCommand)command).ExecuteAsync().Wait();
         }
 
         private static void Tap(ManualReportViewModel list, int row, string answer = null)
@@ -117,12 +170,11 @@ namespace MDSS_Project.Tests
             list.ItemSelectedCommand.ExecuteAsync(list.ListItems[row]).Wait();
         }
 
-        private static T OpenFromMenu<T>(string title) where T : Android.App.Fragment
+        private static void RunMenuItem(string title)
         {
             AppDriver.Top<MainActivity>().ViewModel.ShowMenuCommand.Execute();
             var item = AppDriver.Fragment<MenuFragment>().ViewModel.ListItems.OfType<MenuItemCellViewModel>().Single(cell => cell.Title == title);
             item.NavigationAction(item);
-            return AppDriver.Fragment<T>();
         }
     }
 }
