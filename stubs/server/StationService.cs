@@ -139,12 +139,12 @@ namespace MdssServer
             return result;
         }
 
-        // Observation times of a sensor inside [start, end], up to now and back to the kept history.
+        // Observation times of a sensor inside [start, end], up to now (or the site's last report) and back to the kept history.
         private static IEnumerable<long> Times(DemoData data, StationDevice device, long start, long end)
         {
             long now = DemoData.Now;
             long from = Math.Max(start, now - (long)data.Stations["history_seconds"]);
-            long to = Math.Min(end, now);
+            long to = Math.Min(end, now + ((long?)device.Site["last_report"] ?? 0));
             long first = DemoData.Floor(from - device.Phase, device.Interval) + device.Phase;
             if (first < from)
             {

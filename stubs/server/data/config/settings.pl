@@ -13,7 +13,7 @@
   "metar": "{{\"q\":\"breadth\",\"kind\":\"metar\",\"sensor_type\":\"metar\",\"start\":{0},\"end\":{1},\"variable\":\"{2}\",\"polygon\":{3}}}"
  },
  "data_items_depth": {"rwis": "{{\"q\":\"depth\",\"start\":{0},\"end\":{1},\"guids\":{2}}}", "metar": "{{\"q\":\"depth\",\"start\":{0},\"end\":{1},\"guids\":{2}}}"},
- "data_items_depth_latest_only": {"rwis": "{{\"q\":\"latest\",\"start\":{0},\"end\":{1},\"guids\":{2}}}", "metar": "{{\"q\":\"latest\",\"start\":{0},\"end\":{1},\"guids\":{2}}}", "camera": {"q": "latest", "kind": "camera"}},
+ "data_items_depth_latest_only": {"rwis": "{{\"q\":\"latest\",\"start\":{0},\"end\":{1},\"guids\":{2}}}", "metar": "{{\"q\":\"latest\",\"start\":{0},\"end\":{1},\"guids\":{2}}}", "camera": "{{\"q\":\"latest\",\"start\":{0},\"end\":{1},\"guids\":{2}}}"},
  "cynedor_app_id": "demo-clearag-id",
  "cynedor_app_key": "demo-clearag-key",
  "camera_location": "https://wx-cams.demo.weather-cdn.example/rwis_images",

@@ -201,7 +201,7 @@ namespace MDSS_Project
 
         public async Task<JObject> GetCameraLatestOnly(long latestStartTime, JArray deviceGuids)
         {
-            string data_query_path = String.Format(((JObject)_commonService.AllSettings["data_items_depth_latest_only"]["camera"]).ToString(),
+            string data_query_path = String.Format((string)_commonService.AllSettings["data_items_depth_latest_only"]["camera"],
                 latestStartTime - 10800, // start time is ? hours before end
                 latestStartTime,
                 deviceGuids);
