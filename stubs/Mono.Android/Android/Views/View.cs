@@ -68,6 +68,18 @@ namespace Android.Views
             longClickListener = l;
         }
 
+        // The view gets a touch: its touch listener sees it first.
+        public bool DispatchTouchEvent(MotionEvent e)
+        {
+            return touchListener != null && touchListener.OnTouch(this, e);
+        }
+
+        // The touch was held long enough: the long-click listener is called.
+        public bool PerformLongClick()
+        {
+            return longClickListener != null && longClickListener.OnLongClick(this);
+        }
+
         public void SetBackgroundColor(Color color)
         {
             backgroundColor = color;
@@ -236,11 +248,22 @@ namespace Android.Views
         {
         }
 
-        public float RawX { get; }
+        public float RawX { get; private set; }
 
-        public float RawY { get; }
+        public float RawY { get; private set; }
 
-        public MotionEventActions Action { get; }
+        public MotionEventActions Action { get; private set; }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState)
+        {
+            return new MotionEvent { Action = action, RawX = x, RawY = y };
+        }
+    }
+
+    [Flags]
+    public enum MetaKeyStates
+    {
+        None = 0
     }
 
     [Flags]

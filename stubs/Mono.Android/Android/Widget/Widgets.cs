@@ -98,6 +98,14 @@ namespace Android.Widget
 
         public int Max { get; set; } = 100;
 
+        // The user drags the thumb to a position: tracking starts, the progress follows, tracking stops.
+        public void Drag(int position)
+        {
+            StartTrackingTouch?.Invoke(this, EventArgs.Empty);
+            Progress = position;
+            StopTrackingTouch?.Invoke(this, EventArgs.Empty);
+        }
+
         public int Progress
         {
             get
