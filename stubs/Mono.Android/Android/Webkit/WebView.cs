@@ -13,6 +13,8 @@ namespace Android.Webkit
         {
         }
 
+        public string Data => data;
+
         public void LoadData(string data, string mimeType, string encoding)
         {
             this.data = data;

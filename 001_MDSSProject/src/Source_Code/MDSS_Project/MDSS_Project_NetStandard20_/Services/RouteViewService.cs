@@ -130,7 +130,7 @@ namespace MDSS_Project
                 );
                 item["nearby_distance"] = dist;
                 return dist < 2;
-            });
+            }).OrderBy(arg => (double)arg["nearby_distance"]);
 
             List<JObject> result = new List<JObject>();
             HashSet<string> seenIds = new HashSet<string>();
