@@ -147,7 +147,7 @@ namespace MDSS_Project.Tests
                 var home = StartOperatorMode("PLOW-101");
                 StopReporting(home.ViewModel);
                 home.ViewModel.OperatorMapCommand.Execute();
-                var fragment = AppDriver.Fragment<OperatorMapFragment>();
+                var fragment = WithView(AppDriver.Fragment<OperatorMapFragment>());
                 var map = fragment.View.FindViewById<MapView>(Resource.Id.mapView).Map;
                 AppDriver.WaitFor(() => map.Style != null && map.Style.Sources.OfType<RasterSource>().Any() && fragment.ViewModel.DateLabel != null);
                 AppDriver.WaitFor(() => Math.Abs(map.CameraPosition.Target.Latitude - 44.95) < 0.001 && Math.Abs(map.CameraPosition.Target.Longitude + 93.1) < 0.001);
@@ -173,7 +173,7 @@ namespace MDSS_Project.Tests
                 var home = StartOperatorMode("PLOW-101");
                 StopReporting(home.ViewModel);
                 home.ViewModel.EndOfShiftCommand.Execute();
-                var fragment = AppDriver.Fragment<EndOfShiftFragment>();
+                var fragment = WithView(AppDriver.Fragment<EndOfShiftFragment>());
                 var eos = fragment.ViewModel;
                 var webView = fragment.View.FindViewById<WebView>(Resource.Id.reportWebView);
 
@@ -206,6 +206,12 @@ namespace MDSS_Project.Tests
             {
                 LeaveOperatorMode();
             }
+        }
+
+        private static T WithView<T>(T fragment) where T : Fragment
+        {
+            AppDriver.WaitFor(() => fragment.View != null);
+            return fragment;
         }
 
         private static string[] Titles(OperatorTruckSelectionViewModel trucks)
