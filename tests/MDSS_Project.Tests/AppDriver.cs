@@ -52,7 +52,7 @@ namespace MDSS_Project.Tests
         public static T Fragment<T>() where T : Fragment
         {
             T fragment = null;
-            WaitFor(() => (fragment = ActivityStack.Activities.SelectMany(a => a.Fragments).OfType<T>().LastOrDefault()) != null);
+            WaitFor(() => (fragment = ActivityStack.Activities.SelectMany(a => a.Fragments).OfType<T>().LastOrDefault())?.View != null);
             return fragment;
         }
 
