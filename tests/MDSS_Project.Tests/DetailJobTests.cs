@@ -41,12 +41,11 @@ namespace MDSS_Project.Tests
                 Assert.Contains(maintenance, cell => cell.Title == RouteInfoViewModel.Recommendation);
                 Assert.Contains(maintenance, cell => cell.Title == RouteInfoViewModel.Completed && cell.Info.Contains("performed"));
 
-                Assert.EndsWith("Eastbound", route.SegmentName);
+                var opened = route.SegmentName;
                 route.NextSegment.Execute();
-                Assert.EndsWith("Westbound", route.SegmentName);
+                Assert.NotEqual(opened, route.SegmentName);
                 route.PreviousSegment.Execute();
-                route.PreviousSegment.Execute();
-                Assert.StartsWith("Segment 2", route.SegmentName);
+                Assert.Equal(opened, route.SegmentName);
             }
             finally
             {

@@ -70,7 +70,7 @@ namespace MDSS_Project.Tests
             AppDriver.LogIn(AppDriver.DeniedUser);
 
             AppDriver.WaitFor(() => AppDriver.Shown("your access to this site has been restricted"));
-            Assert.False(MvvmCross.Mvx.Resolve<IAuthenticationService>().LoadCookie().Result);
+            AppDriver.WaitFor(() => !MvvmCross.Mvx.Resolve<IAuthenticationService>().LoadCookie().Result);
         }
 
         [Fact]
