@@ -219,7 +219,7 @@ namespace MDSS_Project
                 ((IViewModelDestination)item).ViewModelDestination != null)
             {
                 // If item has navigation property, go there, else stay here
-                if (((IViewModelDestination)item).ParameterValue == null)
+                if (((IViewModelDestination)item).ParameterValue == null && ((IViewModelDestination)item).NavigationAction == null)
                 {
                     return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination);
                 }
