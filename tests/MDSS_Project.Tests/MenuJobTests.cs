@@ -150,7 +150,7 @@ namespace MDSS_Project.Tests
                 UserDialogs.Answers.Enqueue("Light");
                 settings.ItemSelectedCommand.Execute(settings.ListItems.OfType<TimeControlsCellViewModel>().Single());
                 Assert.Equal("light", settings.CommonService.MapStyle);
-                Mvx.Resolve<MvvmCross.Navigation.IMvxNavigationService>().Close(settings);
+                AppDriver.Top<MainActivity>().OnBackPressed();
                 AppDriver.LogOut();
 
                 AppDriver.Launch();

@@ -115,6 +115,7 @@ namespace Android.App
                 ?? throw new InvalidOperationException("No view found for id " + (ResourceTable.NameOf("id", containerViewId) ?? containerViewId.ToString())
                     + " for fragment " + fragment.GetType().Name + " in " + GetType().Name);
             fragment.Attach(this, container, containerViewId);
+            fragment.MoveTo(LifeState.Created);
             lock (fragments)
             {
                 fragments.Add(fragment);
