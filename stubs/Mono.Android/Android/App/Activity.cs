@@ -115,11 +115,12 @@ namespace Android.App
                 ?? throw new InvalidOperationException("No view found for id " + (ResourceTable.NameOf("id", containerViewId) ?? containerViewId.ToString())
                     + " for fragment " + fragment.GetType().Name + " in " + GetType().Name);
             fragment.Attach(this, container, containerViewId);
+            // Like a transaction on the main thread: other threads see the fragment once its view is made.
             lock (fragments)
             {
                 fragments.Add(fragment);
+                fragment.MoveTo(state);
             }
-            fragment.MoveTo(state);
             if (state == LifeState.Resumed)
             {
                 InvalidateOptionsMenu();
