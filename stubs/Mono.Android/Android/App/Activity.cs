@@ -119,8 +119,8 @@ namespace Android.App
             lock (fragments)
             {
                 fragments.Add(fragment);
+                fragment.MoveTo(state);
             }
-            fragment.MoveTo(state);
             if (state == LifeState.Resumed)
             {
                 InvalidateOptionsMenu();
