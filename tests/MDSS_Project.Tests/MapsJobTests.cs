@@ -285,7 +285,7 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public void DroppedPinShowsThePointsLandmarkAndConditionsAndOffersTheForecast()
+        public void DroppedPinShowsThePointsLandmarkAndConditionsKeepsItsFavoriteAndOffersTheForecast()
         {
             try
             {
@@ -305,6 +305,17 @@ namespace MDSS_Project.Tests
                 Assert.Equal((string)Forecast.Landmark(AppDriver.Server.Data, latitude, longitude)["landmark"], point.Location);
                 Assert.NotNull(point.Icon);
                 Assert.EndsWith(" F", point.ListItems.OfType<AlternatingInfoCellViewModel>().First(c => c.Title == "Air Temperature").Info);
+
+                var main = ActivityStack.Top;
+                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.favorite_action));
+                AppDriver.WaitFor(() => point.IsFavorite().Result);
+                main.OnBackPressed();
+                Drag(pin, true);
+                AppDriver.WaitFor(() => AppDriver.Fragment<ArbitraryPointFragment>().ViewModel != point);
+                point = AppDriver.Fragment<ArbitraryPointFragment>().ViewModel;
+                Assert.True(point.IsFavorite().Result);
+                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.favorite_action));
+                AppDriver.WaitFor(() => !point.IsFavorite().Result);
 
                 UserDialogs.Answers.Enqueue("Calendar");
                 point.ShowForecastCommand.Execute();

@@ -88,6 +88,8 @@ namespace MDSS_Project.Droid
                 case Resource.Id.actionSettings:
                     ViewModel.SettingsCommand.Execute();
                     break;
+                default:
+                    return false;
             }
 
             return true;
