@@ -46,8 +46,7 @@ namespace MDSS_Project
 
         public void SetCookie(string name, string value, string path, string domain)
         {
-            var serverUrl = Environment.GetEnvironmentVariable("MDSS_SERVER_URL");
-            domain = string.IsNullOrEmpty(serverUrl) ? domain : new Uri(serverUrl).Host;
+            domain = new Uri(ServerUrl("https://" + domain)).Host;
             Handler.CookieContainer.Add(new Cookie(name, value, path, domain));
        }
 
