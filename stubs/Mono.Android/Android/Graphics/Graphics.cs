@@ -92,4 +92,14 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
     }
+
+    public class ColorDrawable : Drawable
+    {
+        public ColorDrawable(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color { get; }
+    }
 }

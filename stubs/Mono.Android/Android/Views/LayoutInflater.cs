@@ -23,7 +23,20 @@ namespace Android.Views
             this.context = context;
         }
 
-        public static event Action<View, IAttributeSet> ViewInflated;
+        [ThreadStatic]
+        private static Action<View, IAttributeSet> viewInflated;
+
+        // Heard on the inflating thread only, so that screens inflated at once on two threads keep their views apart.
+        public static event Action<View, IAttributeSet> ViewInflated
+        {
+            add => viewInflated += value;
+            remove => viewInflated -= value;
+        }
+
+        public static LayoutInflater From(Context context)
+        {
+            return (context as Activity)?.LayoutInflater ?? new LayoutInflater(context);
+        }
 
         public View Inflate(int resource, ViewGroup root)
         {
@@ -82,7 +95,7 @@ namespace Android.Views
                     group.AddView(Build(child));
                 }
             }
-            ViewInflated?.Invoke(view, attrs);
+            viewInflated?.Invoke(view, attrs);
             return view;
         }
 

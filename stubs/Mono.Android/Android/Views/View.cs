@@ -11,7 +11,6 @@ namespace Android.Views
 {
     public class View : Java.Lang.Object
     {
-        private Color backgroundColor;
         private IOnTouchListener touchListener;
         private IOnLongClickListener longClickListener;
 
@@ -82,7 +81,7 @@ namespace Android.Views
 
         public void SetBackgroundColor(Color color)
         {
-            backgroundColor = color;
+            Background = new ColorDrawable(color);
         }
 
         public void Invalidate()
@@ -146,6 +145,11 @@ namespace Android.Views
 
         public void AddView(View child)
         {
+            AddView(child, -1);
+        }
+
+        public void AddView(View child, int index)
+        {
             lock (children)
             {
                 if (child.ParentGroup != null)
@@ -154,7 +158,21 @@ namespace Android.Views
                 }
                 child.LayoutParameters ??= CreateLayoutParams();
                 child.ParentGroup = this;
-                children.Add(child);
+                children.Insert(index < 0 ? children.Count : index, child);
+            }
+        }
+
+        public void RemoveViewAt(int index)
+        {
+            RemoveView(GetChildAt(index));
+        }
+
+        public void RemoveAllViews()
+        {
+            lock (children)
+            {
+                children.ForEach(child => child.ParentGroup = null);
+                children.Clear();
             }
         }
 

@@ -1,15 +1,29 @@
-// Stand-in for Android's widgets: text, buttons, images, seek bar, switch and search box (they keep their state; nothing is drawn).
+// Stand-in for Android's widgets: text, buttons, images, seek bar, switch, check box and search box (they keep their state; nothing is drawn).
 using System;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
 
+namespace Android.Text
+{
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string text)
+        {
+            Text = text;
+        }
+
+        public string Text { get; }
+    }
+}
+
 namespace Android.Widget
 {
     public class TextView : View
     {
         private Color textColor;
+        private string text;
 
         public TextView(Context context)
             : base(context)
@@ -21,7 +35,21 @@ namespace Android.Widget
         {
         }
 
-        public string Text { get; set; }
+        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+
+        // Set by the app or typed by the user: either way the text watchers hear of it.
+        public string Text
+        {
+            get
+            {
+                return text;
+            }
+            set
+            {
+                text = value;
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(value));
+            }
+        }
 
         public float TextSize { get; set; }
 
@@ -51,14 +79,58 @@ namespace Android.Widget
         }
     }
 
-    public class Switch : Button
+    public class CompoundButton : Button
+    {
+        private bool isChecked;
+
+        public CompoundButton(Context context)
+            : base(context)
+        {
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public bool Checked
+        {
+            get
+            {
+                return isChecked;
+            }
+            set
+            {
+                if (value != isChecked)
+                {
+                    isChecked = value;
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                }
+            }
+        }
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked)
+            {
+                IsChecked = isChecked;
+            }
+
+            public bool IsChecked { get; }
+        }
+    }
+
+    public class Switch : CompoundButton
     {
         public Switch(Context context)
             : base(context)
         {
         }
+    }
 
-        public bool Checked { get; set; }
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context)
+            : base(context)
+        {
+        }
     }
 
     public class ImageView : View
@@ -69,6 +141,8 @@ namespace Android.Widget
             : base(context)
         {
         }
+
+        public Drawable Drawable => drawable;
 
         public void SetImageResource(int resId)
         {

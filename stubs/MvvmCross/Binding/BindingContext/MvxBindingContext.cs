@@ -1,4 +1,5 @@
 // Stand-in for MvvmCross's binding context: the view model a view binds to, and the bindings made against it.
+using System;
 using System.Collections.Generic;
 using MvvmCross.Binding.Bindings.Target.Construction;
 
@@ -41,7 +42,13 @@ namespace MvvmCross.Binding.BindingContext
             var registry = Mvx.IoCProvider != null && Mvx.IoCProvider.CanResolve<IMvxTargetBindingFactoryRegistry>() ? Mvx.Resolve<IMvxTargetBindingFactoryRegistry>() : null;
             var custom = registry?.CreateBinding(target, targetProperty);
             var property = target.GetType().GetProperty(targetProperty);
-            Add(new MvxPropertyBinding(sourceProperty, source => source.GetType().GetProperty(sourceProperty).GetValue(source), custom != null ? custom.SetValue : value => property.SetValue(target, value)));
+            if (custom == null && property == null)
+            {
+                MvxBindingLog.Warning("Unable to bind: target property {0} not found on {1}", targetProperty, target.GetType().Name);
+                return;
+            }
+            Add(new MvxPropertyBinding(sourceProperty, source => (source.GetType().GetProperty(sourceProperty) ?? throw new MissingMemberException(source.GetType().Name, sourceProperty)).GetValue(source),
+                custom != null ? custom.SetValue : value => property.SetValue(target, MvxPropertyBinding.ConvertTo(property.PropertyType, value)), custom));
         }
 
         internal void Add(MvxPropertyBinding binding)

@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross's fluent bindings (CreateBindingSet().Bind(view).For(...).To(...), Apply()): one way, view model to view.
+// Stand-in for MvvmCross's fluent bindings (CreateBindingSet().Bind(view).For(...).To(...), Apply()): one way, view model to view; and the property binding behind every binding (two-way where its view target is).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -87,17 +87,8 @@ namespace MvvmCross.Binding.BindingContext
             }
             var registry = Mvx.IoCProvider != null && Mvx.IoCProvider.CanResolve<IMvxTargetBindingFactoryRegistry>() ? Mvx.Resolve<IMvxTargetBindingFactoryRegistry>() : null;
             var custom = registry?.CreateBinding(_target, _targetProperty.Name);
-            Action<object> write = custom != null ? custom.SetValue : value => _targetProperty.SetValue(_target, ConvertTo(_targetProperty.PropertyType, value));
+            Action<object> write = custom != null ? custom.SetValue : value => _targetProperty.SetValue(_target, MvxPropertyBinding.ConvertTo(_targetProperty.PropertyType, value));
             return new MvxPropertyBinding(_sourceName, source => _read((TSource)source), write);
-        }
-
-        private static object ConvertTo(Type type, object value)
-        {
-            if (value == null || type.IsInstanceOfType(value))
-            {
-                return value;
-            }
-            return type == typeof(string) ? value.ToString() : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         private static MemberInfo MemberOf(LambdaExpression expression, bool topLevel)
@@ -118,12 +109,44 @@ namespace MvvmCross.Binding.BindingContext
         private readonly Action<object> _write;
         private INotifyPropertyChanged _observed;
         private object _source;
+        private bool _updatingTarget;
 
-        public MvxPropertyBinding(string sourceName, Func<object, object> read, Action<object> write)
+        public MvxPropertyBinding(string sourceName, Func<object, object> read, Action<object> write, IMvxTargetBinding target = null)
         {
             _sourceName = sourceName;
             _read = read;
             _write = write;
+            if (target?.DefaultMode == MvxBindingMode.TwoWay)
+            {
+                target.ValueChanged += OnTargetValueChanged;
+            }
+        }
+
+        internal static object ConvertTo(Type type, object value)
+        {
+            if (value == null || type.IsInstanceOfType(value))
+            {
+                return value;
+            }
+            return type == typeof(string) ? value.ToString() : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        // Two-way: what the user enters in the view is written to the view model.
+        private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
+        {
+            var property = _source?.GetType().GetProperty(_sourceName);
+            if (_updatingTarget || property == null)
+            {
+                return;
+            }
+            try
+            {
+                property.SetValue(_source, ConvertTo(property.PropertyType, e.Value));
+            }
+            catch (Exception exception)
+            {
+                MvxBindingLog.Warning("setting {0} from its view failed: {1}: {2}", _sourceName, exception.GetType().Name, exception.InnerException?.Message ?? exception.Message);
+            }
         }
 
         public void Attach(object source)
@@ -159,11 +182,17 @@ namespace MvvmCross.Binding.BindingContext
             {
                 value = _read(_source);
             }
+            catch (MissingMemberException)
+            {
+                MvxBindingLog.Warning("Unable to bind: source property {0} not found on {1}", _sourceName, _source.GetType().Name);
+                return;
+            }
             catch (Exception e)
             {
                 MvxBindingLog.Warning("reading {0} failed, target left as it is: {1}: {2}", _sourceName, e.GetType().Name, e.Message);
                 return;
             }
+            _updatingTarget = true;
             try
             {
                 _write(value);
@@ -171,6 +200,10 @@ namespace MvvmCross.Binding.BindingContext
             catch (Exception e)
             {
                 MvxBindingLog.Warning("setting the target of {0} failed: {1}: {2}", _sourceName, e.GetType().Name, e.InnerException?.Message ?? e.Message);
+            }
+            finally
+            {
+                _updatingTarget = false;
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross's Android setups: the core setup with the Android presenter, which also reports the top activity.
 using Android.Views;
+using Android.Widget;
 using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Core;
 using MvvmCross.Platforms.Android.Binding.Target;
@@ -21,6 +22,13 @@ namespace MvvmCross.Platforms.Android.Core
         protected override void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry)
         {
             registry.RegisterCustomBindingFactory<View>("Visibility", view => new MvxViewVisibilityTargetBinding(view));
+            registry.RegisterCustomBindingFactory<View>("Visible", view => new MvxViewVisibilityTargetBinding(view));
+            registry.RegisterCustomBindingFactory<View>("Hidden", view => new MvxViewHiddenTargetBinding(view));
+            registry.RegisterCustomBindingFactory<View>("Click", view => new MvxViewClickTargetBinding(view));
+            registry.RegisterCustomBindingFactory<View>("BackgroundColor", view => new MvxViewBackgroundColorTargetBinding(view));
+            registry.RegisterCustomBindingFactory<TextView>("Text", view => new MvxTextViewTextTargetBinding(view));
+            registry.RegisterCustomBindingFactory<CompoundButton>("Checked", view => new MvxCompoundButtonCheckedTargetBinding(view));
+            registry.RegisterCustomBindingFactory<SeekBar>("Progress", view => new MvxSeekBarProgressTargetBinding(view));
         }
     }
 

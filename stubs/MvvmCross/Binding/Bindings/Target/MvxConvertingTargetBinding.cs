@@ -1,13 +1,24 @@
-// Stand-in for MvvmCross's target bindings: an object that writes a bound value into a view.
+// Stand-in for MvvmCross's target bindings: an object that writes a bound value into a view, and tells of values the user enters there.
 using System;
 
 namespace MvvmCross.Binding.Bindings.Target
 {
     public interface IMvxTargetBinding
     {
+        event EventHandler<MvxTargetChangedEventArgs> ValueChanged;
         MvxBindingMode DefaultMode { get; }
         Type TargetType { get; }
         void SetValue(object value);
+    }
+
+    public class MvxTargetChangedEventArgs : EventArgs
+    {
+        public MvxTargetChangedEventArgs(object value)
+        {
+            Value = value;
+        }
+
+        public object Value { get; }
     }
 
     public abstract class MvxConvertingTargetBinding : IMvxTargetBinding
@@ -16,6 +27,8 @@ namespace MvvmCross.Binding.Bindings.Target
         {
             Target = target;
         }
+
+        public event EventHandler<MvxTargetChangedEventArgs> ValueChanged;
 
         protected object Target { get; }
 
@@ -29,5 +42,10 @@ namespace MvvmCross.Binding.Bindings.Target
         }
 
         protected abstract void SetValueImpl(object target, object value);
+
+        protected void FireValueChanged(object newValue)
+        {
+            ValueChanged?.Invoke(this, new MvxTargetChangedEventArgs(newValue));
+        }
     }
 }
