@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
+using Android.Widget;
 using MDSS_Project.Droid;
 using MdssServer;
 using MvvmCross;
@@ -58,10 +61,10 @@ namespace MDSS_Project.Tests
 
         public static void LogIn(string user = User)
         {
-            var login = Top<LoginActivity>().ViewModel;
-            login.UserName = user;
-            login.Password = Password;
-            login.SignInCommand.Execute();
+            var login = Top<LoginActivity>();
+            login.FindViewById<EditText>(Resource.Id.userName).Text = user;
+            login.FindViewById<EditText>(Resource.Id.password).Text = Password;
+            login.FindViewById<Button>(Resource.Id.signIn).PerformClick();
         }
 
         /// <summary>
@@ -73,9 +76,38 @@ namespace MDSS_Project.Tests
             WaitFor(() => ActivityStack.Top is AppModeActivity || ActivityStack.Top is MainActivity);
             if (ActivityStack.Top is AppModeActivity appMode)
             {
-                appMode.ViewModel.MainModeCommand.Execute();
+                appMode.FindViewById<Button>(Resource.Id.mainMode).PerformClick();
             }
             return Fragment<HomeFragment>();
+        }
+
+        public static void Click(View root, int id)
+        {
+            root.FindViewById<View>(id).PerformClick();
+        }
+
+        public static string Text(View root, int id)
+        {
+            return root.FindViewById<TextView>(id)?.Text;
+        }
+
+        /// <summary>
+        /// The rows that the list of the screen shows.
+        /// </summary>
+        public static List<View> Rows(View root)
+        {
+            var list = root.FindViewById<ViewGroup>(Resource.Id.recyclerView);
+            return Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt).Where(row => row != null).ToList();
+        }
+
+        /// <summary>
+        /// Waits for the row whose title starts with the given text, then taps it.
+        /// </summary>
+        public static void TapRow(View root, string title)
+        {
+            View row = null;
+            WaitFor(() => (row = Rows(root).FirstOrDefault(r => Text(r, Resource.Id.title)?.StartsWith(title, StringComparison.Ordinal) == true)) != null);
+            row.PerformClick();
         }
 
         public static bool Shown(string text)
