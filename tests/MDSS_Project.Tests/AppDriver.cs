@@ -92,6 +92,15 @@ namespace MDSS_Project.Tests
         }
 
         /// <summary>
+        /// The name of the mipmap icon that the image view shows (null: none).
+        /// </summary>
+        public static string Icon(View root, int id)
+        {
+            var drawable = root.FindViewById<ImageView>(id)?.Drawable;
+            return drawable?.ResourceId > 0 ? Application.Context.Resources.GetResourceEntryName(drawable.ResourceId) : null;
+        }
+
+        /// <summary>
         /// The rows that the list of the screen shows.
         /// </summary>
         public static List<View> Rows(View root)

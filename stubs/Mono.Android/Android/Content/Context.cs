@@ -30,7 +30,7 @@ namespace Android.Content
 
         public Drawable GetDrawable(int id)
         {
-            return new Drawable();
+            return new Drawable(id);
         }
 
         public virtual void StartActivity(Intent intent)

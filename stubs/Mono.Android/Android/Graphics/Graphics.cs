@@ -91,6 +91,17 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
+        public Drawable()
+        {
+        }
+
+        internal Drawable(int resourceId)
+        {
+            ResourceId = resourceId;
+        }
+
+        // The resource the drawable was loaded from (0 when made in code), so that what an image view shows can be told.
+        public int ResourceId { get; }
     }
 
     public class ColorDrawable : Drawable

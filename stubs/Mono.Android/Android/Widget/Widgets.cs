@@ -146,7 +146,7 @@ namespace Android.Widget
 
         public void SetImageResource(int resId)
         {
-            drawable = new Drawable();
+            drawable = new Drawable(resId);
         }
 
         public void SetImageDrawable(Drawable drawable)
