@@ -28,28 +28,28 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var view = maps.ViewModel;
-                long now = view.IndexService.GetIndexCurrentTimestamp();
+                long now = maps.ViewModel.IndexService.GetIndexCurrentTimestamp();
+                string DateLabel() => AppDriver.Text(maps.View, Resource.Id.dateLabel);
 
-                view.ForwardCommand.Execute();
-                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 600), view.DateLabel);
+                AppDriver.Click(maps.View, Resource.Id.forward);
+                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 600), DateLabel());
                 Assert.EndsWith("-" + (now + 600), map.Style.Layers.OfType<RasterLayer>().Single(l => Equals(l.GetProperty("raster-opacity").Value.ToString(), "0.8")).Id);
 
                 string routeColours = Property(map, "line-layer", "line-color");
                 var slider = maps.View.FindViewById<SeekBar>(Resource.Id.timeSlider);
                 slider.Drag(145 + 6);
-                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 3600), view.DateLabel);
+                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 3600), DateLabel());
                 AppDriver.WaitFor(() => Property(map, "line-layer", "line-color") != routeColours);
 
-                view.BackCommand.Execute();
-                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 3000), view.DateLabel);
-                view.StopCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.back);
+                Assert.Equal(DateUtil.TimestampToLongFormatString(now + 3000), DateLabel());
+                AppDriver.Click(maps.View, Resource.Id.stop);
                 Assert.Equal(145, slider.Progress);
 
-                view.PlayCommand.Execute();
-                AppDriver.WaitFor(() => view.DateLabel != DateUtil.TimestampToLongFormatString(now));
-                view.StopCommand.Execute();
-                Assert.False(view.MapLooperService.IsPlaying());
+                AppDriver.Click(maps.View, Resource.Id.play);
+                AppDriver.WaitFor(() => DateLabel() != DateUtil.TimestampToLongFormatString(now));
+                AppDriver.Click(maps.View, Resource.Id.stop);
+                Assert.False(maps.ViewModel.MapLooperService.IsPlaying());
             }
             finally
             {
@@ -63,19 +63,19 @@ namespace MDSS_Project.Tests
             try
             {
                 var maps = OpenMaps();
-                maps.ViewModel.LoopSettingsCommand.Execute();
-                var controls = AppDriver.Fragment<TimeControlsFragment>().ViewModel;
+                AppDriver.Click(maps.View, Resource.Id.loopSettings);
+                var controls = AppDriver.Fragment<TimeControlsFragment>().View;
                 foreach (var (title, answer) in new[] { ("Loop", "24 Hour Forecast"), ("Interval", "1 Hour"), ("Speed", "Fast"), ("Speed", null) })
                 {
                     if (answer != null)
                     {
                         UserDialogs.Answers.Enqueue(answer);
                     }
-                    controls.ItemSelectedCommand.Execute(controls.ListItems.OfType<TimeControlsCellViewModel>().First(c => c.Title == title));
+                    Row(controls, title).PerformClick();
                 }
-                controls.ItemSelectedCommand.Execute(controls.ListItems.OfType<MapSettingsSwitchCellViewModel>().Single(c => c.Title == "Route Borders"));
-                Assert.Equal(new[] { "24 Hour Forecast", "Fast", "1 Hour" }, controls.ListItems.OfType<TimeControlsCellViewModel>().Select(c => c.Value));
-                controls.CcloseCommand.Execute();
+                Row(controls, "Route Borders").PerformClick();
+                Assert.Equal(new[] { "24 Hour Forecast", "Fast", "1 Hour" }, AppDriver.Rows(controls).Select(r => AppDriver.Text(r, Resource.Id.value)).Where(v => v != null));
+                AppDriver.Click(controls, Resource.Id.close);
             }
             finally
             {
@@ -85,18 +85,17 @@ namespace MDSS_Project.Tests
             try
             {
                 var maps = OpenMaps();
-                var view = maps.ViewModel;
-                long now = view.IndexService.GetIndexCurrentTimestamp();
+                long now = maps.ViewModel.IndexService.GetIndexCurrentTimestamp();
                 Assert.Equal("visibility: none", Property(Map(maps), "line-layer-background", "visibility"));
 
-                view.PlayCommand.Execute();
-                AppDriver.WaitFor(() => view.DateLabel == DateUtil.TimestampToLongFormatString(now + 2 * 3600));
-                view.StopCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.play);
+                AppDriver.WaitFor(() => AppDriver.Text(maps.View, Resource.Id.dateLabel) == DateUtil.TimestampToLongFormatString(now + 2 * 3600));
+                AppDriver.Click(maps.View, Resource.Id.stop);
 
-                view.LoopSettingsCommand.Execute();
-                var controls = AppDriver.Fragment<TimeControlsFragment>().ViewModel;
-                Assert.Equal("1 Hour", controls.ListItems.OfType<TimeControlsCellViewModel>().Single(c => c.Title == "Interval").Value);
-                Assert.False(controls.ListItems.OfType<MapSettingsSwitchCellViewModel>().Single().On);
+                AppDriver.Click(maps.View, Resource.Id.loopSettings);
+                var controls = AppDriver.Fragment<TimeControlsFragment>().View;
+                Assert.Equal("1 Hour", AppDriver.Text(Row(controls, "Interval"), Resource.Id.value));
+                Assert.False(Row(controls, "Route Borders").FindViewById<Switch>(Resource.Id.on).Checked);
             }
             finally
             {
@@ -111,24 +110,24 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var settings = Settings(maps, s => s.OverlaysSelectedCommand);
+                var settings = Settings(Resource.Id.overlaysTab);
                 Turn(settings, "Water Vapor Satellite", true);
                 ActivityStack.Top.OnBackPressed();
-                maps.ViewModel.PlayCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.play);
                 var frames = map.Style.Sources.OfType<RasterSource>().Select(s => s.Id).ToList();
                 Assert.NotEmpty(frames);
                 Assert.All(frames, id => Assert.StartsWith("watervapor_satellite-", id));
 
-                settings = Settings(maps, s => s.OverlaysSelectedCommand);
+                settings = Settings(Resource.Id.overlaysTab);
                 Turn(settings, "Water Vapor Satellite", false);
                 ActivityStack.Top.OnBackPressed();
-                maps.ViewModel.PlayCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.play);
                 frames = map.Style.Sources.OfType<RasterSource>().Select(s => s.TileSet.Tiles[0]).ToList();
                 Assert.NotEmpty(frames);
                 Assert.All(frames, url => Assert.Contains("/radar", url));
-                maps.ViewModel.StopCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.stop);
 
-                settings = Settings(maps, s => s.OverlaysSelectedCommand);
+                settings = Settings(Resource.Id.overlaysTab);
                 Turn(settings, "Radar with Forecast", true);
                 ActivityStack.Top.OnBackPressed();
             }
@@ -145,7 +144,7 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var settings = Settings(maps, s => s.RoutesSelectedCommand);
+                var settings = Settings(Resource.Id.routesTab);
                 Turn(settings, "Road Conditions", true);
                 Turn(settings, "Worst in Next 24 Hours", true);
                 ActivityStack.Top.OnBackPressed();
@@ -162,14 +161,14 @@ namespace MDSS_Project.Tests
                     Assert.Equal((string)AppDriver.Server.Data.RouteColorLookup["roads"][level]["g"], segment.GetProperty(key + "_g").AsString);
                 }
 
-                settings = Settings(maps, s => s.RoutesSelectedCommand);
+                settings = Settings(Resource.Id.routesTab);
                 Turn(settings, "Road Conditions", false);
                 ActivityStack.Top.OnBackPressed();
                 slider.Drag(145 + 12);
                 AppDriver.WaitFor(() => Property(map, "line-layer", "visibility") == "visibility: none");
 
                 // Routes coloured again, as the map opens with them.
-                settings = Settings(maps, s => s.RoutesSelectedCommand);
+                settings = Settings(Resource.Id.routesTab);
                 Turn(settings, "Weather", true);
                 ActivityStack.Top.OnBackPressed();
             }
@@ -186,16 +185,15 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var settings = Settings(maps, s => s.ObservationsSelectedCommand);
+                var settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "RWIS", true);
                 Turn(settings, "FAA / NWS", true);
-                settings.ListItems.OfType<MapSettingsCheckVariableCellViewModel>().Single(c => c.Title == "FAA / NWS").SelectVariableCommand.Execute(null);
-                var variables = AppDriver.Fragment<MapSettingsVariableFragment>().ViewModel;
-                variables.ItemSelectedCommand.Execute(variables.ListItems.OfType<MapSettingsCheckCellViewModel>().Single(c => c.Title == "Dew Point"));
+                AppDriver.Click(Row(settings.View, "FAA / NWS"), Resource.Id.variable);
+                Row(AppDriver.Fragment<MapSettingsVariableFragment>().View, "Dew Point").PerformClick();
                 ActivityStack.Top.OnBackPressed();
                 ActivityStack.Top.OnBackPressed();
 
-                maps.ViewModel.ForwardCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.forward);
                 long time = maps.ViewModel.IndexService.GetIndexCurrentTimestamp() + 600;
                 AppDriver.WaitFor(() => Property(map, "metar-layer", "text-field") == "text-field: [\"get\", \"dewpoint_temperature\", [\"get\", \"" + time + "\"]]");
                 AppDriver.WaitFor(() => Property(map, "rwis-layer", "text-field").Contains("\"" + time + "\""));
@@ -207,10 +205,10 @@ namespace MDSS_Project.Tests
                     Assert.Equal(value == null ? null : Math.Round((double)value).ToString(), station.GetProperty(time.ToString()).AsJsonObject.Get("dewpoint_temperature")?.AsString);
                 }
 
-                settings = Settings(maps, s => s.ObservationsSelectedCommand);
+                settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "RWIS", false);
                 ActivityStack.Top.OnBackPressed();
-                maps.ViewModel.ForwardCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.forward);
                 Assert.Equal("visibility: none", Property(map, "rwis-layer", "visibility"));
             }
             finally
@@ -226,7 +224,7 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var settings = Settings(maps, s => s.ObservationsSelectedCommand);
+                var settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "Cameras", true);
                 Turn(settings, "Trucks", true);
                 ActivityStack.Top.OnBackPressed();
@@ -239,11 +237,11 @@ namespace MDSS_Project.Tests
                 Assert.All(((GeoJsonSource)map.Style.GetSource("trucks-source")).FeatureCollection.Features(),
                     truck => Assert.NotNull(map.Style.GetImage(truck.GetProperty("icon").AsString)));
 
-                settings = Settings(maps, s => s.ObservationsSelectedCommand);
+                settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "Cameras", false);
                 Turn(settings, "Trucks", false);
                 ActivityStack.Top.OnBackPressed();
-                maps.ViewModel.ForwardCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.forward);
                 Assert.Equal("visibility: none", Property(map, "camera-layer", "visibility"));
                 AppDriver.WaitFor(() => map.Style.GetLayer("trucks-layer") == null);
             }
@@ -260,12 +258,12 @@ namespace MDSS_Project.Tests
             {
                 var maps = OpenMaps();
                 var map = Map(maps);
-                var settings = Settings(maps, s => s.ObservationsSelectedCommand);
+                var settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "FAA / NWS", true);
                 Turn(settings, "Cameras", false);
                 Turn(settings, "Trucks", true);
                 ActivityStack.Top.OnBackPressed();
-                maps.ViewModel.ForwardCommand.Execute();
+                AppDriver.Click(maps.View, Resource.Id.forward);
                 AppDriver.WaitFor(() => map.Style.GetSource("trucks-source") is GeoJsonSource trucks && trucks.FeatureCollection.Features().Any());
 
                 var metar = Tap<METARInfoFragment>(map, "metar-source");
@@ -296,29 +294,29 @@ namespace MDSS_Project.Tests
                 Assert.DoesNotContain(ActivityStack.Top.Fragments, f => f is ArbitraryPointFragment);
                 Drag(pin, true);
 
-                var point = AppDriver.Fragment<ArbitraryPointFragment>().ViewModel;
+                var screen = AppDriver.Fragment<ArbitraryPointFragment>();
+                var point = screen.ViewModel;
                 var target = Map(maps).CameraPosition.Target;
                 double latitude = Math.Round(target.Latitude, 2), longitude = Math.Round(target.Longitude, 2);
                 Assert.Equal(latitude, (double)point.Parameter["latitude"]);
                 Assert.Equal(longitude, (double)point.Parameter["longitude"]);
-                AppDriver.WaitFor(() => point.ListItems?.Count == 12);
-                Assert.Equal((string)Forecast.Landmark(AppDriver.Server.Data, latitude, longitude)["landmark"], point.Location);
-                Assert.NotNull(point.Icon);
-                Assert.EndsWith(" F", point.ListItems.OfType<AlternatingInfoCellViewModel>().First(c => c.Title == "Air Temperature").Info);
+                AppDriver.WaitFor(() => AppDriver.Rows(screen.View).Count == 12);
+                Assert.Equal((string)Forecast.Landmark(AppDriver.Server.Data, latitude, longitude)["landmark"], AppDriver.Text(screen.View, Resource.Id.location));
+                Assert.NotNull(screen.View.FindViewById<ImageView>(Resource.Id.icon).Drawable);
+                Assert.EndsWith(" F", AppDriver.Text(Row(screen.View, "Air Temperature"), Resource.Id.info));
 
-                var main = ActivityStack.Top;
-                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.favorite_action));
+                Menu(Resource.Id.favorite_action);
                 AppDriver.WaitFor(() => point.IsFavorite().Result);
-                main.OnBackPressed();
+                ActivityStack.Top.OnBackPressed();
                 Drag(pin, true);
                 AppDriver.WaitFor(() => AppDriver.Fragment<ArbitraryPointFragment>().ViewModel != point);
                 point = AppDriver.Fragment<ArbitraryPointFragment>().ViewModel;
                 Assert.True(point.IsFavorite().Result);
-                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.favorite_action));
+                Menu(Resource.Id.favorite_action);
                 AppDriver.WaitFor(() => !point.IsFavorite().Result);
 
                 UserDialogs.Answers.Enqueue("Calendar");
-                point.ShowForecastCommand.Execute();
+                AppDriver.Click(AppDriver.Fragment<ArbitraryPointFragment>().View, Resource.Id.forecast);
                 AppDriver.Fragment<CalFragment>();
             }
             finally
@@ -333,19 +331,19 @@ namespace MDSS_Project.Tests
             try
             {
                 var maps = OpenMaps();
-                var settings = Settings(maps, s => s.OverlaysSelectedCommand);
+                var settings = Settings(Resource.Id.overlaysTab);
                 Turn(settings, "Road Temperature Forecast", true);
-                settings.RoutesSelectedCommand.Execute();
+                AppDriver.Click(settings.View, Resource.Id.routesTab);
                 Turn(settings, "Maintenance", true);
-                settings.ObservationsSelectedCommand.Execute();
+                AppDriver.Click(settings.View, Resource.Id.observationsTab);
                 Turn(settings, "Trucks", true);
                 ActivityStack.Top.OnBackPressed();
 
-                maps.ViewModel.LegendCommand.Execute();
-                var legend = AppDriver.Fragment<MapLegendFragment>().ViewModel;
-                Assert.Equal(new[] { "Road Temperature Forecast", "Maintenance", "Trucks" }, legend.ListItems.OfType<MapSettingsHeaderCellViewModel>().Select(c => c.Title));
-                Assert.Equal(5 + 3, legend.ListItems.OfType<MapLegendCellViewModel>().Count());
-                Assert.Single(legend.ListItems.OfType<MapLegendImageCellViewModel>());
+                Menu(Resource.Id.actionLegend);
+                var rows = AppDriver.Rows(AppDriver.Fragment<MapLegendFragment>().View);
+                Assert.Equal(new[] { "Road Temperature Forecast", "Maintenance", "Trucks" }, rows.Where(r => r.FindViewById<View>(Resource.Id.legendColor) == null).Select(r => AppDriver.Text(r, Resource.Id.title)).Where(t => t != null));
+                Assert.Equal(5 + 3, rows.Count(r => r.FindViewById<View>(Resource.Id.legendColor) != null));
+                Assert.Single(rows, r => r.FindViewById<ImageView>(Resource.Id.image) != null);
             }
             finally
             {
@@ -358,7 +356,7 @@ namespace MDSS_Project.Tests
             AppDriver.Launch();
             var home = AppDriver.LogInToHome();
             AppDriver.WaitFor(() => home.View?.FindViewById<MapView>(Resource.Id.mapView).Map.Style?.Sources.OfType<RasterSource>().Any() == true);
-            home.ViewModel.GoToMapsCommand.Execute();
+            AppDriver.Click(home.View, Resource.Id.goToMaps);
             var maps = AppDriver.Fragment<MapsFragment>();
             AppDriver.WaitFor(() => Map(maps).Style?.GetLayer("rwis-layer") != null && Property(Map(maps), "line-layer", "line-color").Contains("_r"));
             return maps;
@@ -374,12 +372,27 @@ namespace MDSS_Project.Tests
             return map.Style.GetLayer(layer)?.GetProperty(name)?.ToString() ?? "";
         }
 
-        private static MapSettingsViewModel Settings(MapsFragment maps, Func<MapSettingsViewModel, MvvmCross.Commands.IMvxCommand> tab)
+        // Chooses the item of the top screen's options menu.
+        private static void Menu(int item)
         {
-            maps.ViewModel.SettingsCommand.Execute();
-            var settings = AppDriver.Fragment<MapSettingsFragment>().ViewModel;
-            tab(settings).Execute();
+            ActivityStack.Top.OnMenuItemSelected(0, ActivityStack.Top.OptionsMenu.FindItem(item));
+        }
+
+        // Opens the map settings from the map's menu and shows the tab.
+        private static MapSettingsFragment Settings(int tab)
+        {
+            Menu(Resource.Id.actionSettings);
+            var settings = AppDriver.Fragment<MapSettingsFragment>();
+            AppDriver.Click(settings.View, tab);
             return settings;
+        }
+
+        // Waits for the list row with the title and returns it.
+        private static View Row(View screen, string title)
+        {
+            View row = null;
+            AppDriver.WaitFor(() => (row = AppDriver.Rows(screen).FirstOrDefault(r => AppDriver.Text(r, Resource.Id.title) == title)) != null);
+            return row;
         }
 
         // Zooms the map in on the first feature of the source, taps it and returns the info screen it opens.
@@ -407,15 +420,16 @@ namespace MDSS_Project.Tests
             pin.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 80, MetaKeyStates.None));
         }
 
-        // Taps the row unless it already shows the wanted state.
-        private static void Turn(MapSettingsViewModel settings, string title, bool on)
+        // Taps the row unless it already shows the wanted state. A check row's mark shows none (it binds MipMapName to
+        // Checked, "X" or null), so that state is read from its cell.
+        private static void Turn(MapSettingsFragment settings, string title, bool on)
         {
-            var cell = settings.ListItems.OfType<MapSettingsBaseCellViewModel>().First(c => c.Title == title);
-            bool isOn = cell is MapSettingsCheckCellViewModel check ? check.Checked != null
-                : cell is MapSettingsSwitchCellViewModel toggle ? toggle.On : ((MapSettingsCheckVariableCellViewModel)cell).On;
+            var row = Row(settings.View, title);
+            bool isOn = row.FindViewById<Switch>(Resource.Id.on)?.Checked
+                ?? settings.ViewModel.ListItems.OfType<MapSettingsCheckCellViewModel>().First(c => c.Title == title).Checked != null;
             if (isOn != on)
             {
-                settings.ItemSelectedCommand.Execute(cell);
+                row.PerformClick();
             }
         }
     }
