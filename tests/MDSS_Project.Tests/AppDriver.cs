@@ -46,9 +46,12 @@ namespace MDSS_Project.Tests
             Top<LoginActivity>();
         }
 
+        /// <summary>
+        /// Waits for the activity to be on top with its layout shown (each screen's layout holds the loading view).
+        /// </summary>
         public static T Top<T>() where T : Activity
         {
-            WaitFor(() => ActivityStack.Top is T);
+            WaitFor(() => ActivityStack.Top is T top && top.FindViewById<View>(Resource.Id.progress_dialog) != null);
             return (T)ActivityStack.Top;
         }
 

@@ -298,8 +298,8 @@ namespace MDSS_Project.Tests
                 var point = screen.ViewModel;
                 var target = Map(maps).CameraPosition.Target;
                 double latitude = Math.Round(target.Latitude, 2), longitude = Math.Round(target.Longitude, 2);
-                Assert.Equal(latitude, (double)point.Parameter["latitude"]);
-                Assert.Equal(longitude, (double)point.Parameter["longitude"]);
+                Assert.Equal(latitude.ToString(), AppDriver.Text(screen.View, Resource.Id.latitude));
+                Assert.Equal(longitude.ToString(), AppDriver.Text(screen.View, Resource.Id.longitude));
                 AppDriver.WaitFor(() => AppDriver.Rows(screen.View).Count == 12);
                 Assert.Equal((string)Forecast.Landmark(AppDriver.Server.Data, latitude, longitude)["landmark"], AppDriver.Text(screen.View, Resource.Id.location));
                 Assert.NotNull(screen.View.FindViewById<ImageView>(Resource.Id.icon).Drawable);
@@ -420,13 +420,11 @@ namespace MDSS_Project.Tests
             pin.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 80, MetaKeyStates.None));
         }
 
-        // Taps the row unless it already shows the wanted state. A check row's mark shows none (it binds MipMapName to
-        // Checked, "X" or null), so that state is read from its cell.
+        // Taps the row unless it already shows the wanted state: a switch row's switch, a check row's mark.
         private static void Turn(MapSettingsFragment settings, string title, bool on)
         {
             var row = Row(settings.View, title);
-            bool isOn = row.FindViewById<Switch>(Resource.Id.on)?.Checked
-                ?? settings.ViewModel.ListItems.OfType<MapSettingsCheckCellViewModel>().First(c => c.Title == title).Checked != null;
+            bool isOn = row.FindViewById<Switch>(Resource.Id.on)?.Checked ?? !string.IsNullOrEmpty(AppDriver.Text(row, Resource.Id.checkmark));
             if (isOn != on)
             {
                 row.PerformClick();

@@ -185,6 +185,8 @@ namespace MDSS_Project
             await base.Initialize();
 
             Coord = this.Parameter["latitude"]?.ToString() + "," + this.Parameter["longitude"]?.ToString();
+            Latitude = (double)this.Parameter["latitude"];
+            Longitude = (double)this.Parameter["longitude"];
 
             // CyneDor Any point call to get current conditions
             await this.GetFromApi(async () =>
