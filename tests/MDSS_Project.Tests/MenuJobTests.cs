@@ -98,6 +98,10 @@ namespace MDSS_Project.Tests
 
                 Choose("Switch to Main Mode");
                 AppDriver.WaitFor(() => ActivityStack.Top is MainActivity main && main.Fragments.Any(f => f is HomeFragment) && !main.Fragments.Any(f => f is HomeOperatorFragment));
+                AppDriver.LogOut();
+                AppDriver.Launch();
+                AppDriver.LogIn();
+                AppDriver.Fragment<HomeFragment>();
             }
             finally
             {

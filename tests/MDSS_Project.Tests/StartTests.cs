@@ -85,6 +85,9 @@ namespace MDSS_Project.Tests
 
             AppDriver.Top<LoginActivity>();
             Assert.False(MvvmCross.Mvx.Resolve<IAuthenticationService>().LoadCookie().Result);
+
+            AppDriver.LogIn(AppDriver.DeniedUser);
+            AppDriver.WaitFor(() => AppDriver.Shown("your access to this site has been restricted"));
         }
     }
 }

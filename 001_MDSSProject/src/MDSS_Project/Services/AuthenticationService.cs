@@ -85,6 +85,7 @@ namespace MDSS_Project
             _cookie = null;
             _connectionService.DropCookies();
             _preferencesService.DeletePreference(CookiePrefPrefix, CookieName);
+            _commonService.AreInitialDownloadsCompleted = false;
             return true;
         }
 

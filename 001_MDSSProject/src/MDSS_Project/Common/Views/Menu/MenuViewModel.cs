@@ -100,6 +100,7 @@ namespace MDSS_Project {
 				mainList.Add(new MenuItemCellViewModel(AppResources.SwitchToOperatorMode, Constants.icon_check, typeof(HelpViewModel), async (IViewModelDestination arg) => {
 					try {
 						CommonService.AppMode = CommonService.OperatorMode;
+						CommonService.SavePreferences();
 						await NavigationService.Navigate<InitializeViewModel>();
 						CloseMenu();
 					} catch (Exception) {
@@ -124,6 +125,7 @@ namespace MDSS_Project {
 					try {
 						CommonService.StopOperatorMode();
 						CommonService.AppMode = CommonService.MainMode;
+						CommonService.SavePreferences();
 						await NavigationService.Navigate<InitializeViewModel>();
 						CloseMenu();
 					} catch (Exception) {
