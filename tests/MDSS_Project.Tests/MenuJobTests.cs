@@ -129,7 +129,7 @@ namespace MDSS_Project.Tests
                 Choose("Region Select");
                 Assert.Equal("garsavik-outstate", Mvx.Resolve<IAuthenticationService>().GetMDSSGroup());
                 Assert.Contains("garsavik-outstate", Mvx.Resolve<IPreferencesService>().GetPreference("meridian-staff", "main_prefs"));
-                Assert.Empty(Mvx.Resolve<IRouteViewService>().GetRouteViewMetadataForGroup("garsavik-mdss"));
+                Assert.Equal(new[] { "I94-OUT-01", "I94-OUT-02" }, Mvx.Resolve<IRouteViewService>().GetRouteViewMetadataForGroup("garsavik-outstate").Select(segment => (string)segment["segment_ident"]));
                 AppDriver.Top<MainActivity>().ViewModel.ShowMenuCommand.Execute();
                 Assert.DoesNotContain(AppDriver.Fragment<MenuFragment>().ViewModel.ListItems.OfType<MenuItemCellViewModel>(), item => item.Title == "Make Report" || item.Title == "Switch to Operator Mode");
             }
