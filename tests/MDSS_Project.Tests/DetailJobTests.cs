@@ -189,9 +189,10 @@ namespace MDSS_Project.Tests
                 var table = Opened<TableFragment>(() => route.TableSelectedCommand.Execute());
                 var grid = Grid(table);
                 var listener = table.ViewModel.TableViewListener;
-                Assert.Equal(new[] { "", "Treatment", "Rate", "Treated Road" }, grid[0].Take(4));
-                Assert.Equal(listener.NumberOfRows() + 1, grid.Length);
-                Assert.Equal(listener.HeaderForRow(0), grid[1][0]);
+                Assert.Equal(new[] { "", "MDSS Treatment", "Weather", "No Treatment" }, grid[0]);
+                Assert.Equal(new[] { "", "Treatment", "Rate", "Treated Road" }, grid[1].Take(4));
+                Assert.Equal(listener.NumberOfRows() + 2, grid.Length);
+                Assert.Equal(listener.HeaderForRow(0), grid[2][0]);
                 Assert.Contains(Enumerable.Range(0, listener.NumberOfRows()), row => listener.ColorForCell(0, row) != null);
 
                 var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).ViewModel;
@@ -210,6 +211,7 @@ namespace MDSS_Project.Tests
                 grid = Grid(Opened<TableFragment>(() => route.TenDaySelectedCommand.Execute()));
                 Assert.Equal(new[] { "", "Sky", "Temp (F)" }, grid[0].Take(3));
                 Assert.Equal(241, grid.Length);
+                Assert.All(grid.Skip(1), row => Assert.Null(row[1]));
             }
             finally
             {
@@ -271,12 +273,13 @@ namespace MDSS_Project.Tests
             return fragment;
         }
 
+        // The text of each cell, row by row; an image cell gives null.
         private static string[][] Grid(TableFragment table)
         {
             var grid = table.View.FindViewById<LinearLayout>(Resource.Id.table);
             AppDriver.WaitFor(() => grid.ChildCount > 1);
             return Enumerable.Range(0, grid.ChildCount).Select(row => (LinearLayout)grid.GetChildAt(row))
-                .Select(row => Enumerable.Range(0, row.ChildCount).Select(cell => ((TextView)row.GetChildAt(cell)).Text).ToArray()).ToArray();
+                .Select(row => Enumerable.Range(0, row.ChildCount).Select(cell => (row.GetChildAt(cell) as TextView)?.Text).ToArray()).ToArray();
         }
     }
 }

@@ -128,6 +128,9 @@ namespace MDSS_Project.Tests
                 Star();
                 Back(truck);
 
+                var nearby = home.ViewModel.ListItems;
+                home.ViewModel.FavoritesSelectedCommand.Execute();
+                AppDriver.WaitFor(() => home.ViewModel.ListItems != nearby);
                 truck = Open<TruckInfoFragment>(home, Cell(home, "truck"));
                 AppDriver.WaitFor(() => truck.ViewModel.IsFavorite().Result);
                 Star();

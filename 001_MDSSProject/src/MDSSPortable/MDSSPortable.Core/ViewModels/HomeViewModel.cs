@@ -202,6 +202,17 @@ namespace MDSS_Project
 
                 }
             }
+            foreach (var favoriteItem in await FavoritesStore.GetAllAsync())
+            {
+                try
+                {
+                    items.Add(CreateCellForEntity(favoriteItem.Entity));
+                }
+                catch (Exception)
+                {
+
+                }
+            }
             ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
         }
         private async Task GetNearbyItems()
