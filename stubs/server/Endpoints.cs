@@ -14,10 +14,6 @@ namespace MdssServer
 {
     public static class Endpoints
     {
-        // A 1x1 transparent PNG: the answer for map tiles, camera images and forecast icons.
-        private static readonly byte[] BlankPng = Convert.FromBase64String(
-            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
-
         public static void Map(WebApplication app, DemoData data, ServerState state)
         {
             // Accounts (www.demo.weatherportal.example) and remote preferences (www.preferences.example).
@@ -62,15 +58,6 @@ namespace MdssServer
             app.MapGet("/{host}/v1.1/forecast/daily", (HttpRequest request) => Forecast.Handle(request, data, "daily"));
             app.MapGet("/{host}/v1.1/currentconditions", (HttpRequest request) => Forecast.Handle(request, data, "current"));
             app.MapGet("/{host}/get_nws.pl", (HttpRequest request) => Json(Forecast.Landmark(data, Double(request, "lat"), Double(request, "lon"))));
-
-            // Images: raster tiles, forecast icons, camera images (paths from the index and settings.pl).
-            app.MapGet("/{host}/tiles/{**rest}", () => Results.Bytes(BlankPng, "image/png"));
-            app.MapGet("/{host}/v1.1/icons/{name}", () => Results.Bytes(BlankPng, "image/png"));
-            foreach (string setting in new[] { "camera_location", "truck_camera_location" })
-            {
-                string path = new Uri((string)data.Settings[setting]).AbsolutePath.TrimEnd('/');
-                app.MapGet("/{host}" + path + "/{**key}", (string key, HttpResponse response) => CameraImage(key, response));
-            }
 
             app.MapFallback((HttpRequest request) =>
             {
@@ -133,10 +120,6 @@ namespace MdssServer
         private static async Task<IResult> ResetPassword(HttpRequest request, ServerState state)
         {
             IFormCollection form = request.HasFormContentType ? await request.ReadFormAsync() : FormCollection.Empty;
-            if (form.ContainsKey("code"))
-            {
-                return Json(new JObject { ["success"] = state.ResetPassword(form["code"].ToString(), form["password"].ToString()) });
-            }
             string username = form["username"].ToString();
             if (string.IsNullOrWhiteSpace(username))
             {
@@ -313,19 +296,6 @@ namespace MdssServer
                 }
             }
             return new JObject { ["index"] = new JObject { ["DB_alerts"] = entries } };
-        }
-
-        // Camera keys end in "/<unix time>.jpg"; that time is the image's Last-Modified.
-        private static IResult CameraImage(string key, HttpResponse response)
-        {
-            long time;
-            string stem = Path.GetFileNameWithoutExtension(key ?? "");
-            if (!long.TryParse(stem, out time))
-            {
-                return Error("no such image", 404);
-            }
-            response.Headers["Last-Modified"] = DateTimeOffset.FromUnixTimeSeconds(time).ToString("R");
-            return Results.Bytes(BlankPng, "image/png");
         }
     }
 }

@@ -16,7 +16,6 @@ namespace MdssServer
         private readonly object gate = new object();
         private readonly JArray users;
         private readonly Dictionary<string, JObject> preferences = new Dictionary<string, JObject>();
-        private readonly Dictionary<string, string> resetCodes = new Dictionary<string, string>();
 
         public List<JObject> OperatorReports { get; } = new List<JObject>();
         public List<JObject> ManualReports { get; } = new List<JObject>();
@@ -116,33 +115,12 @@ namespace MdssServer
             lock (gate)
             {
                 JObject user = FindUser(username);
-                JObject request = new JObject
+                ResetRequests.Add(new JObject
                 {
                     ["username"] = username,
                     ["known_user"] = user != null,
                     ["requested_at"] = DemoData.Now
-                };
-                if (user != null)
-                {
-                    string code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
-                    resetCodes[code] = (string)user["username"];
-                    request["code"] = code;
-                }
-                ResetRequests.Add(request);
-            }
-        }
-
-        public bool ResetPassword(string code, string password)
-        {
-            lock (gate)
-            {
-                if (string.IsNullOrEmpty(code) || string.IsNullOrEmpty(password) || !resetCodes.TryGetValue(code, out string username))
-                {
-                    return false;
-                }
-                resetCodes.Remove(code);
-                FindUser(username)["password_sha256"] = Hash(password);
-                return true;
+                });
             }
         }
 

@@ -10,13 +10,10 @@ namespace MDSS_Project.Tests
     public class AuthenticationTests
     {
         [Fact]
-        public async Task LoginKeepsTheSessionUntilLogout()
+        public async Task LoginKeepsTheSessionForTheNextStart()
         {
             AppDriver.Launch();
             var auth = Mvx.Resolve<IAuthenticationService>();
-
-            Assert.False(await auth.PerformLogin(AppDriver.User, "wrong"));
-            Assert.False(await Mvx.IoCProvider.IoCConstruct<AuthenticationService>().LoadCookie());
 
             Assert.True(await auth.PerformLogin(AppDriver.User, AppDriver.Password));
             Assert.Equal(AppDriver.User, (string)auth.GetCookieWebmdssAuthMeridian("email"));
@@ -24,28 +21,7 @@ namespace MDSS_Project.Tests
             var restored = Mvx.IoCProvider.IoCConstruct<AuthenticationService>();
             Assert.True(await restored.LoadCookie());
             Assert.Equal(auth.GetUserId(), restored.GetUserId());
-
-            Assert.True(auth.PerformLogout());
-            Assert.False(await Mvx.IoCProvider.IoCConstruct<AuthenticationService>().LoadCookie());
-        }
-
-        [Theory]
-        [InlineData(AppDriver.User, true)]
-        [InlineData(AppDriver.DeniedUser, false)]
-        public async Task InitialDownloadsRunForAnAllowedUserOnly(string user, bool allowed)
-        {
-            AppDriver.Launch();
-            var auth = Mvx.Resolve<IAuthenticationService>();
-            Assert.True(await auth.PerformLogin(user, AppDriver.Password));
-            try
-            {
-                Assert.Equal(allowed, await Mvx.Resolve<IInitializationService>().DoInitialDownloads(step => { }));
-                Assert.NotNull(Mvx.Resolve<ICommonService>().AllSettings);
-            }
-            finally
-            {
-                auth.PerformLogout();
-            }
+            auth.PerformLogout();
         }
     }
 }

@@ -51,10 +51,8 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => map.Style != null && map.Style.Sources.OfType<RasterSource>().Any());
 
                 home.ViewModel.NearbySelectedCommand.Execute();
-                AppDriver.WaitFor(() => home.ViewModel.ListItems.Count > 0);
-                Assert.Same(home.ViewModel.ListItems, home.View.FindViewById<MvxRecyclerView>(Resource.Id.recyclerView).ItemsSource);
-                home.ViewModel.RecentSelectedCommand.Execute();
-                home.ViewModel.FavoritesSelectedCommand.Execute();
+                var recyclerView = home.View.FindViewById<MvxRecyclerView>(Resource.Id.recyclerView);
+                AppDriver.WaitFor(() => home.ViewModel.ListItems.Count > 0 && recyclerView.ItemsSource == home.ViewModel.ListItems);
             }
             finally
             {

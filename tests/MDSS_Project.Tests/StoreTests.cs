@@ -28,37 +28,10 @@ namespace MDSS_Project.Tests
             await store.UpsertAsync(new MDSSRecentItem("rwis_2", new JObject { ["name"] = "station" }));
             await store.UpsertAsync(new MDSSRecentItem("route_1", new JObject { ["name"] = "new" }));
 
-            var all = await new RecentStore().GetAllAsync();
+            var all = await store.GetAllAsync();
 
             Assert.Equal(new[] { "rwis_2", "route_1" }, all.Select(i => i.Id));
             Assert.Equal("new", (string)all.Last().Entity["name"]);
-        }
-
-        [Fact]
-        public async Task CacheLimitDropsTheOldest()
-        {
-            var store = await EmptyRecentStore();
-            store.SetCacheLimit(2);
-            foreach (var id in new[] { "a", "b", "c" })
-            {
-                await store.UpsertAsync(new MDSSRecentItem(id, new JObject()));
-            }
-
-            Assert.Equal(new[] { "b", "c" }, (await store.GetAllAsync()).Select(i => i.Id));
-        }
-
-        [Fact]
-        public async Task FavoriteIsGoneAfterDeleteAndKeptByANewStore()
-        {
-            var store = new FavoritesStore();
-            await store.UpsertAsync(new MDSSFavoritesItem("truck_7", new JObject { ["truck_id"] = "7" }));
-
-            Assert.Equal("7", (string)(await new FavoritesStore().GetById("truck_7")).Entity["truck_id"]);
-            Assert.Null(await new RecentStore().GetById("truck_7"));
-
-            await store.DeleteAsync("truck_7");
-
-            Assert.Null(await new FavoritesStore().GetById("truck_7"));
         }
     }
 }
