@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
 using Android.Widget;
 using MDSS_Project.Droid;
+using MvvmCross.Platforms.Android.Binding.Views;
 using Xunit;
 
 namespace MDSS_Project.Tests
@@ -22,30 +24,28 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var route = Opened<RouteInfoFragment>(() => Tap(home, "I-94:")).ViewModel;
-                AppDriver.WaitFor(() => route.ListItems?.Count == 4 && route.Date != null);
-                var alerts = route.ListItems.Cast<RouteAlertCellViewModel>().ToList();
-                Assert.Equal(new[] { "Weather", "Roads", "Blowing Snow", "Maintenance" }, alerts.Select(cell => cell.Description));
-                var hours = route.RouteViewDataSourceService.GetColorData().Properties().Select(hour => hour.Name).OrderBy(hour => hour).ToList();
+                var route = Opened<RouteInfoFragment>(() => Tap(home, "I-94:"));
+                var view = route.View;
+                AppDriver.WaitFor(() => AppDriver.Rows(view).Count == 4 && AppDriver.Text(view, Resource.Id.date) != null);
+                Assert.Equal(new[] { "Weather", "Roads", "Blowing Snow", "Maintenance" }, AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.description)));
+                var hours = route.ViewModel.RouteViewDataSourceService.GetColorData().Properties().Select(hour => hour.Name).OrderBy(hour => hour).ToList();
                 Assert.Equal(24, hours.Count);
-                route.SliderValue = 5;
-                Assert.Equal(DateUtil.TimestampToLongFormatString(long.Parse(hours[5])), route.Date);
-                Assert.Equal((string)route.RouteViewDataSourceService.GetColorData()[hours[5]]["weather"]["text"], alerts[0].Variable);
+                view.FindViewById<SeekBar>(Resource.Id.slider).Drag(5);
+                Assert.Equal(DateUtil.TimestampToLongFormatString(long.Parse(hours[5])), AppDriver.Text(view, Resource.Id.date));
+                Assert.Equal((string)route.ViewModel.RouteViewDataSourceService.GetColorData()[hours[5]]["weather"]["text"], AppDriver.Text(AppDriver.Rows(view)[0], Resource.Id.variable));
 
-                route.ConditionsSelectedCommand.Execute();
-                var conditions = route.ListItems.OfType<AlternatingInfoCellViewModel>().ToList();
-                Assert.EndsWith("º F", conditions.First(cell => cell.Title == "Air Temperature").Info);
-                Assert.EndsWith("º F", conditions.First(cell => cell.Title == "Pavement Temperature").Info);
-                route.MaintainenceSelectedCommand.Execute();
-                var maintenance = route.ListItems.Cast<RouteMaintCellViewModel>().ToList();
-                Assert.Contains(maintenance, cell => cell.Title == RouteInfoViewModel.Recommendation);
-                Assert.Contains(maintenance, cell => cell.Title == RouteInfoViewModel.Completed && cell.Info.Contains("performed"));
+                AppDriver.Click(view, Resource.Id.conditionsTab);
+                Assert.EndsWith("º F", AppDriver.Text(Row(view, "Air Temperature"), Resource.Id.info));
+                Assert.EndsWith("º F", AppDriver.Text(Row(view, "Pavement Temperature"), Resource.Id.info));
+                AppDriver.Click(view, Resource.Id.maintenanceTab);
+                Row(view, RouteInfoViewModel.Recommendation);
+                Assert.Contains(AppDriver.Rows(view), row => AppDriver.Text(row, Resource.Id.title) == RouteInfoViewModel.Completed && AppDriver.Text(row, Resource.Id.info).Contains("performed"));
 
-                var opened = route.SegmentName;
-                route.NextSegment.Execute();
-                Assert.NotEqual(opened, route.SegmentName);
-                route.PreviousSegment.Execute();
-                Assert.Equal(opened, route.SegmentName);
+                var opened = AppDriver.Text(view, Resource.Id.segmentName);
+                AppDriver.Click(view, Resource.Id.nextSegment);
+                Assert.NotEqual(opened, AppDriver.Text(view, Resource.Id.segmentName));
+                AppDriver.Click(view, Resource.Id.previousSegment);
+                Assert.Equal(opened, AppDriver.Text(view, Resource.Id.segmentName));
             }
             finally
             {
@@ -60,28 +60,28 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var rwis = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-101")).ViewModel;
-                AppDriver.WaitFor(() => rwis.ListItems?.Count > 0);
-                var camera = Assert.IsType<CameraContainerCellViewModel>(Assert.Single(rwis.ListItems));
-                Assert.StartsWith(CameraLocation + "rwis_images/rwis/MN-RW-101/cam1/", camera.ImageUrl);
-                Assert.Equal(camera.ImageUrl, Opened<FullscreenCameraFragment>(() => rwis.ItemSelectedCommand.Execute(camera)).ViewModel.ImageUrl);
+                var view = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-101")).View;
+                AppDriver.WaitFor(() => AppDriver.Rows(view).Count > 0);
+                string url = Assert.Single(AppDriver.Rows(view)).FindViewById<MvxImageView>(Resource.Id.image).ImageUrl;
+                Assert.StartsWith(CameraLocation + "rwis_images/rwis/MN-RW-101/cam1/", url);
+                Assert.Equal(url, Opened<FullscreenCameraFragment>(() => AppDriver.Rows(view)[0].PerformClick()).View.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
 
-                rwis.DetailsSelectedCommand.Execute();
-                Assert.Equal("Precip: Snow", rwis.ListItems.OfType<RWISInfoSummaryCellViewModel>().Single().Weather);
-                Assert.EndsWith(" ºF", rwis.ListItems.OfType<RWISInfoPlainCellViewModel>().First(cell => cell.Title == "Air Temp.").Value);
-                rwis.SurfaceSelectedCommand.Execute();
-                Assert.True(rwis.SwitchSensorsButtonVisible);
-                Assert.Equal("Sensor: 1 / pavement / EB", ((SectionHeaderCellViewModel)rwis.ListItems[0]).Title);
-                Assert.Contains(rwis.ListItems.OfType<RWISInfoPlainCellViewModel>(), cell => cell.Title == "Sub Temp (18 in)");
+                AppDriver.Click(view, Resource.Id.detailsTab);
+                Assert.Equal("Precip: Snow", AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.weather)).Single(weather => weather != null));
+                Assert.EndsWith(" ºF", AppDriver.Text(Row(view, "Air Temp."), Resource.Id.value));
+                AppDriver.Click(view, Resource.Id.surfaceTab);
+                Assert.Equal(ViewStates.Visible, view.FindViewById<View>(Resource.Id.switchSensors).Visibility);
+                Assert.Equal("Sensor: 1 / pavement / EB", AppDriver.Text(AppDriver.Rows(view)[0], Resource.Id.title));
+                Assert.Contains(AppDriver.Rows(view), row => AppDriver.Text(row, Resource.Id.title) == "Sub Temp (18 in)");
                 UserDialogs.Answers.Enqueue("2 / deck / WB");
-                rwis.SwitchSensorsCommand.Execute();
-                AppDriver.WaitFor(() => ((SectionHeaderCellViewModel)rwis.ListItems[0]).Title == "Sensor: 2 / deck / WB");
+                AppDriver.Click(view, Resource.Id.switchSensors);
+                AppDriver.WaitFor(() => AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.title)).FirstOrDefault() == "Sensor: 2 / deck / WB");
 
-                var silent = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-104")).ViewModel;
-                AppDriver.WaitFor(() => !string.IsNullOrEmpty(silent.NoData));
-                Assert.Equal("No observations in the last 3 hours", silent.NoData);
-                Assert.False(silent.ImagesTabVisible);
-                Assert.Empty(silent.ListItems);
+                var silent = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-104")).View;
+                AppDriver.WaitFor(() => !string.IsNullOrEmpty(AppDriver.Text(silent, Resource.Id.noData)));
+                Assert.Equal("No observations in the last 3 hours", AppDriver.Text(silent, Resource.Id.noData));
+                Assert.NotEqual(ViewStates.Visible, silent.FindViewById<View>(Resource.Id.imagesTab).Visibility);
+                Assert.Empty(AppDriver.Rows(silent));
             }
             finally
             {
@@ -96,18 +96,18 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).ViewModel;
-                AppDriver.WaitFor(() => metar.Weather != null && metar.Winds != null);
-                Assert.Equal("KMSP Minneapolis-St. Paul Intl MN", metar.SiteName);
-                Assert.Equal((string)metar.CommonService.IconLookup["+sn"]["description"], metar.Weather);
-                Assert.Equal((string)metar.CommonService.IconLookup["+sn"]["icon_name"], metar.WeatherIcon);
-                Assert.EndsWith(" ºF", metar.AirTemp);
-                Assert.EndsWith(" mph", metar.Winds);
+                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP"));
+                AppDriver.WaitFor(() => AppDriver.Text(metar.View, Resource.Id.weather) != null && AppDriver.Text(metar.View, Resource.Id.winds) != null);
+                Assert.Equal("KMSP Minneapolis-St. Paul Intl MN", AppDriver.Text(metar.View, Resource.Id.siteName));
+                Assert.Equal((string)metar.ViewModel.CommonService.IconLookup["+sn"]["description"], AppDriver.Text(metar.View, Resource.Id.weather));
+                Assert.Equal((string)metar.ViewModel.CommonService.IconLookup["+sn"]["icon_name"], AppDriver.Icon(metar.View, Resource.Id.weatherIcon));
+                Assert.EndsWith(" ºF", AppDriver.Text(metar.View, Resource.Id.airTemp));
+                Assert.EndsWith(" mph", AppDriver.Text(metar.View, Resource.Id.winds));
 
-                var silent = Opened<METARInfoFragment>(() => Tap(home, "KANE")).ViewModel;
-                AppDriver.WaitFor(() => silent.Weather != null);
-                Assert.Equal("No data reported in the last 3 hours", silent.Weather);
-                Assert.Null(silent.AirTemp);
+                var silent = Opened<METARInfoFragment>(() => Tap(home, "KANE")).View;
+                AppDriver.WaitFor(() => AppDriver.Text(silent, Resource.Id.weather) != null);
+                Assert.Equal("No data reported in the last 3 hours", AppDriver.Text(silent, Resource.Id.weather));
+                Assert.Null(AppDriver.Text(silent, Resource.Id.airTemp));
             }
             finally
             {
@@ -122,15 +122,15 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var cameras = Opened<CameraInfoFragment>(() => Tap(home, "C201")).ViewModel;
-                AppDriver.WaitFor(() => cameras.ListItems?.Count > 0);
-                var cells = cameras.ListItems.Cast<CameraContainerCellViewModel>().ToList();
-                Assert.Equal(new[] { "C201-1", "C201-2" }, cells.Select(cell => cell.Title));
-                Assert.StartsWith(CameraLocation + "rwis_images/camera/C201/cam2/", cells[1].ImageUrl);
-                Assert.EndsWith(".jpg", cells[1].ImageUrl);
+                var view = Opened<CameraInfoFragment>(() => Tap(home, "C201")).View;
+                var camera = Row(view, "C201-2");
+                Assert.Equal(new[] { "C201-1", "C201-2" }, AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.title)));
+                string url = camera.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl;
+                Assert.StartsWith(CameraLocation + "rwis_images/camera/C201/cam2/", url);
+                Assert.EndsWith(".jpg", url);
                 Assert.Empty(UserDialogs.Shown);
 
-                Assert.Equal(cells[1].ImageUrl, Opened<FullscreenCameraFragment>(() => cameras.ItemSelectedCommand.Execute(cells[1])).ViewModel.ImageUrl);
+                Assert.Equal(url, Opened<FullscreenCameraFragment>(() => camera.PerformClick()).View.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
             }
             finally
             {
@@ -145,31 +145,28 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var truck = Opened<TruckInfoFragment>(() => Tap(home, "PLOW-101")).ViewModel;
-                AppDriver.WaitFor(() => truck.ListItems?.Count > 0);
-                Assert.True(truck.ImagesUnderlineVisible);
-                Assert.StartsWith(CameraLocation + "truck_images/mobile_camera/PLOW-101/cam1/", ((CameraContainerCellViewModel)Assert.Single(truck.ListItems)).ImageUrl);
+                var truck = Opened<TruckInfoFragment>(() => Tap(home, "PLOW-101"));
+                var view = truck.View;
+                AppDriver.WaitFor(() => AppDriver.Rows(view).Count > 0);
+                Assert.True(truck.ViewModel.ImagesUnderlineVisible);
+                Assert.StartsWith(CameraLocation + "truck_images/mobile_camera/PLOW-101/cam1/", Assert.Single(AppDriver.Rows(view)).FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
 
-                truck.DetailsSelectedCommand.Execute();
-                var details = truck.ListItems.OfType<AlternatingInfoCellViewModel>().ToList();
-                Assert.Equal(new[] { "Air Temp", "Weather", "Pavement Temp", "Pavement Condition", "Speed", "Front" }, details.Select(cell => cell.Title));
-                Assert.Equal("Down", details[5].Info);
-                Assert.StartsWith("Prewet Salt\n300 lbs / ln mi", truck.ListItems.OfType<TruckApplicationCellViewModel>().Single().ApplicationText);
+                AppDriver.Click(view, Resource.Id.detailsTab);
+                var details = AppDriver.Rows(view).Where(row => row.FindViewById<View>(Resource.Id.info) != null).ToList();
+                Assert.Equal(new[] { "Air Temp", "Weather", "Pavement Temp", "Pavement Condition", "Speed", "Front" }, details.Select(row => AppDriver.Text(row, Resource.Id.title)));
+                Assert.Equal("Down", AppDriver.Text(details[5], Resource.Id.info));
+                Assert.StartsWith("Prewet Salt\n300 lbs / ln mi", AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.applicationText)).Single(text => text != null));
                 UserDialogs.Answers.Enqueue("lane_1");
-                truck.LaneSwitchCommand.Execute();
+                AppDriver.Click(view, Resource.Id.laneSwitch);
                 Assert.Contains("Select Lane: lane_1 | Cancel", UserDialogs.Shown);
 
-                var main = AppDriver.Top<MainActivity>().ViewModel;
-                main.ShowMenuCommand.Execute();
-                var menu = AppDriver.Fragment<MenuFragment>().ViewModel;
-                var search = Opened<SearchFragment>(() => menu.ItemSelectedCommand.Execute(menu.ListItems.OfType<MenuItemCellViewModel>().Single(cell => cell.Title == "Search"))).ViewModel;
-                AppDriver.WaitFor(() => search.ListItems?.Count > 0);
-                var idleCell = search.ListItems.OfType<SegmentListingCellViewModel>().Single(cell => cell.SegmentIdent == "truck_4103");
-                var idle = Opened<TruckInfoFragment>(() => search.ItemSelectedCommand.Execute(idleCell)).ViewModel;
-                AppDriver.WaitFor(() => idle.Segment != null);
-                Assert.Equal("No reports in the last 30 minutes", idle.Segment);
-                idle.DetailsSelectedCommand.Execute();
-                Assert.Null(idle.ListItems);
+                AppDriver.Top<MainActivity>().FindViewById<View>(Resource.Id.showMenu).PerformClick();
+                var search = Opened<SearchFragment>(() => AppDriver.TapRow(AppDriver.Fragment<MenuFragment>().View, "Search")).View;
+                var idle = Opened<TruckInfoFragment>(() => Row(search, "PLOW-103", Resource.Id.segment).PerformClick()).View;
+                AppDriver.WaitFor(() => AppDriver.Text(idle, Resource.Id.segment) != null);
+                Assert.Equal("No reports in the last 30 minutes", AppDriver.Text(idle, Resource.Id.segment));
+                AppDriver.Click(idle, Resource.Id.detailsTab);
+                Assert.Empty(AppDriver.Rows(idle));
             }
             finally
             {
@@ -184,9 +181,9 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var route = Opened<RouteInfoFragment>(() => Tap(home, "I-94:")).ViewModel;
-                AppDriver.WaitFor(() => route.ListItems?.Count == 4);
-                var table = Opened<TableFragment>(() => route.TableSelectedCommand.Execute());
+                var route = Opened<RouteInfoFragment>(() => Tap(home, "I-94:")).View;
+                AppDriver.WaitFor(() => AppDriver.Rows(route).Count == 4);
+                var table = Opened<TableFragment>(() => AppDriver.Click(route, Resource.Id.table));
                 var grid = Grid(table);
                 var listener = table.ViewModel.TableViewListener;
                 Assert.Equal(new[] { "", "MDSS Treatment", "Weather", "No Treatment" }, grid[0]);
@@ -195,20 +192,20 @@ namespace MDSS_Project.Tests
                 Assert.Equal(listener.HeaderForRow(0), grid[2][0]);
                 Assert.Contains(Enumerable.Range(0, listener.NumberOfRows()), row => listener.ColorForCell(0, row) != null);
 
-                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).ViewModel;
-                AppDriver.WaitFor(() => metar.Winds != null);
-                grid = Grid(Opened<TableFragment>(() => metar.ShowTableCommand.Execute()));
+                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).View;
+                AppDriver.WaitFor(() => AppDriver.Text(metar, Resource.Id.winds) != null);
+                grid = Grid(Opened<TableFragment>(() => AppDriver.Click(metar, Resource.Id.table)));
                 Assert.Equal(new[] { "", "Air Temp (F)", "Dew Point (F)" }, grid[0].Take(3));
                 Assert.True(grid.Length > 20);
 
-                var rwis = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-101")).ViewModel;
-                AppDriver.WaitFor(() => rwis.ListItems?.Count > 0);
-                grid = Grid(Opened<TableFragment>(() => rwis.ShowTableCommand.Execute()));
+                var rwis = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-101")).View;
+                AppDriver.WaitFor(() => AppDriver.Rows(rwis).Count > 0);
+                grid = Grid(Opened<TableFragment>(() => AppDriver.Click(rwis, Resource.Id.table)));
                 Assert.Contains("Pvmt Sensor 2 Friction", grid[0]);
                 Assert.Contains("Pvmt Sensor 1 Subsensor (18) Temp", grid[0]);
 
                 UserDialogs.Answers.Enqueue("Table");
-                grid = Grid(Opened<TableFragment>(() => route.TenDaySelectedCommand.Execute()));
+                grid = Grid(Opened<TableFragment>(() => AppDriver.Click(route, Resource.Id.tenDay)));
                 Assert.Equal(new[] { "", "Sky", "Temp (F)" }, grid[0].Take(3));
                 Assert.Equal(241, grid.Length);
                 Assert.All(grid.Skip(1), row => Assert.Null(row[1]));
@@ -226,10 +223,10 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).ViewModel;
-                AppDriver.WaitFor(() => metar.Winds != null);
+                var metar = Opened<METARInfoFragment>(() => Tap(home, "KMSP")).View;
+                AppDriver.WaitFor(() => AppDriver.Text(metar, Resource.Id.winds) != null);
                 UserDialogs.Answers.Enqueue("Calendar");
-                var calendar = Opened<CalFragment>(() => metar.ShowForecastCommand.Execute());
+                var calendar = Opened<CalFragment>(() => AppDriver.Click(metar, Resource.Id.forecast));
                 var days = calendar.View.FindViewById<LinearLayout>(Resource.Id.caldays);
                 AppDriver.WaitFor(() => days.ChildCount == 10 && ((LinearLayout)days.GetChildAt(9)).ChildCount == 3);
                 var first = (LinearLayout)days.GetChildAt(0);
@@ -247,20 +244,28 @@ namespace MDSS_Project.Tests
             }
         }
 
-        // Taps the Nearby item whose title starts with the given text (the tab is tapped again while the item is missing).
+        // Taps the Nearby row whose title starts with the given text (the tab is tapped again while the row is missing).
         private static void Tap(HomeFragment home, string title)
         {
-            HomeCellViewModel cell = null;
+            View row = null;
             int polls = 0;
             AppDriver.WaitFor(() =>
             {
                 if (polls++ % 40 == 0)
                 {
-                    home.ViewModel.NearbySelectedCommand.Execute();
+                    AppDriver.Click(home.View, Resource.Id.nearbyTab);
                 }
-                return (cell = home.ViewModel.ListItems.OfType<HomeCellViewModel>().FirstOrDefault(item => item.Title.StartsWith(title, StringComparison.Ordinal))) != null;
+                return (row = AppDriver.Rows(home.View).FirstOrDefault(r => AppDriver.Text(r, Resource.Id.title)?.StartsWith(title, StringComparison.Ordinal) == true)) != null;
             });
-            home.ViewModel.ItemSelectedCommand.Execute(cell);
+            row.PerformClick();
+        }
+
+        // Waits for the row of the screen's list whose view of that id shows the text.
+        private static View Row(View root, string text, int id = Resource.Id.title)
+        {
+            View row = null;
+            AppDriver.WaitFor(() => (row = AppDriver.Rows(root).FirstOrDefault(r => AppDriver.Text(r, id) == text)) != null);
+            return row;
         }
 
         // Runs the action and waits for the new fragment of that type to have its view.
