@@ -67,6 +67,7 @@ namespace MDSS_Project.Tests
                 Assert.Equal(url, Opened<FullscreenCameraFragment>(() => AppDriver.Rows(view)[0].PerformClick()).View.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
 
                 AppDriver.Click(view, Resource.Id.detailsTab);
+                Assert.Equal(ViewStates.Gone, view.FindViewById<View>(Resource.Id.switchSensors).Visibility);
                 Assert.Equal("Precip: Snow", AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.weather)).Single(weather => weather != null));
                 Assert.EndsWith(" ºF", AppDriver.Text(Row(view, "Air Temp."), Resource.Id.value));
                 AppDriver.Click(view, Resource.Id.surfaceTab);
