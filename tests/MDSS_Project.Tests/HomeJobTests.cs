@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
+using Android.Views;
 using Com.Mapbox.Mapboxsdk.Camera;
 using Com.Mapbox.Mapboxsdk.Geometry;
 using Com.Mapbox.Mapboxsdk.Maps;
@@ -24,21 +26,21 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                home.ViewModel.NearbySelectedCommand.Execute();
+                AppDriver.Click(home.View, Resource.Id.nearbyTab);
                 var opened = new List<string>();
                 foreach (var mode in new[] { "metar", "rwis", "camera", "truck", "route" })
                 {
-                    var cell = Cell(home, mode);
-                    opened.Insert(0, cell.Title + " " + cell.LeftIcon);
-                    Back(Open<Fragment>(home, cell));
+                    var row = Row(home, mode);
+                    opened.Insert(0, AppDriver.Text(row, Resource.Id.title) + " " + AppDriver.Icon(row, Resource.Id.leftIcon));
+                    Back(Open<Fragment>(row));
                 }
 
-                home.ViewModel.RecentSelectedCommand.Execute();
-                AppDriver.WaitFor(() => Mode(Cells(home).FirstOrDefault()) == "route");
-                Assert.Equal(opened, Cells(home).Take(5).Select(cell => cell.Title + " " + cell.LeftIcon));
+                AppDriver.Click(home.View, Resource.Id.recentTab);
+                AppDriver.WaitFor(() => AppDriver.Rows(home.View) is var rows && rows.Count >= 5 && Mode(rows[0]) == "route");
+                Assert.Equal(opened, AppDriver.Rows(home.View).Take(5).Select(row => AppDriver.Text(row, Resource.Id.title) + " " + AppDriver.Icon(row, Resource.Id.leftIcon)));
 
-                var route = Cells(home)[0];
-                Assert.Equal(((JObject)route.ParameterValue)["route_ident"], Open<RouteInfoFragment>(home, route).ViewModel.Parameter["route_ident"]);
+                var route = (JObject)home.ViewModel.ListItems.OfType<HomeCellViewModel>().First().ParameterValue;
+                Assert.Equal(route["route_ident"], Open<RouteInfoFragment>(AppDriver.Rows(home.View)[0]).ViewModel.Parameter["route_ident"]);
             }
             finally
             {
@@ -53,11 +55,11 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                home.ViewModel.NearbySelectedCommand.Execute();
+                AppDriver.Click(home.View, Resource.Id.nearbyTab);
 
-                AppDriver.WaitFor(() => Cells(home).Any(cell => Mode(cell) == "truck"));
-                Assert.Equal(new[] { "camera", "metar", "route", "rwis", "truck" }, Cells(home).Select(Mode).Distinct().OrderBy(mode => mode));
-                var distances = Cells(home).Select(cell => (double)((JObject)cell.ParameterValue).Parent.Parent["nearby_distance"]).ToList();
+                AppDriver.WaitFor(() => AppDriver.Rows(home.View).Select(Mode).Distinct().Count() == 5);
+                Assert.Equal(new[] { "camera", "metar", "route", "rwis", "truck" }, AppDriver.Rows(home.View).Select(Mode).Distinct().OrderBy(mode => mode));
+                var distances = home.ViewModel.ListItems.OfType<HomeCellViewModel>().Select(cell => (double)((JObject)cell.ParameterValue).Parent.Parent["nearby_distance"]).ToList();
                 Assert.Equal(distances.OrderBy(distance => distance), distances);
                 Assert.All(distances, distance => Assert.True(distance < 2));
             }
@@ -74,10 +76,10 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                home.ViewModel.NearbySelectedCommand.Execute();
+                AppDriver.Click(home.View, Resource.Id.nearbyTab);
 
-                AppDriver.WaitFor(() => home.ViewModel.ListItems.FirstOrDefault() is SectionHeaderCellViewModel);
-                Assert.Equal("Unable to Access Location", ((SectionHeaderCellViewModel)Assert.Single(home.ViewModel.ListItems)).Title);
+                AppDriver.WaitFor(() => AppDriver.Rows(home.View).FirstOrDefault() is View row && row.FindViewById<View>(Resource.Id.leftIcon) == null);
+                Assert.Equal("Unable to Access Location", AppDriver.Text(Assert.Single(AppDriver.Rows(home.View)), Resource.Id.title));
             }
             finally
             {
@@ -94,20 +96,19 @@ namespace MDSS_Project.Tests
             {
                 foreach (var mode in new[] { "route", "rwis", "metar", "camera" })
                 {
-                    home.ViewModel.NearbySelectedCommand.Execute();
-                    var opened = Open<Fragment>(home, Cell(home, mode));
+                    AppDriver.Click(home.View, Resource.Id.nearbyTab);
+                    var opened = Open<Fragment>(Row(home, mode));
                     Star();
                     AppDriver.WaitFor(() => ServerFavorites().Contains(mode) && ((dynamic)opened).ViewModel.IsFavorite());
                     Back(opened);
 
-                    home.ViewModel.FavoritesSelectedCommand.Execute();
-                    AppDriver.WaitFor(() => Cells(home).Any(cell => Mode(cell) == mode));
-                    opened = Open<Fragment>(home, Cell(home, mode));
+                    AppDriver.Click(home.View, Resource.Id.favoritesTab);
+                    opened = Open<Fragment>(Row(home, mode));
                     Star();
                     AppDriver.WaitFor(() => !ServerFavorites().Contains(mode) && !((dynamic)opened).ViewModel.IsFavorite());
                     Back(opened);
-                    home.ViewModel.FavoritesSelectedCommand.Execute();
-                    Assert.DoesNotContain(Cells(home), cell => Mode(cell) == mode);
+                    AppDriver.Click(home.View, Resource.Id.favoritesTab);
+                    Assert.DoesNotContain(AppDriver.Rows(home.View), row => Mode(row) == mode);
                 }
             }
             finally
@@ -123,15 +124,15 @@ namespace MDSS_Project.Tests
             var home = AppDriver.LogInToHome();
             try
             {
-                home.ViewModel.NearbySelectedCommand.Execute();
-                var truck = Open<TruckInfoFragment>(home, Cell(home, "truck"));
+                AppDriver.Click(home.View, Resource.Id.nearbyTab);
+                var truck = Open<TruckInfoFragment>(Row(home, "truck"));
                 Star();
                 Back(truck);
 
-                var nearby = home.ViewModel.ListItems;
-                home.ViewModel.FavoritesSelectedCommand.Execute();
-                AppDriver.WaitFor(() => home.ViewModel.ListItems != nearby);
-                truck = Open<TruckInfoFragment>(home, Cell(home, "truck"));
+                var nearby = AppDriver.Rows(home.View).FirstOrDefault();
+                AppDriver.Click(home.View, Resource.Id.favoritesTab);
+                AppDriver.WaitFor(() => !AppDriver.Rows(home.View).Contains(nearby));
+                truck = Open<TruckInfoFragment>(Row(home, "truck"));
                 AppDriver.WaitFor(() => truck.ViewModel.IsFavorite().Result);
                 Star();
                 AppDriver.WaitFor(() => !truck.ViewModel.IsFavorite().Result);
@@ -158,7 +159,7 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => Shown(map) != null && Shown(map) != frame);
 
                 map.CameraPosition = new CameraPosition.Builder().Target(new LatLng(45.5, -94)).Zoom(7).Build();
-                home.ViewModel.GoToMapsCommand.Execute();
+                AppDriver.Click(home.View, Resource.Id.goToMaps);
                 AppDriver.Fragment<MapsFragment>();
             }
             finally
@@ -180,28 +181,34 @@ namespace MDSS_Project.Tests
             }
         }
 
-        private static List<HomeCellViewModel> Cells(HomeFragment home)
+        // The kind of site a row shows, told by its icon.
+        private static string Mode(View row)
         {
-            return home.ViewModel.ListItems.OfType<HomeCellViewModel>().ToList();
+            string icon = row == null ? null : AppDriver.Icon(row, Resource.Id.leftIcon);
+            return icon switch
+            {
+                "icon_faa_nws" => "metar",
+                "icon_rwis" => "rwis",
+                "icon_camera" => "camera",
+                "icon_routes" => "route",
+                _ when icon?.StartsWith("icon_truck", StringComparison.Ordinal) == true => "truck",
+                _ => icon,
+            };
         }
 
-        private static string Mode(HomeCellViewModel cell)
+        // Waits for a row of the kind in the list shown; returns it.
+        private static View Row(HomeFragment home, string mode)
         {
-            return (string)(cell?.ParameterValue as JObject)?["mode"];
+            View row = null;
+            AppDriver.WaitFor(() => (row = AppDriver.Rows(home.View).FirstOrDefault(r => Mode(r) == mode)) != null);
+            return row;
         }
 
-        private static HomeCellViewModel Cell(HomeFragment home, string mode)
-        {
-            HomeCellViewModel cell = null;
-            AppDriver.WaitFor(() => (cell = Cells(home).FirstOrDefault(c => Mode(c) == mode)) != null);
-            return cell;
-        }
-
-        // Taps the cell; returns the info screen it opens.
-        private static T Open<T>(HomeFragment home, HomeCellViewModel cell) where T : Fragment
+        // Taps the row; returns the info screen it opens.
+        private static T Open<T>(View row) where T : Fragment
         {
             var shown = Screens().ToList();
-            home.ViewModel.ItemSelectedCommand.Execute(cell);
+            row.PerformClick();
             T screen = null;
             AppDriver.WaitFor(() => (screen = Screens().OfType<T>().FirstOrDefault(f => !shown.Contains(f) && f.View != null)) != null);
             return screen;

@@ -1,6 +1,8 @@
 using System.Linq;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
+using Android.Widget;
 using Com.Mapbox.Mapboxsdk.Maps;
 using MDSS_Project.Droid;
 using MvvmCross;
@@ -19,20 +21,20 @@ namespace MDSS_Project.Tests
         public void ResetPasswordSendsTheRequestAndClosesBackToLogin()
         {
             AppDriver.Launch();
-            var login = AppDriver.Top<LoginActivity>().ViewModel;
+            var login = AppDriver.Top<LoginActivity>();
 
-            login.ForgotPasswordCommand.Execute();
-            var reset = AppDriver.Top<ResetPasswordActivity>().ViewModel;
-            reset.UserName = AppDriver.User;
-            reset.SendEmailCommand.Execute();
+            login.FindViewById<Button>(Resource.Id.forgotPassword).PerformClick();
+            var reset = AppDriver.Top<ResetPasswordActivity>();
+            reset.FindViewById<EditText>(Resource.Id.userName).Text = AppDriver.User;
+            reset.FindViewById<Button>(Resource.Id.sendEmail).PerformClick();
 
-            Assert.Same(login, AppDriver.Top<LoginActivity>().ViewModel);
+            Assert.Same(login, AppDriver.Top<LoginActivity>());
             Assert.True(AppDriver.Shown("Email Sent"));
             Assert.Contains(AppDriver.Server.ResetRequests, request => (string)request["username"] == AppDriver.User && (bool)request["known_user"]);
 
-            login.ForgotPasswordCommand.Execute();
-            AppDriver.Top<ResetPasswordActivity>().ViewModel.BackCommand.Execute();
-            Assert.Same(login, AppDriver.Top<LoginActivity>().ViewModel);
+            login.FindViewById<Button>(Resource.Id.forgotPassword).PerformClick();
+            AppDriver.Top<ResetPasswordActivity>().FindViewById<Button>(Resource.Id.back).PerformClick();
+            Assert.Same(login, AppDriver.Top<LoginActivity>());
         }
 
         [Fact]
@@ -43,7 +45,7 @@ namespace MDSS_Project.Tests
             try
             {
                 AppDriver.LogIn();
-                AppDriver.Top<AppModeActivity>().ViewModel.OperatorModeCommand.Execute();
+                AppDriver.Top<AppModeActivity>().FindViewById<Button>(Resource.Id.operatorMode).PerformClick();
                 AppDriver.Top<OperatorTruckSelectionActivity>();
                 AppDriver.LogOut();
 
@@ -73,7 +75,7 @@ namespace MDSS_Project.Tests
                 Choose("Make Report");
                 AppDriver.Fragment<ManualReportFragment>();
                 Choose("Help");
-                Assert.Equal(3, AppDriver.Fragment<HelpFragment>().ViewModel.ListItems.Count);
+                AppDriver.WaitFor(() => AppDriver.Rows(AppDriver.Fragment<HelpFragment>().View).Count == 3);
             }
             finally
             {
@@ -94,7 +96,7 @@ namespace MDSS_Project.Tests
 
                 Choose("Switch Truck");
                 SelectTruck("PLOW-102");
-                AppDriver.WaitFor(() => AppDriver.Fragment<HomeOperatorFragment>().ViewModel.CommonService.CurrentOperatorTruck == "PLOW-102");
+                AppDriver.WaitFor(() => AppDriver.Text(AppDriver.Fragment<HomeOperatorFragment>().View, Resource.Id.truckLabel)?.EndsWith(" PLOW-102") == true);
 
                 Choose("Switch to Main Mode");
                 AppDriver.WaitFor(() => ActivityStack.Top is MainActivity main && main.Fragments.Any(f => f is HomeFragment) && !main.Fragments.Any(f => f is HomeOperatorFragment));
@@ -117,7 +119,7 @@ namespace MDSS_Project.Tests
             AppDriver.LogIn(MeridianUser);
             try
             {
-                AppDriver.Top<AppModeActivity>().ViewModel.MainModeCommand.Execute();
+                AppDriver.Top<AppModeActivity>().FindViewById<Button>(Resource.Id.mainMode).PerformClick();
                 var common = AppDriver.Fragment<HomeFragment>().ViewModel.CommonService;
 
                 Choose("Region Select");
@@ -130,8 +132,8 @@ namespace MDSS_Project.Tests
                 Assert.Equal("garsavik-outstate", Mvx.Resolve<IAuthenticationService>().GetMDSSGroup());
                 Assert.Contains("garsavik-outstate", Mvx.Resolve<IPreferencesService>().GetPreference("meridian-staff", "main_prefs"));
                 Assert.Equal(new[] { "I94-OUT-01", "I94-OUT-02" }, Mvx.Resolve<IRouteViewService>().GetRouteViewMetadataForGroup("garsavik-outstate").Select(segment => (string)segment["segment_ident"]));
-                AppDriver.Top<MainActivity>().ViewModel.ShowMenuCommand.Execute();
-                Assert.DoesNotContain(AppDriver.Fragment<MenuFragment>().ViewModel.ListItems.OfType<MenuItemCellViewModel>(), item => item.Title == "Make Report" || item.Title == "Switch to Operator Mode");
+                AppDriver.Top<MainActivity>().FindViewById<Button>(Resource.Id.showMenu).PerformClick();
+                Assert.DoesNotContain(AppDriver.Rows(AppDriver.Fragment<MenuFragment>().View), row => AppDriver.Text(row, Resource.Id.title) is "Make Report" or "Switch to Operator Mode");
             }
             finally
             {
@@ -147,13 +149,13 @@ namespace MDSS_Project.Tests
             try
             {
                 Choose("Settings");
-                var settings = AppDriver.Fragment<GeneralSettingsFragment>().ViewModel;
-                var before = settings.CommonService.MapStyle;
-                settings.ItemSelectedCommand.Execute(settings.ListItems.OfType<TimeControlsCellViewModel>().Single());
-                Assert.Equal(before, settings.CommonService.MapStyle);
+                var settings = AppDriver.Fragment<GeneralSettingsFragment>();
+                var before = settings.ViewModel.CommonService.MapStyle;
+                AppDriver.TapRow(settings.View, "Map Style");
+                Assert.Equal(before, settings.ViewModel.CommonService.MapStyle);
                 UserDialogs.Answers.Enqueue("Light");
-                settings.ItemSelectedCommand.Execute(settings.ListItems.OfType<TimeControlsCellViewModel>().Single());
-                Assert.Equal("light", settings.CommonService.MapStyle);
+                AppDriver.TapRow(settings.View, "Map Style");
+                Assert.Equal("light", settings.ViewModel.CommonService.MapStyle);
                 AppDriver.Top<MainActivity>().OnBackPressed();
                 AppDriver.LogOut();
 
@@ -178,10 +180,9 @@ namespace MDSS_Project.Tests
             {
                 Choose("Help");
                 var help = AppDriver.Fragment<HelpFragment>();
-                help.ViewModel.ItemSelectedCommand.Execute(help.ViewModel.ListItems[1]);
+                AppDriver.TapRow(help.View, "Training");
                 AppDriver.WaitFor(() => AppDriver.Fragment<HelpFragment>() != help);
-                var training = AppDriver.Fragment<HelpFragment>().ViewModel;
-                training.ItemSelectedCommand.Execute(training.ListItems[1]);
+                AppDriver.TapRow(AppDriver.Fragment<HelpFragment>().View, "Operator Mode");
 
                 Assert.Equal("https://www.demo.weatherportal.example/help/operator_mode.html", ActivityStack.StartedIntents.Last().Data.ToString());
             }
@@ -193,19 +194,17 @@ namespace MDSS_Project.Tests
 
         private static void Choose(string title)
         {
-            AppDriver.WaitFor(() => ActivityStack.Top is MainActivity);
-            var main = (MainActivity)ActivityStack.Top;
-            main.ViewModel.ShowMenuCommand.Execute();
-            var menu = AppDriver.Fragment<MenuFragment>().ViewModel;
-            menu.ItemSelectedCommand.Execute(menu.ListItems.OfType<MenuItemCellViewModel>().Single(item => item.Title == title));
+            var main = AppDriver.Top<MainActivity>();
+            main.FindViewById<Button>(Resource.Id.showMenu).PerformClick();
+            AppDriver.TapRow(AppDriver.Fragment<MenuFragment>().View, title);
             AppDriver.WaitFor(() => !main.Fragments.OfType<MenuFragment>().Any());
         }
 
         private static void SelectTruck(string truck)
         {
-            var selection = AppDriver.Top<OperatorTruckSelectionActivity>().ViewModel;
+            var trucks = AppDriver.Top<OperatorTruckSelectionActivity>().FindViewById<View>(Resource.Id.recyclerView);
             UserDialogs.Answers.Enqueue("Yes");
-            selection.ItemSelectedCommand.Execute(selection.ListItems.OfType<TruckDefaultCellViewModel>().Single(cell => cell.Title == truck));
+            AppDriver.TapRow(trucks, truck);
         }
 
         private static void ForgetKeptChoices(string userId)

@@ -1,11 +1,10 @@
 using System.Linq;
-using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Android.App;
+using Android.Widget;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
 using MDSS_Project.Droid;
-using MvvmCross.Commands;
-using MvvmCross.Droid.Support.V7.RecyclerView;
 using Xunit;
 
 namespace MDSS_Project.Tests
@@ -26,21 +25,22 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public async Task LogInChecksTheFormThenOpensHomeWithItsMapAndTabs()
+        public void LogInChecksTheFormThenOpensHomeWithItsMapAndTabs()
         {
             AppDriver.Launch();
-            var login = AppDriver.Top<LoginActivity>().ViewModel;
+            var login = AppDriver.Top<LoginActivity>();
 
-            login.Password = AppDriver.Password;
-            await ((IMvxAsyncCommand)login.SignInCommand).ExecuteAsync();
-            Assert.False(login.UsernameIsValid);
+            login.FindViewById<EditText>(Resource.Id.password).Text = AppDriver.Password;
+            login.FindViewById<Button>(Resource.Id.signIn).PerformClick();
+            Assert.False(login.ViewModel.UsernameIsValid);
             Assert.Null(MvvmCross.Mvx.Resolve<IAuthenticationService>().GetCookieWebmdssAuthMeridian("email"));
 
-            login.UserName = AppDriver.User;
-            login.Password = "wrong";
-            await ((IMvxAsyncCommand)login.SignInCommand).ExecuteAsync();
-            Assert.True(AppDriver.Shown("Please check your username and password"));
-            Assert.Same(login, AppDriver.Top<LoginActivity>().ViewModel);
+            login.FindViewById<EditText>(Resource.Id.userName).Text = AppDriver.User;
+            login.FindViewById<EditText>(Resource.Id.password).Text = "wrong";
+            UserDialogs.Shown.Clear();
+            login.FindViewById<Button>(Resource.Id.signIn).PerformClick();
+            AppDriver.WaitFor(() => AppDriver.Shown("Please check your username and password"));
+            Assert.Same(login, AppDriver.Top<LoginActivity>());
 
             var home = AppDriver.LogInToHome();
             try
@@ -50,9 +50,8 @@ namespace MDSS_Project.Tests
                 var map = home.View.FindViewById<MapView>(Resource.Id.mapView).Map;
                 AppDriver.WaitFor(() => map.Style != null && map.Style.Sources.OfType<RasterSource>().Any());
 
-                home.ViewModel.NearbySelectedCommand.Execute();
-                var recyclerView = home.View.FindViewById<MvxRecyclerView>(Resource.Id.recyclerView);
-                AppDriver.WaitFor(() => home.ViewModel.ListItems.Count > 0 && recyclerView.ItemsSource == home.ViewModel.ListItems);
+                AppDriver.Click(home.View, Resource.Id.nearbyTab);
+                AppDriver.WaitFor(() => AppDriver.Rows(home.View).Count > 0);
             }
             finally
             {
@@ -76,10 +75,9 @@ namespace MDSS_Project.Tests
         {
             AppDriver.Launch();
             AppDriver.LogInToHome();
-            var main = AppDriver.Top<MainActivity>();
 
-            main.ViewModel.ShowMenuCommand.Execute();
-            AppDriver.Fragment<MenuFragment>().ViewModel.LogoutCommand.Execute();
+            AppDriver.Top<MainActivity>().FindViewById<Button>(Resource.Id.showMenu).PerformClick();
+            AppDriver.Click(AppDriver.Fragment<MenuFragment>().View, Resource.Id.logout);
 
             AppDriver.Top<LoginActivity>();
             Assert.False(MvvmCross.Mvx.Resolve<IAuthenticationService>().LoadCookie().Result);
