@@ -77,9 +77,9 @@ namespace MDSS_Project.Tests
         {
             LogIn();
             WaitFor(() => ActivityStack.Top is AppModeActivity || ActivityStack.Top is MainActivity);
-            if (ActivityStack.Top is AppModeActivity appMode)
+            if (ActivityStack.Top is AppModeActivity)
             {
-                appMode.FindViewById<Button>(Resource.Id.mainMode).PerformClick();
+                Top<AppModeActivity>().FindViewById<Button>(Resource.Id.mainMode).PerformClick();
             }
             return Fragment<HomeFragment>();
         }
