@@ -1,15 +1,14 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
 using MDSS_Project.Droid;
 using MvvmCross;
-using MvvmCross.Commands;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -21,25 +20,25 @@ namespace MDSS_Project.Tests
     public class OperatorJobTests
     {
         [Fact]
-        public async Task TruckSelectionFiltersConfirmsStartsHomeOperatorAndOffersResumeOnTheNextStart()
+        public void TruckSelectionFiltersConfirmsStartsHomeOperatorAndOffersResumeOnTheNextStart()
         {
             AppDriver.Launch();
             try
             {
                 var selection = LogInToTruckSelection();
-                var trucks = selection.ViewModel;
+                var trucks = selection.FindViewById<View>(Resource.Id.recyclerView);
                 Assert.Equal(new[] { "PLOW-101", "PLOW-102", "PLOW-103" }, Titles(trucks));
                 selection.FindViewById<SearchView>(Resource.Id.search).SetQuery("plow-102", false);
                 Assert.Equal(new[] { "PLOW-102" }, Titles(trucks));
 
-                await trucks.ItemSelectedCommand.ExecuteAsync(trucks.ListItems[0]);
+                AppDriver.TapRow(trucks, "PLOW-102");
                 Assert.True(AppDriver.Shown("Begin Operator Mode with PLOW-102?"));
                 Assert.Same(selection, ActivityStack.Top);
 
                 UserDialogs.Answers.Enqueue("Yes");
-                await trucks.ItemSelectedCommand.ExecuteAsync(trucks.ListItems[0]);
-                var home = AppDriver.Fragment<HomeOperatorFragment>().ViewModel;
-                AppDriver.WaitFor(() => home.TruckLabel == "Truck #: PLOW-102");
+                AppDriver.TapRow(trucks, "PLOW-102");
+                var home = AppDriver.Fragment<HomeOperatorFragment>();
+                AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.truckLabel) == "Truck #: PLOW-102");
                 StopReporting(home);
                 AppDriver.LogOut();
 
@@ -47,8 +46,8 @@ namespace MDSS_Project.Tests
                 UserDialogs.Answers.Enqueue("Yes");
                 AppDriver.LogIn();
                 AppDriver.WaitFor(() => AppDriver.Shown("Resume Operator Mode with PLOW-102?"));
-                home = AppDriver.Fragment<HomeOperatorFragment>().ViewModel;
-                AppDriver.WaitFor(() => home.TruckLabel == "Truck #: PLOW-102");
+                home = AppDriver.Fragment<HomeOperatorFragment>();
+                AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.truckLabel) == "Truck #: PLOW-102");
                 StopReporting(home);
             }
             finally
@@ -58,22 +57,22 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public async Task ConditionsAreReportedWithThePositionAndAFailedReportIsSentAgainAsBackfill()
+        public void ConditionsAreReportedWithThePositionAndAFailedReportIsSentAgainAsBackfill()
         {
             AppDriver.Launch();
             try
             {
                 var home = StartOperatorMode("PLOW-101");
                 UserDialogs.Answers.Enqueue("Icy");
-                await ((IMvxAsyncCommand)home.ViewModel.SelectRoadCondition).ExecuteAsync();
+                AppDriver.Click(home.View, Resource.Id.selectRoadCondition);
                 UserDialogs.Answers.Enqueue("Light Snow");
-                await ((IMvxAsyncCommand)home.ViewModel.SelectWeatherCondition).ExecuteAsync();
-                Assert.Equal("Icy", home.ViewModel.RoadLabel);
-                Assert.Equal("Light Snow", home.ViewModel.WeatherLabel);
+                AppDriver.Click(home.View, Resource.Id.selectWeatherCondition);
+                Assert.Equal("Icy", AppDriver.Text(home.View, Resource.Id.roadLabel));
+                Assert.Equal("Light Snow", AppDriver.Text(home.View, Resource.Id.weatherLabel));
 
                 var sent = AppDriver.Server.OperatorReports.Count;
                 ReturnTo(home);
-                AppDriver.WaitFor(() => AppDriver.Server.OperatorReports.Count > sent && home.ViewModel.ReportingStatus.StartsWith("Last Report Uploaded @"));
+                AppDriver.WaitFor(() => AppDriver.Server.OperatorReports.Count > sent && AppDriver.Text(home.View, Resource.Id.reportingStatus)?.StartsWith("Last Report Uploaded @") == true);
                 var report = AppDriver.Server.OperatorReports.Last()["report"];
                 Assert.Equal("PLOW-101", (string)report["group_assigned_ident"]);
                 Assert.Equal("MDC-55101", (string)report["vendor_assigned_ident"]);
@@ -83,13 +82,13 @@ namespace MDSS_Project.Tests
                 sent = AppDriver.Server.OperatorReports.Count;
                 Environment.SetEnvironmentVariable("MDSS_SERVER_URL", "http://127.0.0.1:9");
                 ReturnTo(home);
-                AppDriver.WaitFor(() => home.ViewModel.ReportingStatus.StartsWith("Last Report Upload Failed @"));
+                AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.reportingStatus)?.StartsWith("Last Report Upload Failed @") == true);
                 Environment.SetEnvironmentVariable("MDSS_SERVER_URL", AppDriver.Server.Url);
                 ReturnTo(home);
                 AppDriver.WaitFor(() => AppDriver.Server.OperatorReports.Count > sent);
                 var backfill = (JArray)AppDriver.Server.OperatorReports.Last()["backfill_reports"];
                 Assert.Equal("ICE", (string)Assert.Single(backfill)["road"]);
-                StopReporting(home.ViewModel);
+                StopReporting(home);
             }
             finally
             {
@@ -104,8 +103,8 @@ namespace MDSS_Project.Tests
             AppDriver.Launch(null);
             try
             {
-                var home = StartOperatorMode("PLOW-103").ViewModel;
-                AppDriver.WaitFor(() => home.LocationDisabledLabel == "Location Not Enabled! Not Reporting.");
+                var home = StartOperatorMode("PLOW-103");
+                AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.locationDisabled) == "Location Not Enabled! Not Reporting.");
                 Assert.False(Mvx.Resolve<ICommonService>().OperatorModeIsRunning);
             }
             finally
@@ -115,20 +114,20 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public async Task NearbyRoutesListsTheRoutesNearestTheTruckAndOpensOne()
+        public void NearbyRoutesListsTheRoutesNearestTheTruckAndOpensOne()
         {
             AppDriver.Launch();
             try
             {
                 var home = StartOperatorMode("PLOW-101");
-                StopReporting(home.ViewModel);
-                home.ViewModel.NearbyRoutesCommand.Execute();
-                var nearby = AppDriver.Fragment<NearbyRouteFragment>().ViewModel;
-                AppDriver.WaitFor(() => nearby.ListItems.Count > 0);
-                var cells = nearby.ListItems.Cast<SegmentListingCellViewModel>().ToList();
-                Assert.Equal(new[] { "segment_I94-GAR-02", "segment_I35W-GAR-01" }, cells.Select(c => c.SegmentIdent));
+                StopReporting(home);
+                AppDriver.Click(home.View, Resource.Id.nearbyRoutes);
+                var nearby = AppDriver.Fragment<NearbyRouteFragment>().View;
+                AppDriver.WaitFor(() => AppDriver.Rows(nearby).Count > 0);
+                var rows = AppDriver.Rows(nearby);
+                Assert.Equal(new[] { "Segment 2: Snelling Ave to Downtown St. Paul", "Segment 1: Downtown Minneapolis to Hwy 62" }, rows.Select(row => AppDriver.Text(row, Resource.Id.segment)));
 
-                await nearby.ItemSelectedCommand.ExecuteAsync(cells[0]);
+                rows[0].PerformClick();
                 var route = AppDriver.Fragment<RouteInfoFragment>().ViewModel;
                 Assert.Equal("I94-GAR", (string)route.Parameter["route_ident"]);
             }
@@ -145,11 +144,11 @@ namespace MDSS_Project.Tests
             try
             {
                 var home = StartOperatorMode("PLOW-101");
-                StopReporting(home.ViewModel);
-                home.ViewModel.OperatorMapCommand.Execute();
-                var fragment = WithView(AppDriver.Fragment<OperatorMapFragment>());
-                var map = fragment.View.FindViewById<MapView>(Resource.Id.mapView).Map;
-                AppDriver.WaitFor(() => map.Style != null && map.Style.Sources.OfType<RasterSource>().Any() && fragment.ViewModel.DateLabel != null);
+                StopReporting(home);
+                AppDriver.Click(home.View, Resource.Id.operatorMap);
+                var view = AppDriver.Fragment<OperatorMapFragment>().View;
+                var map = view.FindViewById<MapView>(Resource.Id.mapView).Map;
+                AppDriver.WaitFor(() => map.Style != null && map.Style.Sources.OfType<RasterSource>().Any() && AppDriver.Text(view, Resource.Id.dateLabel) != null);
                 AppDriver.WaitFor(() => Math.Abs(map.CameraPosition.Target.Latitude - 44.95) < 0.001 && Math.Abs(map.CameraPosition.Target.Longitude + 93.1) < 0.001);
 
                 Environment.SetEnvironmentVariable("MDSS_LOCATION", "44.97,-93.2");
@@ -165,41 +164,40 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public async Task EndOfShiftChecksTheHoursThenShowsTheTrucksReportOrNothingToReport()
+        public void EndOfShiftChecksTheHoursThenShowsTheTrucksReportOrNothingToReport()
         {
             AppDriver.Launch();
             try
             {
                 var home = StartOperatorMode("PLOW-101");
-                StopReporting(home.ViewModel);
-                home.ViewModel.EndOfShiftCommand.Execute();
-                var fragment = WithView(AppDriver.Fragment<EndOfShiftFragment>());
-                var eos = fragment.ViewModel;
-                var webView = fragment.View.FindViewById<WebView>(Resource.Id.reportWebView);
+                StopReporting(home);
+                AppDriver.Click(home.View, Resource.Id.endOfShift);
+                var eos = AppDriver.Fragment<EndOfShiftFragment>().View;
+                var webView = eos.FindViewById<WebView>(Resource.Id.reportWebView);
 
-                await ((IMvxAsyncCommand)eos.ChangeStartHourCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.startTime);
                 var hours = UserDialogs.Shown.Last().Split(": ", 2)[1].Split(" | ");
                 UserDialogs.Answers.Enqueue(hours[0]);
-                await ((IMvxAsyncCommand)eos.ChangeStartHourCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.startTime);
                 UserDialogs.Answers.Enqueue(hours[1]);
-                await ((IMvxAsyncCommand)eos.ChangeEndHourCommand).ExecuteAsync();
-                await ((IMvxAsyncCommand)eos.RequestReportCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.endTime);
+                AppDriver.Click(eos, Resource.Id.requestReport);
                 Assert.True(AppDriver.Shown("Report End Time must be after Report Start Time."));
 
                 UserDialogs.Answers.Enqueue(hours[8]);
-                await ((IMvxAsyncCommand)eos.ChangeStartHourCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.startTime);
                 UserDialogs.Answers.Enqueue("Now");
-                await ((IMvxAsyncCommand)eos.ChangeEndHourCommand).ExecuteAsync();
-                await ((IMvxAsyncCommand)eos.RequestReportCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.endTime);
+                AppDriver.Click(eos, Resource.Id.requestReport);
                 AppDriver.WaitFor(() => webView.Data != null);
                 Assert.Contains("I-94: Minneapolis to St. Paul", webView.Data);
                 Assert.Contains("Driven --&gt; ", webView.Data);
 
                 UserDialogs.Answers.Enqueue(hours[24]);
-                await ((IMvxAsyncCommand)eos.ChangeStartHourCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.startTime);
                 UserDialogs.Answers.Enqueue(hours[23]);
-                await ((IMvxAsyncCommand)eos.ChangeEndHourCommand).ExecuteAsync();
-                await ((IMvxAsyncCommand)eos.RequestReportCommand).ExecuteAsync();
+                AppDriver.Click(eos, Resource.Id.endTime);
+                AppDriver.Click(eos, Resource.Id.requestReport);
                 AppDriver.WaitFor(() => webView.Data == "Nothing To Report.");
             }
             finally
@@ -208,23 +206,18 @@ namespace MDSS_Project.Tests
             }
         }
 
-        private static T WithView<T>(T fragment) where T : Fragment
+        private static string[] Titles(View trucks)
         {
-            AppDriver.WaitFor(() => fragment.View != null);
-            return fragment;
-        }
-
-        private static string[] Titles(OperatorTruckSelectionViewModel trucks)
-        {
-            return trucks.ListItems.Cast<TruckDefaultCellViewModel>().Select(cell => cell.Title).ToArray();
+            return AppDriver.Rows(trucks).Select(row => AppDriver.Text(row, Resource.Id.title)).ToArray();
         }
 
         /// <summary>
-        /// Logs in and enters operator mode as a first login does, whatever mode a previous test kept.
+        /// Logs in and enters operator mode as a first login does, whatever mode a previous test kept; returns once the trucks are listed.
         /// </summary>
         private static OperatorTruckSelectionActivity LogInToTruckSelection()
         {
             AppDriver.LogIn();
+            var common = Mvx.Resolve<ICommonService>();
             AppDriver.WaitFor(() => ActivityStack.Top is AppModeActivity || ActivityStack.Top is MainActivity || ActivityStack.Top is OperatorTruckSelectionActivity);
             if (!(ActivityStack.Top is OperatorTruckSelectionActivity))
             {
@@ -232,10 +225,16 @@ namespace MDSS_Project.Tests
                 {
                     Mvx.Resolve<MvvmCross.Navigation.IMvxNavigationService>().Navigate<AppModeViewModel>().Wait();
                 }
-                AppDriver.Top<AppModeActivity>().ViewModel.OperatorModeCommand.Execute();
+                if (common.CurrentOperatorTruck != "")
+                {
+                    // Answered ahead, so that the truck selection's offer to resume cannot take the answer meant for the next dialog.
+                    UserDialogs.Answers.Enqueue("Choose Different Truck");
+                }
+                AppDriver.WaitFor(() => AppDriver.Top<AppModeActivity>().FindViewById<Button>(Resource.Id.operatorMode)?.PerformClick() == true);
             }
             var selection = AppDriver.Top<OperatorTruckSelectionActivity>();
-            if (Mvx.Resolve<ICommonService>().CurrentOperatorTruck != "")
+            AppDriver.WaitFor(() => selection.FindViewById<View>(Resource.Id.recyclerView) is View trucks && AppDriver.Rows(trucks).Count > 0);
+            if (common.CurrentOperatorTruck != "")
             {
                 AppDriver.WaitFor(() => AppDriver.Shown("Resume Operator Mode with"));
             }
@@ -244,11 +243,11 @@ namespace MDSS_Project.Tests
 
         private static HomeOperatorFragment StartOperatorMode(string truck)
         {
-            var trucks = LogInToTruckSelection().ViewModel;
+            var trucks = LogInToTruckSelection().FindViewById<View>(Resource.Id.recyclerView);
             UserDialogs.Answers.Enqueue("Yes");
-            trucks.ItemSelectedCommand.ExecuteAsync(trucks.ListItems.Cast<TruckDefaultCellViewModel>().Single(cell => cell.Title == truck)).Wait();
+            AppDriver.TapRow(trucks, truck);
             var home = AppDriver.Fragment<HomeOperatorFragment>();
-            AppDriver.WaitFor(() => home.ViewModel.TruckLabel == "Truck #: " + truck);
+            AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.truckLabel) == "Truck #: " + truck);
             return home;
         }
 
@@ -257,21 +256,21 @@ namespace MDSS_Project.Tests
         /// </summary>
         private static void ReturnTo(HomeOperatorFragment home)
         {
-            StopReporting(home.ViewModel);
+            StopReporting(home);
             var main = home.Activity;
-            home.ViewModel.NearbyRoutesCommand.Execute();
+            AppDriver.Click(home.View, Resource.Id.nearbyRoutes);
             AppDriver.Fragment<NearbyRouteFragment>();
             main.OnBackPressed();
-            AppDriver.WaitFor(() => home.IsAdded);
+            AppDriver.WaitFor(() => home.View != null);
         }
 
         /// <summary>
-        /// Waits until Home Operator has started reporting (or found no location), then stops it as the menu does.
+        /// Waits until Home Operator has started reporting (or says it found no location), then stops it as the menu does.
         /// </summary>
-        private static void StopReporting(HomeOperatorViewModel home)
+        private static void StopReporting(HomeOperatorFragment home)
         {
             var common = Mvx.Resolve<ICommonService>();
-            AppDriver.WaitFor(() => common.OperatorModeIsRunning || home.LocationDisabledLabel != "");
+            AppDriver.WaitFor(() => common.OperatorModeIsRunning || !string.IsNullOrEmpty(AppDriver.Text(home.View, Resource.Id.locationDisabled)));
             common.StopOperatorMode();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Acr.UserDialogs;
+using Android.Views;
 using Android.Widget;
 using MDSS_Project.Droid;
 using MvvmCross;
@@ -20,31 +21,31 @@ namespace MDSS_Project.Tests
             AppDriver.LogInToHome();
             try
             {
-                RunMenuItem("Search");
+                var main = RunMenuItem("Search");
                 var search = AppDriver.Fragment<SearchFragment>();
-                var query = search.View.FindViewById<SearchView>(Resource.Id.searchview);
+                search.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("snelling I-94", false);
+                Assert.Equal(new[] { "Segment 1: Downtown Minneapolis to Snelling Ave", "Segment 2: Snelling Ave to Downtown St. Paul", "(MN-RW-101) I-94 @ Snelling Ave" },
+                    AppDriver.Rows(search.View).Select(row => AppDriver.Text(row, Resource.Id.segment)));
+                search.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("snelling I-35W", false);
+                Assert.Equal("No Matches Found", AppDriver.Text(Assert.Single(AppDriver.Rows(search.View)), Resource.Id.title));
 
-                query.SetQuery("snelling I-94", false);
-                Assert.Equal(new[] { "segment_I94-GAR-01", "segment_I94-GAR-02", "rwis_rwis-site-0101" },
-                    search.ViewModel.ListItems.Cast<SegmentListingCellViewModel>().Select(cell => cell.SegmentIdent));
-                query.SetQuery("snelling I-35W", false);
-                Assert.Equal("No Matches Found", Assert.IsType<SectionHeaderCellViewModel>(Assert.Single(search.ViewModel.ListItems)).Title);
+                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.search_settings));
+                AppDriver.TapRow(AppDriver.Fragment<SearchSettingsFragment>().View, "Forecast Sites / Routes");
+                main.OnBackPressed();
+                search.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("snelling I-94", false);
+                Assert.Equal("(MN-RW-101) I-94 @ Snelling Ave", AppDriver.Text(Assert.Single(AppDriver.Rows(search.View)), Resource.Id.segment));
+                main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.search_settings));
+                AppDriver.TapRow(AppDriver.Fragment<SearchSettingsFragment>().View, "Forecast Sites / Routes");
+                main.OnBackPressed();
+                search.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("snelling I-94", false);
 
-                search.ViewModel.IncludesCommand.Execute();
-                var settings = AppDriver.Fragment<SearchSettingsFragment>().ViewModel;
-                settings.ItemSelectedCommand.Execute(settings.ListItems[0]);
-                query.SetQuery("snelling I-94", false);
-                Assert.Equal("rwis_rwis-site-0101", ((SegmentListingCellViewModel)Assert.Single(search.ViewModel.ListItems)).SegmentIdent);
-                settings.ItemSelectedCommand.Execute(settings.ListItems[0]);
-                query.SetQuery("snelling I-94", false);
-
-                search.ViewModel.ItemSelectedCommand.Execute(search.ViewModel.ListItems[1]);
-                var route = AppDriver.Fragment<RouteInfoFragment>().ViewModel;
-                Assert.StartsWith("Segment 2: Snelling Ave", route.SegmentName);
-                route.MakeReportSelectedCommand.Execute();
-                var report = AppDriver.Fragment<ManualReportFragment>().ViewModel;
-                AppDriver.WaitFor(() => report.ListItems?.Count > 1);
-                Assert.Equal("I94-GAR-02", ((SegmentListingCellViewModel)report.ListItems[1]).SegmentIdent);
+                AppDriver.Rows(search.View)[1].PerformClick();
+                var route = AppDriver.Fragment<RouteInfoFragment>().View;
+                Assert.StartsWith("Segment 2: Snelling Ave", AppDriver.Text(route, Resource.Id.segmentName));
+                AppDriver.Click(route, Resource.Id.makeReport);
+                var report = AppDriver.Fragment<ManualReportFragment>().View;
+                AppDriver.WaitFor(() => AppDriver.Rows(report).Count > 1);
+                Assert.Equal("Segment 2: Snelling Ave to Downtown St. Paul", AppDriver.Text(AppDriver.Rows(report)[1], Resource.Id.segment));
             }
             finally
             {
@@ -61,24 +62,24 @@ namespace MDSS_Project.Tests
             {
                 RunMenuItem("Make Report");
                 var fragment = AppDriver.Fragment<ManualReportFragment>();
-                var report = fragment.ViewModel;
-                AppDriver.WaitFor(() => report.ListItems?.Count > 2);
+                var report = fragment.View;
+                AppDriver.WaitFor(() => AppDriver.Rows(report).Count > 2);
 
-                report.ReviewSelectedCommand.Execute();
+                AppDriver.Click(report, Resource.Id.reviewTab);
                 Assert.True(AppDriver.Shown("You must choose at least one segment"));
-                Assert.True(report.SegmentsUnderlineVisible);
-                fragment.View.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("hwy 62 i-494", false);
-                Assert.Equal(3, report.ListItems.Count);
+                Assert.True(fragment.ViewModel.SegmentsUnderlineVisible);
+                report.FindViewById<SearchView>(Resource.Id.searchview).SetQuery("hwy 62 i-494", false);
+                Assert.Equal(3, AppDriver.Rows(report).Count);
                 Tap(report, 2);
-                report.ReviewSelectedCommand.Execute();
+                AppDriver.Click(report, Resource.Id.reviewTab);
                 Assert.True(AppDriver.Shown("You must choose to report at least one condition"));
-                Assert.True(report.EnvironmentUnderlineVisible);
+                Assert.True(fragment.ViewModel.EnvironmentUnderlineVisible);
 
                 Tap(report, 0);
                 Tap(report, 1, "Icy");
                 Tap(report, 2);
                 Tap(report, 3, "Light Snow");
-                report.MaintenanceSelectedCommand.Execute();
+                AppDriver.Click(report, Resource.Id.maintenanceTab);
                 Tap(report, 0);
                 Tap(report, 2, "Down");
                 Tap(report, 4);
@@ -86,18 +87,18 @@ namespace MDSS_Project.Tests
                 Tap(report, 6, "Salt / Sand Mix");
                 Tap(report, 7, "200");
                 Tap(report, 9, "by percentage");
-                ((TwoEditableTextBoxCellViewModel)report.ListItems[10]).TextBoxText1 = "25";
+                AppDriver.Rows(report)[10].FindViewById<EditText>(Resource.Id.textBox1).Text = "25";
                 Tap(report, 11, "Calcium Chloride");
                 Tap(report, 12, "10");
-                report.TimingSelectedCommand.Execute();
+                AppDriver.Click(report, Resource.Id.timingTab);
                 Tap(report, 0);
                 string time = UserDialogs.Shown.Last().Split(" | ")[6];
                 Tap(report, 0, time);
-                report.ReviewSelectedCommand.Execute();
-                Assert.Contains(report.ListItems, cell => (cell as AlternatingInfoCellViewModel)?.Info == "Icy");
+                AppDriver.Click(report, Resource.Id.reviewTab);
+                Assert.Contains(AppDriver.Rows(report), row => AppDriver.Text(row, Resource.Id.info) == "Icy");
 
                 UserDialogs.Answers.Enqueue("Submit Report");
-                report.SubmitCommand.Execute();
+                AppDriver.Click(report, Resource.Id.submit);
                 AppDriver.WaitFor(() => AppDriver.Shown("Report Submitted Successfully"));
                 AppDriver.WaitFor(() => !AppDriver.Top<MainActivity>().Fragments.Contains(fragment));
                 var sent = AppDriver.Server.ManualReports.Last();
@@ -119,22 +120,22 @@ namespace MDSS_Project.Tests
             try
             {
                 RunMenuItem("Switch to Operator Mode");
-                var trucks = AppDriver.Top<OperatorTruckSelectionActivity>().ViewModel;
+                var selection = AppDriver.Top<OperatorTruckSelectionActivity>();
+                AppDriver.WaitFor(() => selection.FindViewById<View>(Resource.Id.recyclerView) != null);
                 UserDialogs.Answers.Enqueue("Yes");
-                trucks.ItemSelectedCommand.ExecuteAsync(trucks.ListItems[0]).Wait();
-                AppDriver.Fragment<HomeOperatorFragment>().ViewModel.NearbyRoutesCommand.Execute();
-                var nearby = AppDriver.Fragment<NearbyRouteFragment>().ViewModel;
-                AppDriver.WaitFor(() => nearby.ListItems?.Count > 0);
-                nearby.ItemSelectedCommand.Execute(nearby.ListItems.Cast<SegmentListingCellViewModel>().First(cell => cell.Route.StartsWith("I-94")));
-                var route = AppDriver.Fragment<RouteInfoFragment>().ViewModel;
-                AppDriver.WaitFor(() => route.ListItems?.Count > 0);
-                route.MaintainenceSelectedCommand.Execute();
-                AppDriver.WaitFor(() => route.ListItems?.OfType<RouteMaintCellViewModel>().Any() == true);
-                var rows = route.ListItems.OfType<RouteMaintCellViewModel>().ToList();
-                Assert.Null(rows.First(row => row.Title == RouteInfoViewModel.Completed).AcceptCommand);
+                AppDriver.TapRow(selection.FindViewById<View>(Resource.Id.recyclerView), "PLOW-101");
+                AppDriver.Click(AppDriver.Fragment<HomeOperatorFragment>().View, Resource.Id.nearbyRoutes);
+                var nearby = AppDriver.Fragment<NearbyRouteFragment>().View;
+                AppDriver.WaitFor(() => AppDriver.Rows(nearby).Count > 0);
+                AppDriver.Rows(nearby).First(row => AppDriver.Text(row, Resource.Id.route).StartsWith("I-94")).PerformClick();
+                var route = AppDriver.Fragment<RouteInfoFragment>().View;
+                AppDriver.WaitFor(() => AppDriver.Rows(route).Count > 0);
+                AppDriver.Click(route, Resource.Id.maintenanceTab);
+                AppDriver.WaitFor(() => AppDriver.Rows(route).Any(row => AppDriver.Text(row, Resource.Id.title) == RouteInfoViewModel.Completed));
+                Assert.Equal(ViewStates.Gone, AppDriver.Rows(route).First(row => AppDriver.Text(row, Resource.Id.title) == RouteInfoViewModel.Completed).FindViewById<View>(Resource.Id.accept).Visibility);
 
-                Assess(rows.First(row => row.Info.Contains("8 gal/ton")).AcceptCommand, "Apply salt brine @ 45 gal", "Recommendation appropriate", "Submit");
-                Assess(rows.First(row => row.Info.Contains("blowing")).DeclineCommand, "Recommendation rate was too heavy", "Submit");
+                Assess(route, "8 gal/ton", Resource.Id.accept, "Apply salt brine @ 45 gal", "Recommendation appropriate", "Submit", "Ok");
+                Assess(route, "blowing", Resource.Id.decline, "Recommendation rate was too heavy", "Submit", "Ok");
 
                 Assert.True(AppDriver.Shown("Assessment Submitted"));
                 var sent = AppDriver.Server.Evaluations.TakeLast(2).Select(evaluation => evaluation["eval"]).ToList();
@@ -152,29 +153,38 @@ namespace MDSS_Project.Tests
             }
         }
 
-        private static void Assess(MvvmCross.Commands.IMvxCommand command, params string[] answers)
+        /// <summary>
+        /// Taps Accept or Decline on the recommendation's row and waits until the dialogs that follow have taken the answers.
+        /// </summary>
+        private static void Assess(View list, string recommendation, int button, params string[] answers)
         {
             foreach (var answer in answers)
             {
                 UserDialogs.Answers.Enqueue(answer);
             }
-            ((MvvmCross.Commands.IMvxAsyncCommand)command).ExecuteAsync().Wait();
+            AppDriver.Click(AppDriver.Rows(list).First(row => AppDriver.Text(row, Resource.Id.info)?.Contains(recommendation) == true), button);
+            AppDriver.WaitFor(() => UserDialogs.Answers.IsEmpty);
         }
 
-        private static void Tap(ManualReportViewModel list, int row, string answer = null)
+        private static void Tap(View list, int row, string answer = null)
         {
             if (answer != null)
             {
                 UserDialogs.Answers.Enqueue(answer);
             }
-            list.ItemSelectedCommand.ExecuteAsync(list.ListItems[row]).Wait();
+            AppDriver.WaitFor(() => AppDriver.Rows(list).Count > row);
+            AppDriver.Rows(list)[row].PerformClick();
         }
 
-        private static void RunMenuItem(string title)
+        /// <summary>
+        /// Opens the menu with its button and taps the item; returns the main screen.
+        /// </summary>
+        private static MainActivity RunMenuItem(string title)
         {
-            AppDriver.Top<MainActivity>().ViewModel.ShowMenuCommand.Execute();
-            var item = AppDriver.Fragment<MenuFragment>().ViewModel.ListItems.OfType<MenuItemCellViewModel>().Single(cell => cell.Title == title);
-            item.NavigationAction(item);
+            var main = AppDriver.Top<MainActivity>();
+            main.FindViewById<Button>(Resource.Id.showMenu).PerformClick();
+            AppDriver.TapRow(AppDriver.Fragment<MenuFragment>().View, title);
+            return main;
         }
     }
 }
