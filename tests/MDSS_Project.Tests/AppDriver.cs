@@ -113,6 +113,16 @@ namespace MDSS_Project.Tests
         }
 
         /// <summary>
+        /// Waits for the row whose view of that id (its title by default) shows the text; returns it.
+        /// </summary>
+        public static View Row(View root, string text, int id = Resource.Id.title)
+        {
+            View row = null;
+            WaitFor(() => (row = Rows(root).FirstOrDefault(r => Text(r, id) == text)) != null);
+            return row;
+        }
+
+        /// <summary>
         /// Waits for the row whose title starts with the given text, then taps it.
         /// </summary>
         public static void TapRow(View root, string title)

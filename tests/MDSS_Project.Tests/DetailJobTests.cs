@@ -35,10 +35,10 @@ namespace MDSS_Project.Tests
                 Assert.Equal((string)route.ViewModel.RouteViewDataSourceService.GetColorData()[hours[5]]["weather"]["text"], AppDriver.Text(AppDriver.Rows(view)[0], Resource.Id.variable));
 
                 AppDriver.Click(view, Resource.Id.conditionsTab);
-                Assert.EndsWith("º F", AppDriver.Text(Row(view, "Air Temperature"), Resource.Id.info));
-                Assert.EndsWith("º F", AppDriver.Text(Row(view, "Pavement Temperature"), Resource.Id.info));
+                Assert.EndsWith("º F", AppDriver.Text(AppDriver.Row(view, "Air Temperature"), Resource.Id.info));
+                Assert.EndsWith("º F", AppDriver.Text(AppDriver.Row(view, "Pavement Temperature"), Resource.Id.info));
                 AppDriver.Click(view, Resource.Id.maintenanceTab);
-                Row(view, RouteInfoViewModel.Recommendation);
+                AppDriver.Row(view, RouteInfoViewModel.Recommendation);
                 Assert.Contains(AppDriver.Rows(view), row => AppDriver.Text(row, Resource.Id.title) == RouteInfoViewModel.Completed && AppDriver.Text(row, Resource.Id.info).Contains("performed"));
 
                 var opened = AppDriver.Text(view, Resource.Id.segmentName);
@@ -69,7 +69,7 @@ namespace MDSS_Project.Tests
                 AppDriver.Click(view, Resource.Id.detailsTab);
                 Assert.Equal(ViewStates.Gone, view.FindViewById<View>(Resource.Id.switchSensors).Visibility);
                 Assert.Equal("Precip: Snow", AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.weather)).Single(weather => weather != null));
-                Assert.EndsWith(" ºF", AppDriver.Text(Row(view, "Air Temp."), Resource.Id.value));
+                Assert.EndsWith(" ºF", AppDriver.Text(AppDriver.Row(view, "Air Temp."), Resource.Id.value));
                 AppDriver.Click(view, Resource.Id.surfaceTab);
                 Assert.Equal(ViewStates.Visible, view.FindViewById<View>(Resource.Id.switchSensors).Visibility);
                 Assert.Equal("Sensor: 1 / pavement / EB", AppDriver.Text(AppDriver.Rows(view)[0], Resource.Id.title));
@@ -124,7 +124,7 @@ namespace MDSS_Project.Tests
             try
             {
                 var view = Opened<CameraInfoFragment>(() => Tap(home, "C201")).View;
-                var camera = Row(view, "C201-2");
+                var camera = AppDriver.Row(view, "C201-2");
                 Assert.Equal(new[] { "C201-1", "C201-2" }, AppDriver.Rows(view).Select(row => AppDriver.Text(row, Resource.Id.title)));
                 string url = camera.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl;
                 Assert.StartsWith(CameraLocation + "rwis_images/camera/C201/cam2/", url);
@@ -163,7 +163,7 @@ namespace MDSS_Project.Tests
 
                 AppDriver.Top<MainActivity>().FindViewById<View>(Resource.Id.showMenu).PerformClick();
                 var search = Opened<SearchFragment>(() => AppDriver.TapRow(AppDriver.Fragment<MenuFragment>().View, "Search")).View;
-                var idle = Opened<TruckInfoFragment>(() => Row(search, "PLOW-103", Resource.Id.segment).PerformClick()).View;
+                var idle = Opened<TruckInfoFragment>(() => AppDriver.Row(search, "PLOW-103", Resource.Id.segment).PerformClick()).View;
                 AppDriver.WaitFor(() => AppDriver.Text(idle, Resource.Id.segment) != null);
                 Assert.Equal("No reports in the last 30 minutes", AppDriver.Text(idle, Resource.Id.segment));
                 AppDriver.Click(idle, Resource.Id.detailsTab);
@@ -259,14 +259,6 @@ namespace MDSS_Project.Tests
                 return (row = AppDriver.Rows(home.View).FirstOrDefault(r => AppDriver.Text(r, Resource.Id.title)?.StartsWith(title, StringComparison.Ordinal) == true)) != null;
             });
             row.PerformClick();
-        }
-
-        // Waits for the row of the screen's list whose view of that id shows the text.
-        private static View Row(View root, string text, int id = Resource.Id.title)
-        {
-            View row = null;
-            AppDriver.WaitFor(() => (row = AppDriver.Rows(root).FirstOrDefault(r => AppDriver.Text(r, id) == text)) != null);
-            return row;
         }
 
         // Runs the action and waits for the new fragment of that type to have its view.

@@ -71,9 +71,9 @@ namespace MDSS_Project.Tests
                     {
                         UserDialogs.Answers.Enqueue(answer);
                     }
-                    Row(controls, title).PerformClick();
+                    AppDriver.Row(controls, title).PerformClick();
                 }
-                Row(controls, "Route Borders").PerformClick();
+                AppDriver.Row(controls, "Route Borders").PerformClick();
                 Assert.Equal(new[] { "24 Hour Forecast", "Fast", "1 Hour" }, AppDriver.Rows(controls).Select(r => AppDriver.Text(r, Resource.Id.value)).Where(v => v != null));
                 AppDriver.Click(controls, Resource.Id.close);
             }
@@ -94,8 +94,8 @@ namespace MDSS_Project.Tests
 
                 AppDriver.Click(maps.View, Resource.Id.loopSettings);
                 var controls = AppDriver.Fragment<TimeControlsFragment>().View;
-                Assert.Equal("1 Hour", AppDriver.Text(Row(controls, "Interval"), Resource.Id.value));
-                Assert.False(Row(controls, "Route Borders").FindViewById<Switch>(Resource.Id.on).Checked);
+                Assert.Equal("1 Hour", AppDriver.Text(AppDriver.Row(controls, "Interval"), Resource.Id.value));
+                Assert.False(AppDriver.Row(controls, "Route Borders").FindViewById<Switch>(Resource.Id.on).Checked);
             }
             finally
             {
@@ -188,8 +188,8 @@ namespace MDSS_Project.Tests
                 var settings = Settings(Resource.Id.observationsTab);
                 Turn(settings, "RWIS", true);
                 Turn(settings, "FAA / NWS", true);
-                AppDriver.Click(Row(settings.View, "FAA / NWS"), Resource.Id.variable);
-                Row(AppDriver.Fragment<MapSettingsVariableFragment>().View, "Dew Point").PerformClick();
+                AppDriver.Click(AppDriver.Row(settings.View, "FAA / NWS"), Resource.Id.variable);
+                AppDriver.Row(AppDriver.Fragment<MapSettingsVariableFragment>().View, "Dew Point").PerformClick();
                 ActivityStack.Top.OnBackPressed();
                 ActivityStack.Top.OnBackPressed();
 
@@ -303,7 +303,7 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => AppDriver.Rows(screen.View).Count == 12);
                 Assert.Equal((string)Forecast.Landmark(AppDriver.Server.Data, latitude, longitude)["landmark"], AppDriver.Text(screen.View, Resource.Id.location));
                 Assert.NotNull(screen.View.FindViewById<ImageView>(Resource.Id.icon).Drawable);
-                Assert.EndsWith(" F", AppDriver.Text(Row(screen.View, "Air Temperature"), Resource.Id.info));
+                Assert.EndsWith(" F", AppDriver.Text(AppDriver.Row(screen.View, "Air Temperature"), Resource.Id.info));
 
                 Menu(Resource.Id.favorite_action);
                 AppDriver.WaitFor(() => point.IsFavorite().Result);
@@ -387,14 +387,6 @@ namespace MDSS_Project.Tests
             return settings;
         }
 
-        // Waits for the list row with the title and returns it.
-        private static View Row(View screen, string title)
-        {
-            View row = null;
-            AppDriver.WaitFor(() => (row = AppDriver.Rows(screen).FirstOrDefault(r => AppDriver.Text(r, Resource.Id.title) == title)) != null);
-            return row;
-        }
-
         // Zooms the map in on the first feature of the source, taps it and returns the info screen it opens.
         private static (Feature Feature, T Screen) Tap<T>(MapboxMap map, string source) where T : Fragment
         {
@@ -423,7 +415,7 @@ namespace MDSS_Project.Tests
         // Taps the row unless it already shows the wanted state: a switch row's switch, a check row's mark.
         private static void Turn(MapSettingsFragment settings, string title, bool on)
         {
-            var row = Row(settings.View, title);
+            var row = AppDriver.Row(settings.View, title);
             bool isOn = row.FindViewById<Switch>(Resource.Id.on)?.Checked ?? !string.IsNullOrEmpty(AppDriver.Text(row, Resource.Id.checkmark));
             if (isOn != on)
             {

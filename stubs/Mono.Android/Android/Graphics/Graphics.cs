@@ -91,10 +91,6 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
-        public Drawable()
-        {
-        }
-
         internal Drawable(int resourceId)
         {
             ResourceId = resourceId;
@@ -107,6 +103,7 @@ namespace Android.Graphics.Drawables
     public class ColorDrawable : Drawable
     {
         public ColorDrawable(Color color)
+            : base(0)
         {
             Color = color;
         }

@@ -167,15 +167,6 @@ namespace Android.Views
             RemoveView(GetChildAt(index));
         }
 
-        public void RemoveAllViews()
-        {
-            lock (children)
-            {
-                children.ForEach(child => child.ParentGroup = null);
-                children.Clear();
-            }
-        }
-
         public void RemoveView(View view)
         {
             lock (children)

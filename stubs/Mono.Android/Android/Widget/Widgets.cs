@@ -1,4 +1,4 @@
-// Stand-in for Android's widgets: text, buttons, images, seek bar, switch, check box and search box (they keep their state; nothing is drawn).
+// Stand-in for Android's widgets: text, buttons, images, seek bar, switch and search box (they keep their state; nothing is drawn).
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -120,14 +120,6 @@ namespace Android.Widget
     public class Switch : CompoundButton
     {
         public Switch(Context context)
-            : base(context)
-        {
-        }
-    }
-
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context)
             : base(context)
         {
         }

@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross's Checked binding on switches and check boxes: two-way, the user's toggle is written back.
+// Stand-in for MvvmCross's Checked binding on switches: two-way, the user's toggle is written back.
 using System;
 using Android.Widget;
 using MvvmCross.Binding;
