@@ -64,8 +64,6 @@ namespace MDSS_Project.Droid
             public const int accept = 0x7F04001A;
             public const int airTemp = 0x7F04001B;
             public const int alertsTab = 0x7F04001C;
-            public const int alertsType = 0x7F04001D;
-            public const int alertsVar = 0x7F04001E;
             public const int applicationText = 0x7F04001F;
             public const int back = 0x7F040020;
             public const int bottomText1 = 0x7F040021;
@@ -85,7 +83,6 @@ namespace MDSS_Project.Droid
             public const int endOfShift = 0x7F04002F;
             public const int endTime = 0x7F040030;
             public const int environmentTab = 0x7F040031;
-            public const int extremeOn = 0x7F040032;
             public const int favoritesTab = 0x7F040033;
             public const int forecast = 0x7F040034;
             public const int forecastTab = 0x7F040035;
@@ -116,18 +113,16 @@ namespace MDSS_Project.Droid
             public const int nextSegment = 0x7F04004E;
             public const int noData = 0x7F04004F;
             public const int nwsAlerts = 0x7F040050;
-            public const int nwsOn = 0x7F040051;
             public const int observationsTab = 0x7F040052;
             public const int on = 0x7F040053;
             public const int operatorMap = 0x7F040054;
             public const int operatorMode = 0x7F040055;
-            public const int operatorModeActionText = 0x7F040056;
             public const int overlaysTab = 0x7F040057;
             public const int password = 0x7F040058;
             public const int play = 0x7F040059;
             public const int previousSegment = 0x7F04005A;
             public const int recentTab = 0x7F04005B;
-            public const int reportingEnabled = 0x7F04005C;
+            public const int refresher = 0x7F04005C;
             public const int reportingStatus = 0x7F04005D;
             public const int requestReport = 0x7F04005E;
             public const int reviewTab = 0x7F04005F;
@@ -144,7 +139,6 @@ namespace MDSS_Project.Droid
             public const int segmentsTab = 0x7F04006A;
             public const int selectRoadCondition = 0x7F04006B;
             public const int selectWeatherCondition = 0x7F04006C;
-            public const int selectedOverlay = 0x7F04006D;
             public const int sendEmail = 0x7F04006E;
             public const int showMenu = 0x7F04006F;
             public const int signIn = 0x7F040070;

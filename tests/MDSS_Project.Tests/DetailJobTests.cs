@@ -5,7 +5,10 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using MDSS_Project.Droid;
+using MdssServer;
+using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Binding.Views;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MDSS_Project.Tests
@@ -117,7 +120,7 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public void CameraInfoShowsTheLatestImageOfEachCameraAndOpensItFullScreen()
+        public void CameraInfoShowsTheLatestImageOfEachCameraRefreshesAndOpensItFullScreen()
         {
             AppDriver.Launch();
             var home = AppDriver.LogInToHome();
@@ -131,7 +134,14 @@ namespace MDSS_Project.Tests
                 Assert.EndsWith(".jpg", url);
                 Assert.Empty(UserDialogs.Shown);
 
-                Assert.Equal(url, Opened<FullscreenCameraFragment>(() => camera.PerformClick()).View.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
+                var refresher = view.FindViewById<MvxSwipeRefreshLayout>(Resource.Id.refresher);
+                refresher.Pull();
+                AppDriver.WaitFor(() => !refresher.Refreshing && AppDriver.Rows(view).Count == 2 && !AppDriver.Rows(view).Contains(camera));
+                camera = AppDriver.Row(view, "C201-2");
+                var latest = StationService.Depth(AppDriver.Server.Data, new JArray("cam-0201-2"), 0, DemoData.Now, true)["cam-0201-2"][0];
+                Assert.Equal(CameraLocation + "rwis_images/" + latest["data"]["properties"]["s3_key"], camera.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
+
+                Assert.Equal(camera.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl, Opened<FullscreenCameraFragment>(() => camera.PerformClick()).View.FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
             }
             finally
             {
@@ -140,7 +150,7 @@ namespace MDSS_Project.Tests
         }
 
         [Fact]
-        public void TruckInfoShowsItsCameraAndLaneDetailsOrSaysAnIdleTruckHasNoReports()
+        public void TruckInfoShowsItsIconCameraAndLaneDetailsOrSaysAnIdleTruckHasNoReports()
         {
             AppDriver.Launch();
             var home = AppDriver.LogInToHome();
@@ -150,6 +160,7 @@ namespace MDSS_Project.Tests
                 var view = truck.View;
                 AppDriver.WaitFor(() => AppDriver.Rows(view).Count > 0);
                 Assert.True(truck.ViewModel.ImagesUnderlineVisible);
+                Assert.StartsWith("icon_truck_camera_notstopped_", AppDriver.Icon(view, Resource.Id.truckIcon));
                 Assert.StartsWith(CameraLocation + "truck_images/mobile_camera/PLOW-101/cam1/", Assert.Single(AppDriver.Rows(view)).FindViewById<MvxImageView>(Resource.Id.image).ImageUrl);
 
                 AppDriver.Click(view, Resource.Id.detailsTab);

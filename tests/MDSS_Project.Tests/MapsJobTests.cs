@@ -307,6 +307,9 @@ namespace MDSS_Project.Tests
 
                 Menu(Resource.Id.favorite_action);
                 AppDriver.WaitFor(() => point.IsFavorite().Result);
+                var menu = ActivityStack.Top.OptionsMenu;
+                AppDriver.WaitFor(() => menu.FindItem(Resource.Id.favorite_action).Icon?.ResourceId == Resource.Mipmap.ic_favorite_white_24dp);
+                Assert.Equal(Resource.Drawable.ic_legend, menu.FindItem(Resource.Id.actionLegend).Icon.ResourceId);
                 ActivityStack.Top.OnBackPressed();
                 Drag(pin, true);
                 AppDriver.WaitFor(() => AppDriver.Fragment<ArbitraryPointFragment>().ViewModel != point);

@@ -36,8 +36,8 @@ namespace MDSS_Project.Droid
 
 						this.Activity.RunOnUiThread(() =>
 						{
-							menu.GetItem(0).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
-							menu.GetItem(0).SetShowAsAction(ShowAsAction.Always);
+							menu.FindItem(Resource.Id.action_star).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
+							menu.FindItem(Resource.Id.action_star).SetShowAsAction(ShowAsAction.Always);
 
 						});
 					});
@@ -45,7 +45,7 @@ namespace MDSS_Project.Droid
 			ViewModel.FavoriteAlteredItem += new METARInfoViewModel.FavoriteAlteredEvent(async (object sender, EventArgs args) =>
 			   {
 				   bool isFavorite = this.ViewModel.IsFavorite();
-				   menu.GetItem(0).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
+				   menu.FindItem(Resource.Id.action_star).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
 
 			   });
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
+using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
@@ -19,6 +20,8 @@ namespace Android.Views
     public interface IMenuItem
     {
         int ItemId { get; }
+
+        Drawable Icon { get; }
 
         IMenuItem SetIcon(int iconRes);
 
@@ -96,6 +99,8 @@ namespace Android.Views
         }
 
         public int ItemId { get; }
+
+        public Drawable Icon => icon == 0 ? null : new Drawable(icon);
 
         public IMenuItem SetIcon(int iconRes)
         {

@@ -38,15 +38,15 @@ namespace MDSS_Project.Droid
                 bool fav = await ViewModel.IsFavorite();
                 this.Activity.RunOnUiThread(() =>
                 {
-                    menu.GetItem(0).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
-                    menu.GetItem(0).SetShowAsAction(ShowAsAction.Always);
+                    menu.FindItem(Resource.Id.favorite_action).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
+                    menu.FindItem(Resource.Id.favorite_action).SetShowAsAction(ShowAsAction.Always);
                 });
             });
 
             ViewModel.FavoriteAlteredItem += async (sender, args) =>
             {
                 bool fav = await ViewModel.IsFavorite();
-                menu.GetItem(0).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
+                menu.FindItem(Resource.Id.favorite_action).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
             };
 
         }
