@@ -93,10 +93,12 @@ namespace MDSS_Project.Tests
                 Choose("Switch to Operator Mode");
                 SelectTruck("PLOW-101");
                 AppDriver.Fragment<HomeOperatorFragment>();
+                WaitForReporting();
 
                 Choose("Switch Truck");
                 SelectTruck("PLOW-102");
                 AppDriver.WaitFor(() => AppDriver.Text(AppDriver.Fragment<HomeOperatorFragment>().View, Resource.Id.truckLabel)?.EndsWith(" PLOW-102") == true);
+                WaitForReporting();
 
                 Choose("Switch to Main Mode");
                 AppDriver.WaitFor(() => ActivityStack.Top is MainActivity main && main.Fragments.Any(f => f is HomeFragment) && !main.Fragments.Any(f => f is HomeOperatorFragment));
@@ -205,6 +207,14 @@ namespace MDSS_Project.Tests
             var trucks = AppDriver.Top<OperatorTruckSelectionActivity>().FindViewById<View>(Resource.Id.recyclerView);
             UserDialogs.Answers.Enqueue("Yes");
             AppDriver.TapRow(trucks, truck);
+        }
+
+        /// <summary>
+        /// Waits, as a driver reading Home Operator would, until its reporting has begun, so that the menu's switch stops it.
+        /// </summary>
+        private static void WaitForReporting()
+        {
+            AppDriver.WaitFor(() => Mvx.Resolve<ICommonService>().OperatorModeIsRunning);
         }
 
         private static void ForgetKeptChoices(string userId)

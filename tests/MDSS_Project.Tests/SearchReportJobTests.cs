@@ -124,6 +124,7 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => selection.FindViewById<View>(Resource.Id.recyclerView) != null);
                 UserDialogs.Answers.Enqueue("Yes");
                 AppDriver.TapRow(selection.FindViewById<View>(Resource.Id.recyclerView), "PLOW-101");
+                AppDriver.WaitFor(() => common.OperatorModeIsRunning);
                 AppDriver.Click(AppDriver.Fragment<HomeOperatorFragment>().View, Resource.Id.nearbyRoutes);
                 var nearby = AppDriver.Fragment<NearbyRouteFragment>().View;
                 AppDriver.WaitFor(() => AppDriver.Rows(nearby).Count > 0);
