@@ -213,12 +213,17 @@ namespace MDSS_Project
             var trucksColorResult = TrucksDataLayerService.ColorGeom(CurrentMapTimestamp);
             CamerasDataLayerService.ColorGeom(-1);
 
-            await routeColorResult;
-            await metarColorResult;
-            await rwisColorResult;
-            await trucksColorResult;
-
-            Refreshing = false;
+            try
+            {
+                await routeColorResult;
+                await metarColorResult;
+                await rwisColorResult;
+                await trucksColorResult;
+            }
+            finally
+            {
+                Refreshing = false;
+            }
         }
 
         public async Task<bool> PostStyle()

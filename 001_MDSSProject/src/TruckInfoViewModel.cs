@@ -300,6 +300,7 @@ namespace MDSS_Project {
                 if (_lane != null) {
                     JObject lane = (JObject)jobj["lanes"][_lane];
 
+                    ColorIdx = 0;
                     items_final.Add(new SectionHeaderCellViewModel("Environment"));
 
                     foreach (KeyValuePair<string, string> env_var in EnvironmentalVariables) {

@@ -86,9 +86,17 @@ namespace MDSS_Project.Tests
                 Assert.Equal("No observations in the last 3 hours", AppDriver.Text(silent, Resource.Id.noData));
                 Assert.NotEqual(ViewStates.Visible, silent.FindViewById<View>(Resource.Id.imagesTab).Visibility);
                 Assert.Empty(AppDriver.Rows(silent));
+
+                Environment.SetEnvironmentVariable("MDSS_SERVER_URL", "http://127.0.0.1:9");
+                var offline = Opened<RWISInfoFragment>(() => Tap(home, "MN-RW-101")).View;
+                AppDriver.WaitFor(() => !string.IsNullOrEmpty(AppDriver.Text(offline, Resource.Id.noData)));
+                AppDriver.Click(offline, Resource.Id.detailsTab);
+                AppDriver.Click(offline, Resource.Id.surfaceTab);
+                Assert.Equal("No observations in the last 3 hours", AppDriver.Text(offline, Resource.Id.noData));
             }
             finally
             {
+                Environment.SetEnvironmentVariable("MDSS_SERVER_URL", AppDriver.Server.Url);
                 AppDriver.LogOut();
             }
         }

@@ -134,6 +134,7 @@ namespace MDSS_Project.Tests
                 Assert.Equal("garsavik-outstate", Mvx.Resolve<IAuthenticationService>().GetMDSSGroup());
                 Assert.Contains("garsavik-outstate", Mvx.Resolve<IPreferencesService>().GetPreference("meridian-staff", "main_prefs"));
                 Assert.Equal(new[] { "I94-OUT-01", "I94-OUT-02" }, Mvx.Resolve<IRouteViewService>().GetRouteViewMetadataForGroup("garsavik-outstate").Select(segment => (string)segment["segment_ident"]));
+                Assert.Null(common.GroupConf["mdcavl_group"]);
                 AppDriver.Top<MainActivity>().FindViewById<Button>(Resource.Id.showMenu).PerformClick();
                 Assert.DoesNotContain(AppDriver.Rows(AppDriver.Fragment<MenuFragment>().View), row => AppDriver.Text(row, Resource.Id.title) is "Make Report" or "Switch to Operator Mode");
             }

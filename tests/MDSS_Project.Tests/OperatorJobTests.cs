@@ -49,6 +49,14 @@ namespace MDSS_Project.Tests
                 home = AppDriver.Fragment<HomeOperatorFragment>();
                 AppDriver.WaitFor(() => AppDriver.Text(home.View, Resource.Id.truckLabel) == "Truck #: PLOW-102");
                 StopReporting(home);
+
+                var model = home.ViewModel;
+                home.Activity.OnBackPressed();
+                AppDriver.WaitFor(() => home.View == null);
+                int changes = 0;
+                model.PropertyChanged += (sender, args) => changes++;
+                System.Threading.Thread.Sleep(6000);
+                Assert.Equal(0, changes);
             }
             finally
             {

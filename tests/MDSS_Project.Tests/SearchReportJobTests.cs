@@ -100,6 +100,7 @@ namespace MDSS_Project.Tests
                 UserDialogs.Answers.Enqueue("Submit Report");
                 AppDriver.Click(report, Resource.Id.submit);
                 AppDriver.WaitFor(() => AppDriver.Shown("Report Submitted Successfully"));
+                Assert.False(AppDriver.Shown("Submit Assessment?"));
                 AppDriver.WaitFor(() => !AppDriver.Top<MainActivity>().Fragments.Contains(fragment));
                 var sent = AppDriver.Server.ManualReports.Last();
                 Assert.Equal(new[] { "I35W-GAR-02", time, "ICE", "LSNOW", "1", "PREWET", "NACL", "50", "150", "CACL2", "10" },
@@ -144,9 +145,16 @@ namespace MDSS_Project.Tests
                     new[] { "accept", "accept_reason", "is_alt", "alt_index", "truck" }.Select(key => (string)sent[0][key]));
                 Assert.Equal("rec_inappropriate_rate_too_heavy", (string)sent[1]["decline_reasons"][0]);
                 Assert.StartsWith("I94-GAR", (string)sent[1]["segment"]);
+
+                Environment.SetEnvironmentVariable("MDSS_SERVER_URL", "http://127.0.0.1:9");
+                int submitted = UserDialogs.Shown.Count(shown => shown.Contains("Assessment Submitted"));
+                Assess(route, "8 gal/ton", Resource.Id.accept, "Apply salt brine @ 45 gal", "Recommendation appropriate", "Submit");
+                AppDriver.WaitFor(() => AppDriver.Shown("Could not submit assessment at this time"));
+                Assert.Equal(submitted, UserDialogs.Shown.Count(shown => shown.Contains("Assessment Submitted")));
             }
             finally
             {
+                Environment.SetEnvironmentVariable("MDSS_SERVER_URL", AppDriver.Server.Url);
                 common.StopOperatorMode();
                 common.AppMode = "";
                 common.SavePreferences();

@@ -22,6 +22,7 @@ namespace MDSS_Project.Tests
             Assert.Collection(ActivityStack.Activities,
                 initialize => Assert.IsType<InitializeActivity>(initialize),
                 login => Assert.IsType<LoginActivity>(login));
+            Assert.Null(((LoginActivity)ActivityStack.Top).ViewModel.ViewTitle);
         }
 
         [Fact]

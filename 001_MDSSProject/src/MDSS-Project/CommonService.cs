@@ -158,7 +158,7 @@ namespace MDSS_Project
 
         public void BuildGroupConf(string group)
         {
-            JObject groupConf = (JObject)RegionConf["default"];
+            JObject groupConf = (JObject)RegionConf["default"].DeepClone();
 
             try
             {
@@ -416,7 +416,10 @@ namespace MDSS_Project
                 StartOperatorMode();
             }, OperatorModeCancellationSource.Token);
 
-            ReportingStarted = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (ReportingStarted == -1)
+            {
+                ReportingStarted = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            }
             OperatorModeIsRunning = true;
         }
 

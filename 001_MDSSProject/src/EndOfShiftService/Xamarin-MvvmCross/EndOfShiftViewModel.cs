@@ -266,7 +266,7 @@ namespace MDSS_Project
 					{
 						foreach (KeyValuePair<string, JToken> kv in truckReportItemPractices)
 						{
-							html += kv.Value?.ToString() + " " + kv.Key;
+							html += kv.Value?.ToString() + " " + kv.Key + "<br/>";
 						}
 					} else
                     {

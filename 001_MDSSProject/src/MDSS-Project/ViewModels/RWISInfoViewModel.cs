@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using MDSS_Project.Models.Messages;
@@ -470,7 +471,7 @@ namespace MDSS_Project
                 string deviceGuid = (string)RWISService.GetAtmosSensor(Parameter)["guid"];
 
                 JObject ATMOS_data = null;
-                if (data.ContainsKey(deviceGuid))
+                if (data != null && data.ContainsKey(deviceGuid))
                 {
                     // EX: { "JSON_STRING_STRING DEVICE GUID" : [ { "timestamp" : int, "data": {"properties": {...}} } ] }
                     ATMOS_data = (JObject)data[deviceGuid][0];
@@ -520,7 +521,7 @@ namespace MDSS_Project
                 }
 
                 JObject PAVE_data = null;
-                if (data.ContainsKey(surfaceDeviceGuid))
+                if (data != null && data.ContainsKey(surfaceDeviceGuid))
                 {
                     // EX: { "JSON_STRING_STRING DEVICE GUID" : [ { "timestamp" : int, "data": {"properties": {...}} } ] }
                     PAVE_data = (JObject)data[surfaceDeviceGuid][0];
@@ -573,7 +574,7 @@ namespace MDSS_Project
             // Air Temp
             try
             {
-                double airTemp = Double.Parse((string)reading["air_temperature"]);
+                double airTemp = Double.Parse((string)reading["air_temperature"], CultureInfo.InvariantCulture);
                 airTemp = Math.Round(airTemp, 0);
                 value = airTemp + " ºF";
             }
@@ -585,7 +586,7 @@ namespace MDSS_Project
             value = "---";
             try
             {
-                double dewpoint = Double.Parse((string)reading["dewpoint_temperature"]);
+                double dewpoint = Double.Parse((string)reading["dewpoint_temperature"], CultureInfo.InvariantCulture);
                 dewpoint = Math.Round(dewpoint, 0);
                 value = dewpoint + " ºF";
             }
@@ -597,7 +598,7 @@ namespace MDSS_Project
             value = "---";
             try
             {
-                double humidity = Double.Parse((string)reading["relative_humidity"]);
+                double humidity = Double.Parse((string)reading["relative_humidity"], CultureInfo.InvariantCulture);
                 humidity = Math.Round(humidity, 0);
                 value = humidity + " %";
             }
@@ -609,7 +610,7 @@ namespace MDSS_Project
             value = "---";
             try
             {
-                double vis = Double.Parse((string)reading["visibility"]);
+                double vis = Double.Parse((string)reading["visibility"], CultureInfo.InvariantCulture);
                 vis = Math.Round(vis, 0);
                 string temp = "" + vis;
                 if (temp != null && !temp.Equals(""))
@@ -638,7 +639,7 @@ namespace MDSS_Project
 
                 try
                 {
-                    double speed = Double.Parse((string)reading["wind_speed_mph"]);
+                    double speed = Double.Parse((string)reading["wind_speed_mph"], CultureInfo.InvariantCulture);
                     speed = Math.Round(speed, 0);
                     tempSp = speed + "";
                 }
@@ -646,7 +647,7 @@ namespace MDSS_Project
 
                 try
                 {
-                    double gust = Double.Parse((string)reading["wind_gust_mph"]);
+                    double gust = Double.Parse((string)reading["wind_gust_mph"], CultureInfo.InvariantCulture);
                     gust = Math.Round(gust, 0);
                     tempGu = gust + "";
                 }
@@ -712,7 +713,7 @@ namespace MDSS_Project
                 {
                     value = "---";
                     string subsurfaceGuid = (string)subsurfaceSensor["guid"];
-                    if (data.ContainsKey(subsurfaceGuid) && data[subsurfaceGuid][0]["data"]["properties"]["subsurface_temperature"] != null)
+                    if (data.ContainsKey(subsurfaceGuid) && data[subsurfaceGuid].FirstOrDefault()?["data"]["properties"]["subsurface_temperature"] != null)
                     {
                         value = (string)data[subsurfaceGuid][0]["data"]["properties"]["subsurface_temperature"];
                     }
@@ -749,12 +750,12 @@ namespace MDSS_Project
                     string s3Key = null;
                     if (data.ContainsKey(deviceGuid))
                     {
-                        s3Key = (string)data[deviceGuid][0]["data"]["properties"]["s3_key"];
+                        s3Key = (string)data[deviceGuid].FirstOrDefault()?["data"]["properties"]["s3_key"];
                     }
 
                     string cameraUrl = CommonService.AllSettings["camera_location"]?.ToString() + "/" + s3Key;
                     cameraCellData.Add(new CameraContainerCellViewModel((string)cameraDevice["ident"],
-                                                                        (string)cameraDevice["blob"]["description"],
+                                                                        (string)cameraDevice["blob"]?["description"],
                                                                         CameraService.UrlTimestampLookup.ContainsKey(cameraUrl) ? DateUtil.TimestampToLongFormatString(CameraService.UrlTimestampLookup[cameraUrl]) : "",
                                                                         cameraUrl));
                 }

@@ -97,7 +97,7 @@ namespace MDSS_Project
 
                 RawGeom = JsonConvert.SerializeObject(Metadata);
             }
-            catch (Exception) { }
+            catch (Exception) { Features = new JArray(); return false; }
 
             return true;
         }
@@ -123,7 +123,7 @@ namespace MDSS_Project
                 stations.Add((JObject)station);
             }
 
-            stations.Sort((x, y) => (double)x["nearby_distance"] - (double)y["nearby_distance"] < 0 ? -1 : 1);
+            stations.Sort((x, y) => ((double)x["nearby_distance"]).CompareTo((double)y["nearby_distance"]));
 
             if (stations.Count >= count)
             {

@@ -54,7 +54,10 @@ namespace MDSS_Project
                 try
                 {
                     if (store.FileExists(prefPrefix + "/" + prefName))
+                    {
                         store.DeleteFile(prefPrefix + "/" + prefName);
+                        return true;
+                    }
                 } catch (Exception)
                 {
                 }

@@ -187,6 +187,8 @@ namespace MDSS_Project
             }
             catch (Exception)
             {
+                Features = new JArray();
+                return false;
             }
             return true;
         }

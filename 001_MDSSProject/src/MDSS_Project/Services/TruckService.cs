@@ -92,15 +92,15 @@ namespace MDSS_Project
             {
                 try
                 {
-                    JObject j = JsonConvert.DeserializeObject<JObject>(Uri.UnescapeDataString(await kv.Value[0]));
-                    Listings.Add(kv.Key, j);
+                    JObject j = JObject.Parse(Uri.UnescapeDataString(await kv.Value[0]));
+                    Listings[kv.Key] = j;
 
-                    j = JsonConvert.DeserializeObject<JObject>(Uri.UnescapeDataString(await kv.Value[1]));
-                    Details.Add(kv.Key, j);
+                    j = JObject.Parse(Uri.UnescapeDataString(await kv.Value[1]));
+                    Details[kv.Key] = j;
                 }
                 catch (Exception e)
                 {
-
+                    return false;
                 }
             }
 
@@ -319,7 +319,7 @@ namespace MDSS_Project
 
             sorted.Sort((JObject x, JObject y) =>
             {
-                return (double)x["nearby_distance"] - (double)y["nearby_distance"] < 0 ? -1 : 1;
+                return ((double)x["nearby_distance"]).CompareTo((double)y["nearby_distance"]);
             });
 
             if (sorted.Count >= count)

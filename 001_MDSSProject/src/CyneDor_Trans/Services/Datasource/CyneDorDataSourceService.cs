@@ -145,7 +145,7 @@ namespace MDSS_Project
             try
             {
                 // date/day-night/variable/value
-                String url = ((String)this.DataDaily[date][dayOrNight]["descriptors"][variable][value]).Replace("http","https");
+                String url = ((String)this.DataDaily[date][dayOrNight]["descriptors"][variable][value]).Replace("http://","https://");
                 if (url.IndexOf("error") > 0)
                 {
                     return null;
@@ -163,7 +163,7 @@ namespace MDSS_Project
             try
             {
                 // date/day-night/variable/value
-                String url = ((String)this.DataCurrent["descriptors"][variable][value]).Replace("http", "https");
+                String url = ((String)this.DataCurrent["descriptors"][variable][value]).Replace("http://", "https://");
                 if (url.IndexOf("error") > 0)
                 {
                     return null;
@@ -446,7 +446,7 @@ namespace MDSS_Project
                 String variable = (String)_commonService.CyneDorHourlyTableConf["order"][column];
                 Boolean isDescriptor = (bool)_commonService.CyneDorHourlyTableConf[(string)_commonService.CyneDorHourlyTableConf["order"][column]]["descriptor"];
                 // if it's a descriptor varible then we need to get the url from the descriptos sub-object
-                icon = this.GetDataImage(timestamp, variable, isDescriptor).Replace("http","https");
+                icon = this.GetDataImage(timestamp, variable, isDescriptor).Replace("http://","https://");
 
             }
             catch (Exception ex)

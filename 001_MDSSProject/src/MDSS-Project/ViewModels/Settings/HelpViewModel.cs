@@ -100,7 +100,7 @@ namespace MDSS_Project
                 {
                     var subpage = (JObject)model.Data["subpage"];
 
-                    NavigationService.Navigate<HelpViewModel, JObject>(subpage);
+                    await NavigationService.Navigate<HelpViewModel, JObject>(subpage);
                 }
             }
         }

@@ -169,7 +169,8 @@ namespace MDSS_Project
 
                 }
             }
-            ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
+            if (SelectedTab == HomeTab.Recent)
+                ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
         }
         private async Task GetFavoriteItems()
         {
@@ -213,7 +214,8 @@ namespace MDSS_Project
 
                 }
             }
-            ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
+            if (SelectedTab == HomeTab.Favorites)
+                ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
         }
         private async Task GetNearbyItems()
         {
@@ -225,7 +227,7 @@ namespace MDSS_Project
                 close.AddRange(RWISService.GetNearby(currentLocation.Coordinates.Latitude, currentLocation.Coordinates.Longitude, 20));
                 close.AddRange(RouteViewService.GetNearby(currentLocation.Coordinates.Latitude, currentLocation.Coordinates.Longitude, 20));
                 close.AddRange(CameraService.GetNearby(currentLocation.Coordinates.Latitude, currentLocation.Coordinates.Longitude, 20));
-                close.Sort((x, y) => ((double)x["nearby_distance"]) - (double)y["nearby_distance"] < 0 ? -1 : 1);
+                close.Sort((x, y) => ((double)x["nearby_distance"]).CompareTo((double)y["nearby_distance"]));
 
                 foreach (var item in close)
                 {
@@ -242,7 +244,7 @@ namespace MDSS_Project
                         {
                             var truckItems = TruckService.GetNearby(currentLocation.Coordinates.Latitude, currentLocation.Coordinates.Longitude, 20, CommonService.HomeScreenTrucks);
                             close.AddRange(truckItems);
-                            close.Sort((x, y) => ((double)x["nearby_distance"]) - (double)y["nearby_distance"] < 0 ? -1 : 1);
+                            close.Sort((x, y) => ((double)x["nearby_distance"]).CompareTo((double)y["nearby_distance"]));
 
                             items.Clear();
 
@@ -253,7 +255,8 @@ namespace MDSS_Project
 
                             InvokeOnMainThread(() =>
                             {
-                                ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
+                                if (SelectedTab == HomeTab.Nearby)
+                                    ListItems = new MvxObservableCollection<BaseCellViewModel>(items);
                             });
                         }
                     });
@@ -435,7 +438,7 @@ namespace MDSS_Project
             }
             catch (Exception)
             {
-
+                PlacingAtLoaction = false;
             }
         }
 

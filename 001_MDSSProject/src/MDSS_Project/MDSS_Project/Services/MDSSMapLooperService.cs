@@ -102,8 +102,15 @@ namespace MDSS_Project
             var timestamp = (assumedTime == -1 ? LoopCurrentTimestamp : assumedTime) + interval;
             if (timestamp > LoopEndTimestamp)
             {
-                IsFirstTimeThrough = false;
+                if (assumedTime == -1)
+                {
+                    IsFirstTimeThrough = false;
+                }
                 timestamp = LoopStartTimestamp;
+            }
+            else if (timestamp < LoopStartTimestamp)
+            {
+                timestamp = LoopEndTimestamp;
             }
             return timestamp;
         }

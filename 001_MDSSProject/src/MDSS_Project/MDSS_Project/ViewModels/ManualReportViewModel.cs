@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using MDSS_Project.Models;
@@ -977,7 +978,6 @@ namespace MDSS_Project
         private async Task SubmitReport()
         {
             var sheet = await this.UserDialogs.ActionSheetAsync("Confirm", "Cancel", null, null, "Submit Report");
-            this.UserDialogs.ConfirmAsync("Submit Assessment?", null, "Submit", "Cancel");
 
             if (!sheet.Equals("Submit Report"))
             {
@@ -1034,7 +1034,7 @@ namespace MDSS_Project
                         if (MaterialTypeKey.Equals("SALTSAND"))
                         {
                             var rates = GetCurrentSaltSand();
-                            conditionsUrl3 += "&truck_chemrate=" + rates[0] + "&truck_grit=1&truck_gritrate=" + rates[1];
+                            conditionsUrl3 += "&truck_chemrate=" + rates[0].ToString(CultureInfo.InvariantCulture) + "&truck_grit=1&truck_gritrate=" + rates[1].ToString(CultureInfo.InvariantCulture);
                         }
                         else
                         {

@@ -143,6 +143,7 @@ namespace MDSS_Project
 
         Task UploadTask;
         Task UpdateLabelTask;
+        System.Threading.CancellationTokenSource UpdateCancellation = new System.Threading.CancellationTokenSource();
 
         //Page Lifecycle:
         //Prepare is called by the navigation framework - whenever someone attempts to construct a viewmodel, then it calls prepare
@@ -245,7 +246,7 @@ namespace MDSS_Project
         {
             UpdateLabelTask = Task.Run(async () =>
             { //networking CANNOT be done on the main thread!
-                System.Threading.Thread.Sleep(5000);
+                await Task.Delay(5000, UpdateCancellation.Token);
                 DoUpdateOperatorText();
                 DoVoidOutReportingConditions();
                 DoUpdateOperator();
@@ -314,6 +315,11 @@ namespace MDSS_Project
         public override void ViewAppeared()
         {
             base.ViewAppeared();
+            if (UpdateCancellation.IsCancellationRequested)
+            {
+                UpdateCancellation = new System.Threading.CancellationTokenSource();
+                DoUpdateOperator();
+            }
             TruckLabel = TruckPrefix + CommonService.CurrentOperatorTruck;
             LocationDisabledLabel = "";
             LocationDisabledColor = Color.FromArgb(00, 00, 00, 00);
@@ -336,6 +342,15 @@ namespace MDSS_Project
         public override void ViewDisappearing()
         {
             base.ViewDisappearing();
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (viewFinishing)
+            {
+                UpdateCancellation.Cancel();
+            }
         }
     }
 }

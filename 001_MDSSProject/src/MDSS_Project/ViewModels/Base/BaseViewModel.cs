@@ -100,7 +100,7 @@ namespace MDSS_Project
         /// <summary>
         /// Determines the title of the screen that we are on.  This will be displayed in the header component of each page.
         /// </summary>
-        public string ViewTitle { get { return _viewTitle.ToUpper(); } set { _viewTitle = value; RaisePropertyChanged(() => ViewTitle); } }
+        public string ViewTitle { get { return _viewTitle?.ToUpper(); } set { _viewTitle = value; RaisePropertyChanged(() => ViewTitle); } }
 
         private bool _isBusy;
 
@@ -337,7 +337,7 @@ namespace MDSS_Project
                 UserDialogs.Alert("unknown error " + e.Message, "Error", "OK");
 
                 e.Data["method"] = memberName;
-                Logger.Error("Exception", e);
+                Logger.ErrorException("Exception", e);
             }
             finally
             {

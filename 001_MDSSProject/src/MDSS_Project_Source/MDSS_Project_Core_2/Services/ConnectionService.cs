@@ -53,9 +53,9 @@ namespace MDSS_Project
         public string GetCookie(string domain, string name)
         {
             CookieCollection cookies = Handler.CookieContainer.GetCookies(new Uri(ServerUrl(domain)));
-            if(cookies.Count > 0 && cookies[0].Name.Equals(name))
+            if(cookies[name] != null)
             {
-                return cookies[0].Value;
+                return cookies[name].Value;
             }
             return null;
         }

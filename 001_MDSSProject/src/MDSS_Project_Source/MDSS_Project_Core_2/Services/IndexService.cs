@@ -74,7 +74,14 @@ namespace MDSS_Project
             IndexTask = Task.Run(async () =>
             {
                 Thread.Sleep((int)_commonService.AllSettings["index_refresh_rate_milliseconds"]);
-                await FetchIndex(new List<string>() { _authenticationService.GetMDSSGroup() });
+                try
+                {
+                    await FetchIndex(new List<string>() { _authenticationService.GetMDSSGroup() });
+                }
+                catch (Exception)
+                {
+
+                }
                 UpdateIndexOnce();
             });
         }
@@ -143,7 +150,7 @@ namespace MDSS_Project
                 {
                     CurrentIndex["index"]["DB_alerts"] = colorIndex["index"]["DB_alerts"];
                 }
-                foreach (IIndexListener listener in IndexListeners)
+                foreach (IIndexListener listener in IndexListeners.ToList())
                 {
                     listener.IndexChanged();
                 }
@@ -176,7 +183,7 @@ namespace MDSS_Project
                 return new JObject();
             }
 
-            List<JToken> props = CurrentIndex["index"][layerName].Children().Where((prop, yes) =>
+            List<JToken> props = (CurrentIndex["index"]?[layerName]?.Children() ?? Enumerable.Empty<JToken>()).Where((prop, yes) =>
             {
                 return ((string)prop["subtype"]).Equals(subtype);
             }).ToList();
@@ -245,7 +252,7 @@ namespace MDSS_Project
                 }
                 previousTimestamp = indexTimestamp;
             }
-            return null;
+            return previousTimestamp;
         }
     }
 }

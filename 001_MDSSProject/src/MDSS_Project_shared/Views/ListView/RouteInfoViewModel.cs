@@ -665,7 +665,7 @@ namespace MDSS_Project
 			List<int[]> colors_maint = new List<int[]> ();
 			List<string> statuses = new List<string> ();
 			List<double> maintenanceTimes = new List<double> ();
-			maintenanceFulls = new List<JObject> ();
+			List<JObject> maintenanceFulls = new List<JObject> ();
 			for (int i = 0; i < num_rows; i++) {
 				string st = RouteViewDataSourceService.TooltipForCell (0, i, prio_treatment);
 				if (st == null) {
@@ -786,6 +786,10 @@ namespace MDSS_Project
 					if (!confirmed) { return; }
 					string reqStr = "submit_timestamp=" + toSend["submit_timestamp"]?.ToString () + "&eval=" + Uri.EscapeDataString (JsonConvert.SerializeObject(toSend));
 					string responseStr = await ConnectionService.GetNoCache("https://api.weather-service.example/submit_eval_pg.pl?" + reqStr);
+					if (string.IsNullOrEmpty (responseStr) || (bool?)JObject.Parse (responseStr) ["success"] != true) {
+						await UserDialogs.AlertAsync ("Could not submit assessment at this time. If this issue persists, please contact support@vendor.example");
+						return;
+					}
 					await UserDialogs.ConfirmAsync("Assessment Submitted", null, "Ok");
                 };
 				async Task dec()
@@ -834,6 +838,10 @@ namespace MDSS_Project
 					if (!confirmed) { return; }
 					string reqStr = "submit_timestamp=" + toSend["submit_timestamp"]?.ToString () + "&eval=" + Uri.EscapeDataString (JsonConvert.SerializeObject(toSend));
 					string responseStr = await ConnectionService.GetNoCache("https://api.weather-service.example/submit_eval_pg.pl?" + reqStr);
+					if (string.IsNullOrEmpty (responseStr) || (bool?)JObject.Parse (responseStr) ["success"] != true) {
+						await UserDialogs.AlertAsync ("Could not submit assessment at this time. If this issue persists, please contact support@vendor.example");
+						return;
+					}
 					await UserDialogs.ConfirmAsync("Assessment Submitted", null, "Ok");
 				};
 				baseCellViewModels.Add (new RouteMaintCellViewModel (status, maintStrings [idx], null, c, i == maintStrings.Count - 1, i == 0, 

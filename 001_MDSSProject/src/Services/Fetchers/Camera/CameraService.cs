@@ -107,7 +107,8 @@ namespace MDSS_Project
             }
             catch (Exception ex)
             {
-
+                Features = new JArray();
+                return false;
             }
 
             return true;
@@ -133,7 +134,7 @@ namespace MDSS_Project
             }
             sorted.Sort(delegate (JObject x, JObject y)
             {
-                return ((double)x["nearby_distance"] - (double)y["nearby_distance"] < 0 ? -1 : 1);
+                return ((double)x["nearby_distance"]).CompareTo((double)y["nearby_distance"]);
             });
             if (sorted.Count >= count)
             {
@@ -183,7 +184,7 @@ namespace MDSS_Project
                 }
             }
             catch (Exception ex)
-            { }
+            { return false; }
             return true;
         }
 

@@ -37,8 +37,7 @@ namespace MDSS_Project {
 		public async override void ViewAppeared() {
 			if (CommonService.AppMode.Equals(CommonService.MainMode)) {
 				await NavigationService.Close(this);
-			}
-			if (!CommonService.CurrentOperatorTruck.Equals("") && TruckService.GroupAssignedIdentLookup.ContainsKey(CommonService.CurrentOperatorTruck)) {
+			} else if (!CommonService.CurrentOperatorTruck.Equals("") && TruckService.GroupAssignedIdentLookup.ContainsKey(CommonService.CurrentOperatorTruck)) {
 				string resumeResponse = await UserDialogs.ActionSheetAsync("Resume Operator Mode with " + CommonService.CurrentOperatorTruck + "?", "Choose Different Truck", null, null, Yes);
 
 				if (resumeResponse.Equals(Yes)) {

@@ -54,7 +54,7 @@ namespace MDSS_Project
 
         public string GetPriorityTreatment()
         {
-            var treatments = new List<string> (((string) Metadata["forecast types"]).Split(','));
+            var treatments = new List<string> (((string) Metadata["forecast types"] ?? "").Split(','));
 
             if (treatments.IndexOf("mdss") != -1)
             {
@@ -461,7 +461,7 @@ namespace MDSS_Project
                         {
                             rate = (string) rates[i]["value"];
                             var rate_units = rate.Split(' ');
-                            if (rate_units[0].Equals("-9999") || rate_units[1].Equals("na") || rate_units[0].Equals("0"))
+                            if (rate_units[0].Equals("-9999") || rate_units[0].Equals("0") || rate_units[1].Equals("na"))
                             {
                                 // IF value is -9999, indicates sensitive data so don't show a rate
                                 rate = "";

@@ -98,13 +98,21 @@ namespace MDSS_Project
                 ((IViewModelDestination)item).ViewModelDestination != null)
             {
                 // If item has navigation property, go there, else stay here
-                if (((IViewModelDestination)item).ParameterValue == null)
+                if (((IViewModelDestination)item).ParameterValue == null && ((IViewModelDestination)item).NavigationAction == null)
                 {
                     return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination);
                 }
                 else
                 {
-                    return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                    // If item has a custom navigation lambda, use that instead
+                    if (((IViewModelDestination)item).NavigationAction != null)
+                    {
+                        ((IViewModelDestination)item).NavigationAction(((IViewModelDestination)item));
+                    }
+                    else
+                    {
+                        return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                    }
                 }
 
             }
@@ -302,13 +310,21 @@ namespace MDSS_Project
                 ((IViewModelDestination)item).ViewModelDestination != null)
             {
                 // If item has navigation property, go there, else stay here
-                if (((IViewModelDestination)item).ParameterValue == null)
+                if (((IViewModelDestination)item).ParameterValue == null && ((IViewModelDestination)item).NavigationAction == null)
                 {
                     return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination);
                 }
                 else
                 {
-                    return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                    // If item has a custom navigation lambda, use that instead
+                    if (((IViewModelDestination)item).NavigationAction != null)
+                    {
+                        ((IViewModelDestination)item).NavigationAction(((IViewModelDestination)item));
+                    }
+                    else
+                    {
+                        return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                    }
                 }
 
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -300,8 +301,8 @@ namespace MDSS_Project
                         JObject metadataForFeature = GetRouteViewMetadataForSegment((string)group_feature["properties"]["segment_ident"]);
                         group_feature["properties"]["mode"] = "route";
                         group_feature["properties"]["mdss"] = true;
-                        group_feature["properties"]["route_ident"] = (string)metadataForFeature["route_ident"];
-                        group_feature["properties"]["recent_key"] = "route_" + (string)metadataForFeature["route_ident"];
+                        group_feature["properties"]["route_ident"] = (string)metadataForFeature?["route_ident"];
+                        group_feature["properties"]["recent_key"] = "route_" + (string)metadataForFeature?["route_ident"];
                     }
 
                     rawFeatures = JsonConvert.SerializeObject(CoordinatesForGroup);
@@ -414,7 +415,7 @@ namespace MDSS_Project
             //If there are buckets in the lookup information, perform a bucket lookup
             if (colorTemplate.ContainsKey("buckets"))
             {
-                float val_float = float.Parse(val);
+                float val_float = float.Parse(val, CultureInfo.InvariantCulture);
                 foreach (JObject bucket in (JArray)colorTemplate["buckets"])
                 {
                     if (val_float > (float)bucket["lower"] && val_float <= (float)bucket["upper"])
@@ -431,7 +432,7 @@ namespace MDSS_Project
         public float[] CentralLatLonForSegment(string segmentId)
         {
             JObject routeMetadata = GetRouteViewMetadataForSegment(segmentId);
-            return new float[] { float.Parse((string)routeMetadata["central_latitude"]), float.Parse((string)routeMetadata["central_longitude"]) };
+            return new float[] { float.Parse((string)routeMetadata["central_latitude"], CultureInfo.InvariantCulture), float.Parse((string)routeMetadata["central_longitude"], CultureInfo.InvariantCulture) };
         }
     }
 }

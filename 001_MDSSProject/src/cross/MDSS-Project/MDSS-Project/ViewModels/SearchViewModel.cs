@@ -175,7 +175,7 @@ namespace MDSS_Project
 				!CommonService.SearchMETAROn &&
 				!CommonService.SearchRWISOn &&
 				!CommonService.SearchCamerasOn &&
-				CommonService.AgencyHasTrucks() && !CommonService.SearchTrucksOn
+				(!CommonService.AgencyHasTrucks() || !CommonService.SearchTrucksOn)
 			)
 			{
 				items.Add(new SectionHeaderCellViewModel("Current Filters Exclude all Items"));

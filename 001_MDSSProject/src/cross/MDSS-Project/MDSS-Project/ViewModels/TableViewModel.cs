@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
@@ -79,8 +80,8 @@ namespace MDSS_Project
 					return GetFromApi(
 						async () => {
 							string[] parts = Parameter.SegmentIdent.Split(',');
-							await CyneDorDataSourceService.LoadData(float.Parse(parts[0]), 
-					                                               float.Parse(parts[1]));
+							await CyneDorDataSourceService.LoadData(float.Parse(parts[0], CultureInfo.InvariantCulture), 
+					                                               float.Parse(parts[1], CultureInfo.InvariantCulture));
 							IsLoaded = true;
 						   },
 						null,
