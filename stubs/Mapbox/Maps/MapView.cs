@@ -1,4 +1,5 @@
-// Stand-in for the Mapbox map view: an Android view that hands out its map at once and records its life-cycle state.
+// Stand-in for the Mapbox map view: an Android view that hands out its map at once, records its life-cycle state and finishes loading a style once resumed.
+using System;
 using Android.Content;
 using Android.OS;
 using Android.Util;
@@ -14,6 +15,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
     public class MapView : View
     {
         private MapboxMap map;
+        private Action styleLoaded;
 
         public MapView(Context context) : base(context)
         {
@@ -36,13 +38,32 @@ namespace Com.Mapbox.Mapboxsdk.Maps
 
         public void OnStart() => LifeCycleState = "Started";
 
-        public void OnResume() => LifeCycleState = "Resumed";
+        public void OnResume()
+        {
+            LifeCycleState = "Resumed";
+            Action loaded = styleLoaded;
+            styleLoaded = null;
+            loaded?.Invoke();
+        }
 
         public void OnPause() => LifeCycleState = "Paused";
 
         public void OnStop() => LifeCycleState = "Stopped";
 
         public void OnDestroy() => LifeCycleState = "Destroyed";
+
+        // Runs the action when the view is resumed, at once if it is.
+        internal void WhenResumed(Action loaded)
+        {
+            if (LifeCycleState == "Resumed")
+            {
+                loaded();
+            }
+            else
+            {
+                styleLoaded += loaded;
+            }
+        }
 
         public void OnLowMemory()
         {

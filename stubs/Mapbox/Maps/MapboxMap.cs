@@ -87,6 +87,13 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             Style = new Style(builder);
         }
 
+        // Sets the style and calls back once it has loaded, which is when the map view is resumed.
+        public void SetStyle(Style.Builder builder, Style.IOnStyleLoaded loaded)
+        {
+            SetStyle(builder);
+            View.WhenResumed(() => loaded.OnStyleLoaded(Style));
+        }
+
         public void SetOnPolylineClickListener(IOnPolylineClickListener listener) => polylineClickListener = listener;
 
         public void SetOnMarkerClickListener(IOnMarkerClickListener listener) => markerClickListener = listener;

@@ -30,6 +30,11 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             }
         }
 
+        public interface IOnStyleLoaded
+        {
+            void OnStyleLoaded(Style style);
+        }
+
         public string Uri { get; }
 
         public IList<Layer> Layers

@@ -95,12 +95,7 @@ namespace MDSS_Project.Droid
                 var location_icon = BitmapFactory.DecodeResource(Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity.Resources, Resource.Drawable.navigationarrow);
                 var builder = new Com.Mapbox.Mapboxsdk.Maps.Style.Builder();
                 builder.FromUri(StyleLookup[ViewModel.CommonService.MapStyle]).WithSource(LocSource).WithLayer(LocLocationLayer).WithImage(Constants.icon_map_location, location_icon);
-                MMapboxMap.SetStyle(builder);
-                Task.Run(async () =>
-                {
-                Thread.Sleep(1000);
-                await PopulateMap(mapboxMap);
-                });
+                MMapboxMap.SetStyle(builder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
         private void ApplyLocation()

@@ -156,12 +156,7 @@ namespace MDSS_Project.Droid
                 MMapboxMap = mapboxMap;
                 Com.Mapbox.Mapboxsdk.Maps.Style.Builder sBuilder = new Com.Mapbox.Mapboxsdk.Maps.Style.Builder();
                 sBuilder.FromUri(StyleLookup[ViewModel.CommonService.MapStyle]);
-                mapboxMap.SetStyle(sBuilder);
-                Task.Run(async () =>
-                {
-                    Java.Lang.Thread.Sleep(25);
-                    await PopulateMap(mapboxMap);
-                });
+                mapboxMap.SetStyle(sBuilder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
 
@@ -438,6 +433,20 @@ namespace MDSS_Project.Droid
         public void OnMapReady(MapboxMap mapboxMap)
         {
             ActMapReady?.Invoke(mapboxMap);
+        }
+    }
+
+    class StyleLoaded : Java.Lang.Object, Com.Mapbox.Mapboxsdk.Maps.Style.IOnStyleLoaded
+    {
+        public System.Action<Com.Mapbox.Mapboxsdk.Maps.Style> ActStyleLoaded { get; set; }
+
+        public StyleLoaded(Action<Com.Mapbox.Mapboxsdk.Maps.Style> StyleLoaded)
+        {
+            ActStyleLoaded = StyleLoaded;
+        }
+        public void OnStyleLoaded(Com.Mapbox.Mapboxsdk.Maps.Style style)
+        {
+            ActStyleLoaded?.Invoke(style);
         }
     }
 

@@ -109,13 +109,8 @@ namespace MDSS_Project.Droid
                 .WithSource(LocSource)
                 .WithLayer(LocLocationLayer)
                 .WithImage(Constants.icon_map_location, BitmapFactory.DecodeResource(Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity.Resources, Resource.Drawable.sprite_vehicle));
-                MMapboxMap.SetStyle(builder);
-                // Give the style time to load
-                Task.Run(async () =>
-                {
-                    System.Threading.Thread.Sleep(1000);
-                    await PopulateMap(mapboxMap);
-                });
+                // Populate the map once the style has loaded
+                MMapboxMap.SetStyle(builder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
 
