@@ -156,6 +156,9 @@ namespace MDSS_Project.Tests
                 AppDriver.WaitFor(() => truck.FeatureCollection.Features().Count == 1 && Math.Abs(map.CameraPosition.Target.Latitude - 44.97) < 0.001);
                 Assert.Equal(-93.2, map.CameraPosition.Target.Longitude, 3);
                 Assert.Equal(44.97, ((Com.Mapbox.Geojson.Point)truck.FeatureCollection.Features()[0].Geometry()).Latitude(), 3);
+
+                ActivityStack.Top.OnBackPressed();
+                Assert.Equal("Destroyed", view.FindViewById<MapView>(Resource.Id.mapView).LifeCycleState);
             }
             finally
             {

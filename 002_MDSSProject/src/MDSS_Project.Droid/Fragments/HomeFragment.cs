@@ -83,8 +83,7 @@ namespace MDSS_Project.Droid
         {
             base.OnViewCreated(view, savedInstanceState);
             mapView = view.FindViewById<MapView>(Resource.Id.mapView);
-            if (savedInstanceState != null)
-                mapView.OnCreate(savedInstanceState);
+            mapView.OnCreate(savedInstanceState);
             mapView.GetMapAsync(new MapReady(mapboxMap =>
             {
                 MMapboxMap = mapboxMap;

@@ -120,10 +120,7 @@ namespace MDSS_Project.Droid
             Root = view.FindViewById<RelativeLayout>(Resource.Id.Base);
             MDisplayMetrics = Resources.DisplayMetrics;
             
-            if (savedInstanceState != null)
-            {
-                mapView.OnCreate(savedInstanceState);
-            }
+            mapView.OnCreate(savedInstanceState);
 
             TimeSlider = view.FindViewById<SeekBar>(Resource.Id.timeSlider);
             TimeSlider.Max = 288;

@@ -89,8 +89,7 @@ namespace MDSS_Project.Droid
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             mapView = view.FindViewById<MapView>(Resource.Id.mapView);
-            if (savedInstanceState != null)
-                mapView.OnCreate(savedInstanceState);
+            mapView.OnCreate(savedInstanceState);
 
 
             mapView.GetMapAsync(new MapReady(mapboxMap => 
@@ -201,6 +200,8 @@ namespace MDSS_Project.Droid
             base.OnDestroyView();
             this.ViewModel.RasterOverlayService.Reset();
             ViewModel.IsMapStyleLoaded = false;
+            if (mapView != null)
+                mapView.OnDestroy();
         }
 
         public override void OnDestroy()
