@@ -76,6 +76,9 @@ namespace MDSS_Project.Tests
                 AppDriver.Row(controls, "Route Borders").PerformClick();
                 Assert.Equal(new[] { "24 Hour Forecast", "Fast", "1 Hour" }, AppDriver.Rows(controls).Select(r => AppDriver.Text(r, Resource.Id.value)).Where(v => v != null));
                 AppDriver.Click(controls, Resource.Id.close);
+                // The border goes at once, at the same map time.
+                AppDriver.Click(maps.View, Resource.Id.stop);
+                AppDriver.WaitFor(() => Property(Map(maps), "line-layer-background", "visibility") == "visibility: none");
             }
             finally
             {

@@ -217,7 +217,6 @@ namespace MDSS_Project.Droid
             JObject indices = _indexService.GetDataForLayer("DB_alerts", _commonService.RoutesType);
             List<string> rawTimestamps = _indexService.GetTimestampsForData(indices);
             string newTimestamp = _indexService.GetIndexTimestampForTimestamps(rawTimestamps, nowTimestamp.ToString());
-            if(newTimestamp != null) { if (newTimestamp.Equals(CurrentTimestamp.ToString() ?? "")) { return false; } }
             if (newTimestamp == null || _commonService.RoutesVar == null || _commonService.RoutesType == null)
             {
                 if (!CurrentRouteColor.Equals(""))
