@@ -12,6 +12,7 @@ using Com.Mapbox.Mapboxsdk.Style.Layers;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
 using MDSS_Project.Droid;
 using MdssServer;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MDSS_Project.Tests
@@ -128,6 +129,14 @@ namespace MDSS_Project.Tests
                 frames = map.Style.Sources.OfType<RasterSource>().Select(s => s.TileSet.Tiles[0]).ToList();
                 Assert.NotEmpty(frames);
                 Assert.All(frames, url => Assert.Contains("/radar", url));
+
+                // Tile paths already on https keep their scheme.
+                foreach (var frame in ((JObject)((IndexService)maps.ViewModel.IndexService).CurrentIndex["index"]["radar_with_forecast"][0]["data"]).Properties())
+                {
+                    frame.Value["path"] = ((string)frame.Value["path"]).Replace("http:", "https:");
+                }
+                AppDriver.Click(maps.View, Resource.Id.play);
+                Assert.All(map.Style.Sources.OfType<RasterSource>(), source => Assert.StartsWith("https://", source.TileSet.Tiles[0]));
                 AppDriver.Click(maps.View, Resource.Id.stop);
 
                 settings = Settings(Resource.Id.overlaysTab);

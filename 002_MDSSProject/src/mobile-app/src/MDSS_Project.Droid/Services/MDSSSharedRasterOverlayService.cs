@@ -76,12 +76,12 @@ namespace MDSS_Project.Droid
             if (allData.Count == 0)
                 allData = _indexService.GetDataForLayer("radar_with_forecast");
             ImageLayerTimestamps = _indexService.GetTimestampsForData(allData);
-            foreach (string timestamp in ImageLayerTimestamps)
+            foreach (string timestamp in ImageLayerTimestamps.ToArray())
             {
                 JToken token = allData[timestamp]["path"];
                 try
                 {
-                    string url = ((string)token).Replace("http", "https") + "{z}/{x}/{y}.png?resample=off&app_id=" + _commonService.AllSettings["cynedor_app_id"]?.ToString() + "&app_key=" + _commonService.AllSettings["cynedor_app_key"]?.ToString();
+                    string url = ((string)token).Replace("http://", "https://") + "{z}/{x}/{y}.png?resample=off&app_id=" + _commonService.AllSettings["cynedor_app_id"]?.ToString() + "&app_key=" + _commonService.AllSettings["cynedor_app_key"]?.ToString();
 
                     RasterSource tmpSource = new RasterSource(CurrentLayerName + "-" + timestamp,
                         new TileSet("2.0", url),
@@ -98,7 +98,7 @@ namespace MDSS_Project.Droid
                 }
                 catch (Exception)
                 {
-
+                    ImageLayerTimestamps.Remove(timestamp);
                 }
             }
         }
@@ -140,6 +140,12 @@ namespace MDSS_Project.Droid
             {
                 MMapView.Style.RemoveLayer(OldLayer);
             }
+
+            if (NextLayer != null && NextLayer != CurrentLayer)
+            {
+                MMapView.Style.RemoveLayer(NextLayer);
+            }
+            NextLayer = null;
 
             string nextTimestamp2 = _indexService.GetIndexTimestampForTimestamps(ImageLayerTimestamps, nextTimestamp.ToString());
             if (nextTimestamp2 != null)
