@@ -111,14 +111,22 @@ namespace MDSS_Project.Droid
 			{
 				if (!_commonService.TrucksOn)
 				{
-					if (TruckLayer != null)
+					this.InvokeOnMainThread(() =>
 					{
-						MMapView.Style.RemoveLayer(TruckLayer);
-					}
-					if (TruckSource != null)
-					{
-						MMapView.Style.RemoveSource(TruckSource);
-					}
+						if (MMapView != null)
+						{
+							if (TruckLayer != null)
+							{
+								MMapView.Style.RemoveLayer(TruckLayer);
+							}
+							if (TruckSource != null)
+							{
+								MMapView.Style.RemoveSource(TruckSource);
+							}
+						}
+						this.TruckLayer = null;
+						this.TruckSource = null;
+					}, true);
 					return;
 				}
 
@@ -160,7 +168,7 @@ namespace MDSS_Project.Droid
 						this.TruckLayer = new SymbolLayer("trucks-layer", "trucks-source");
 						TruckLayer.SetProperties(
 											PropertyFactory.IconImage(Expression.Get("icon")),
-											PropertyFactory.IconAllowOverlap(Expression.Literal("true")),
+											PropertyFactory.IconAllowOverlap(Expression.Literal(true)),
 											Vis
 											);
 						try

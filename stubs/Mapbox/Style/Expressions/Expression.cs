@@ -22,6 +22,8 @@ namespace Com.Mapbox.Mapboxsdk.Style.Expressions
 
         public static Expression Literal(int value) => new Expression(null, value);
 
+        public static Expression Literal(bool value) => new Expression(null, value);
+
         public static Expression Rgb(Expression red, Expression green, Expression blue) => new Expression("rgb", red, green, blue);
 
         public override string ToString()
