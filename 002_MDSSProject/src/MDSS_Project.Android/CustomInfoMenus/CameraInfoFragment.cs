@@ -16,6 +16,7 @@ namespace MDSS_Project.Droid
     public class CameraInfoFragment : BaseRecyclerViewFragment<CameraInfoViewModel>
     {
         protected override int FragmentId => Resource.Layout.fragment_camera_info;
+        private CameraInfoViewModel.FavoriteAlteredEvent FavoriteAltered;
 
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -42,12 +43,20 @@ namespace MDSS_Project.Droid
 				 });
 			});
 
-			ViewModel.FavoriteAlteredItem += new CameraInfoViewModel.FavoriteAlteredEvent(async (object sender, EventArgs args) =>
+			ViewModel.FavoriteAlteredItem -= FavoriteAltered;
+			FavoriteAltered = new CameraInfoViewModel.FavoriteAlteredEvent(async (object sender, EventArgs args) =>
 			 {
 				 bool isFavorite = this.ViewModel.IsFavorite();
 				 menu.FindItem(Resource.Id.action_star).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
 
 			 });
+			ViewModel.FavoriteAlteredItem += FavoriteAltered;
+		}
+
+		public override void OnDestroyView()
+		{
+			base.OnDestroyView();
+			ViewModel.FavoriteAlteredItem -= FavoriteAltered;
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)

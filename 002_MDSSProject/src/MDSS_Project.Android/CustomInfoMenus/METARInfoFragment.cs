@@ -16,6 +16,7 @@ namespace MDSS_Project.Droid
 	public class METARInfoFragment : BaseFragment<METARInfoViewModel>
 	{
 		protected override int FragmentId => Resource.Layout.fragment_metar_info;
+		private METARInfoViewModel.FavoriteAlteredEvent FavoriteAltered;
 
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -42,12 +43,14 @@ namespace MDSS_Project.Droid
 						});
 					});
 
-			ViewModel.FavoriteAlteredItem += new METARInfoViewModel.FavoriteAlteredEvent(async (object sender, EventArgs args) =>
+			ViewModel.FavoriteAlteredItem -= FavoriteAltered;
+			FavoriteAltered = new METARInfoViewModel.FavoriteAlteredEvent(async (object sender, EventArgs args) =>
 			   {
 				   bool isFavorite = this.ViewModel.IsFavorite();
 				   menu.FindItem(Resource.Id.action_star).SetIcon(isFavorite ? Resource.Drawable.ic_baseline_star_24px : Resource.Drawable.ic_baseline_star_border_24px);
 
 			   });
+			ViewModel.FavoriteAlteredItem += FavoriteAltered;
 
 
 
@@ -74,6 +77,12 @@ namespace MDSS_Project.Droid
 
 
 
+		}
+
+		public override void OnDestroyView()
+		{
+			base.OnDestroyView();
+			ViewModel.FavoriteAlteredItem -= FavoriteAltered;
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)

@@ -71,12 +71,14 @@ namespace MDSS_Project.Droid
             var bindings = this.CreateBindingSet<HomeFragment, HomeViewModel>();
             bindings.Bind<HomeFragment>(this).For(v => v.Coordinate).To(vm => vm.Coordinate);
             bindings.Apply();
-            ViewModel.LocationItem += (sender, args) =>
-            {
-                ViewModel.DoManualLocation();
-                ApplyLocation();
-            };
+            ViewModel.LocationItem += DoLocation;
             return view;
+        }
+
+        void DoLocation(object sender, EventArgs args)
+        {
+            ViewModel.DoManualLocation();
+            ApplyLocation();
         }
         
         public override void OnViewCreated(View view, Bundle savedInstanceState)
@@ -195,6 +197,7 @@ namespace MDSS_Project.Droid
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            ViewModel.LocationItem -= DoLocation;
             ViewModel.RasterOverlayService.Reset();
             mapView.OnDestroy();
             mapView = null;

@@ -143,8 +143,7 @@ namespace MDSS_Project.Droid
                 ViewModel.SliderChanged();
                 ViewModel.SetMapTimeWithOffset();
             };
-            ViewModel.TimeSteppedItem +=
-                (sender, args) => TimeSlider.Progress = (int) ViewModel.SliderValue + 145;
+            ViewModel.TimeSteppedItem += TimeStepped;
 
             masterListener = new MasterListener();
 
@@ -156,6 +155,8 @@ namespace MDSS_Project.Droid
                 mapboxMap.SetStyle(sBuilder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
+
+        private void TimeStepped(object sender, EventArgs args) => TimeSlider.Progress = (int) ViewModel.SliderValue + 145;
 
         private async Task PopulateMap(MapboxMap mapboxMap)
         {
@@ -283,6 +284,7 @@ namespace MDSS_Project.Droid
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            ViewModel.TimeSteppedItem -= TimeStepped;
             ViewModel.RasterOverlayService.Reset();
             ViewModel.RouteOverlayService.Reset();
             ViewModel.CamerasDataLayerService.Reset();

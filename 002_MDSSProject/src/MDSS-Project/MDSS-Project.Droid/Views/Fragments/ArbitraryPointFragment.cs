@@ -19,6 +19,7 @@ namespace MDSS_Project.Droid
     public class ArbitraryPointFragment : BaseRecyclerViewFragment<ArbitraryPointViewModel>
     {
         protected override int FragmentId => Resource.Layout.fragment_arbitrarypoint;
+        private ArbitraryPointViewModel.FavoriteAlteredEvent FavoriteAltered;
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -43,11 +44,19 @@ namespace MDSS_Project.Droid
                 });
             });
 
-            ViewModel.FavoriteAlteredItem += async (sender, args) =>
+            ViewModel.FavoriteAlteredItem -= FavoriteAltered;
+            FavoriteAltered = async (sender, args) =>
             {
                 bool fav = await ViewModel.IsFavorite();
                 menu.FindItem(Resource.Id.favorite_action).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
             };
+            ViewModel.FavoriteAlteredItem += FavoriteAltered;
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            ViewModel.FavoriteAlteredItem -= FavoriteAltered;
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

@@ -43,10 +43,7 @@ namespace MDSS_Project.Droid
             windowmanager.DefaultDisplay.GetMetrics(Metrics);
             if (!ViewModel.DataReady)
             {
-                ViewModel.CalendarReadyItem += (sender, args) =>
-                {
-                    Activity.RunOnUiThread(LoadCal);
-                };
+                ViewModel.CalendarReadyItem += CalendarReady;
             }
             else
             {
@@ -54,6 +51,17 @@ namespace MDSS_Project.Droid
             }
 
             return view;
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            ViewModel.CalendarReadyItem -= CalendarReady;
+        }
+
+        private void CalendarReady(object sender, System.EventArgs args)
+        {
+            Activity.RunOnUiThread(LoadCal);
         }
 
         private void LoadCal()

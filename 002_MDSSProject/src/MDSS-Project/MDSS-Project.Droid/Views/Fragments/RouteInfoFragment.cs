@@ -23,6 +23,8 @@ namespace MDSS_Project.Droid
     public class RouteInfoFragment : BaseRecyclerViewFragment<RouteInfoViewModel>
     {
         protected override int FragmentId => Resource.Layout.fragment_routeinfo;
+        private FavoriteAlteredEvent FavoriteAltered;
+        private TableScrollEvent TableScrolled;
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -50,17 +52,28 @@ namespace MDSS_Project.Droid
             });
 
             //set up favorite change event
-            ViewModel.FavoriteAlteredItem += async (sender, args) =>
+            ViewModel.FavoriteAlteredItem -= FavoriteAltered;
+            FavoriteAltered = async (sender, args) =>
             {
                 bool fav = ViewModel.IsFavorite();
                 menu.FindItem(Resource.Id.favorite_action).SetIcon(fav ? Resource.Mipmap.ic_favorite_white_24dp : Resource.Mipmap.ic_favorite_border_white_24dp);
             };
+            ViewModel.FavoriteAlteredItem += FavoriteAltered;
 
-            ViewModel.TableScrollItem += (sender, args) =>
+            ViewModel.TableScrollItem -= TableScrolled;
+            TableScrolled = (sender, args) =>
             {
                 //scroll recyclerview to selected segment
                 RecyclerView.ScrollToPosition(ViewModel.TableScrollCell);
             };
+            ViewModel.TableScrollItem += TableScrolled;
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            ViewModel.FavoriteAlteredItem -= FavoriteAltered;
+            ViewModel.TableScrollItem -= TableScrolled;
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

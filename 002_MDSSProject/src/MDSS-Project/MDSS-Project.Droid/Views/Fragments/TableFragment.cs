@@ -13,6 +13,7 @@ namespace MDSS_Project.Droid
         protected override int FragmentId => Resource.Layout.fragment_table;
 
         private LinearLayout TableGrid;
+        private System.ComponentModel.PropertyChangedEventHandler LoadedChanged;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -25,16 +26,23 @@ namespace MDSS_Project.Droid
             }
             else
             {
-                ViewModel.PropertyChanged += (sender, args) =>
+                LoadedChanged = (sender, args) =>
                 {
                     if (args.PropertyName == nameof(TableViewModel.IsLoaded) && ViewModel.IsLoaded)
                     {
                         Activity?.RunOnUiThread(LoadTable);
                     }
                 };
+                ViewModel.PropertyChanged += LoadedChanged;
             }
 
             return view;
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            ViewModel.PropertyChanged -= LoadedChanged;
         }
 
         // A superheader row where the listener has one, a header row, then one row per data row; the first cell of each
