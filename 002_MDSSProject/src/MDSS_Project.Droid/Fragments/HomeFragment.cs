@@ -133,6 +133,8 @@ namespace MDSS_Project.Droid
                 {
                     var bear = ViewModel.CommonService.MapRotateEnabled ? MMapboxMap.CameraPosition.Bearing : 0;
                     var tilt = ViewModel.CommonService.MapRotateEnabled ? MMapboxMap.CameraPosition.Tilt : 0;
+                    if (MMapboxMap.CameraPosition.Bearing == bear && MMapboxMap.CameraPosition.Tilt == tilt)
+                        return;
                 MMapboxMap.CameraPosition = new CameraPosition.Builder()
                 .Target(MMapboxMap.CameraPosition.Target)
                 .Zoom(MMapboxMap.CameraPosition.Zoom)

@@ -177,6 +177,7 @@ namespace MDSS_Project.Droid
                 //16 Jul 2020 we make this always pointing north (2.7.20)
                 var bearingAwayFromNorth = 0d;
                 var tiltAwayFromDown = 0d;
+                if (MMapboxMap.CameraPosition.Bearing == bearingAwayFromNorth && MMapboxMap.CameraPosition.Tilt == tiltAwayFromDown) return;
                 MMapboxMap.CameraPosition = new CameraPosition.Builder()
                     .Target(MMapboxMap.CameraPosition.Target)
                     .Zoom(MMapboxMap.CameraPosition.Zoom)
