@@ -63,7 +63,7 @@ namespace MDSS_Project.Droid
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
-            if (requestCode == LocationRequestCode && grantResults.All(result => result == Permission.Granted))
+            if (requestCode == LocationRequestCode && grantResults.Length > 0 && grantResults.All(result => result == Permission.Granted))
             {
                 ViewModel.LocationService.Start();
             }
