@@ -71,20 +71,21 @@ namespace MDSS_Project.Droid
             var bindings = this.CreateBindingSet<HomeFragment, HomeViewModel>();
             bindings.Bind<HomeFragment>(this).For(v => v.Coordinate).To(vm => vm.Coordinate);
             bindings.Apply();
-            ViewModel.LocationItem += (sender, args) =>
-            {
-                ViewModel.DoManualLocation();
-                ApplyLocation();
-            };
+            ViewModel.LocationItem += DoLocation;
             return view;
+        }
+
+        void DoLocation(object sender, EventArgs args)
+        {
+            ViewModel.DoManualLocation();
+            ApplyLocation();
         }
         
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
             mapView = view.FindViewById<MapView>(Resource.Id.mapView);
-            if (savedInstanceState != null)
-                mapView.OnCreate(savedInstanceState);
+            mapView.OnCreate(savedInstanceState);
             mapView.GetMapAsync(new MapReady(mapboxMap =>
             {
                 MMapboxMap = mapboxMap;
@@ -95,12 +96,7 @@ namespace MDSS_Project.Droid
                 var location_icon = BitmapFactory.DecodeResource(Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity.Resources, Resource.Drawable.navigationarrow);
                 var builder = new Com.Mapbox.Mapboxsdk.Maps.Style.Builder();
                 builder.FromUri(StyleLookup[ViewModel.CommonService.MapStyle]).WithSource(LocSource).WithLayer(LocLocationLayer).WithImage(Constants.icon_map_location, location_icon);
-                MMapboxMap.SetStyle(builder);
-                Task.Run(async () =>
-                {
-                Thread.Sleep(1000);
-                await PopulateMap(mapboxMap);
-                });
+                MMapboxMap.SetStyle(builder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
         private void ApplyLocation()
@@ -137,6 +133,8 @@ namespace MDSS_Project.Droid
                 {
                     var bear = ViewModel.CommonService.MapRotateEnabled ? MMapboxMap.CameraPosition.Bearing : 0;
                     var tilt = ViewModel.CommonService.MapRotateEnabled ? MMapboxMap.CameraPosition.Tilt : 0;
+                    if (MMapboxMap.CameraPosition.Bearing == bear && MMapboxMap.CameraPosition.Tilt == tilt)
+                        return;
                 MMapboxMap.CameraPosition = new CameraPosition.Builder()
                 .Target(MMapboxMap.CameraPosition.Target)
                 .Zoom(MMapboxMap.CameraPosition.Zoom)
@@ -201,6 +199,7 @@ namespace MDSS_Project.Droid
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            ViewModel.LocationItem -= DoLocation;
             ViewModel.RasterOverlayService.Reset();
             mapView.OnDestroy();
             mapView = null;

@@ -120,10 +120,7 @@ namespace MDSS_Project.Droid
             Root = view.FindViewById<RelativeLayout>(Resource.Id.Base);
             MDisplayMetrics = Resources.DisplayMetrics;
             
-            if (savedInstanceState != null)
-            {
-                mapView.OnCreate(savedInstanceState);
-            }
+            mapView.OnCreate(savedInstanceState);
 
             TimeSlider = view.FindViewById<SeekBar>(Resource.Id.timeSlider);
             TimeSlider.Max = 288;
@@ -146,8 +143,7 @@ namespace MDSS_Project.Droid
                 ViewModel.SliderChanged();
                 ViewModel.SetMapTimeWithOffset();
             };
-            ViewModel.TimeSteppedItem +=
-                (sender, args) => TimeSlider.Progress = (int) ViewModel.SliderValue + 145;
+            ViewModel.TimeSteppedItem += TimeStepped;
 
             masterListener = new MasterListener();
 
@@ -156,14 +152,11 @@ namespace MDSS_Project.Droid
                 MMapboxMap = mapboxMap;
                 Com.Mapbox.Mapboxsdk.Maps.Style.Builder sBuilder = new Com.Mapbox.Mapboxsdk.Maps.Style.Builder();
                 sBuilder.FromUri(StyleLookup[ViewModel.CommonService.MapStyle]);
-                mapboxMap.SetStyle(sBuilder);
-                Task.Run(async () =>
-                {
-                    Java.Lang.Thread.Sleep(25);
-                    await PopulateMap(mapboxMap);
-                });
+                mapboxMap.SetStyle(sBuilder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
+
+        private void TimeStepped(object sender, EventArgs args) => TimeSlider.Progress = (int) ViewModel.SliderValue + 145;
 
         private async Task PopulateMap(MapboxMap mapboxMap)
         {
@@ -184,6 +177,7 @@ namespace MDSS_Project.Droid
                 //16 Jul 2020 we make this always pointing north (2.7.20)
                 var bearingAwayFromNorth = 0d;
                 var tiltAwayFromDown = 0d;
+                if (MMapboxMap.CameraPosition.Bearing == bearingAwayFromNorth && MMapboxMap.CameraPosition.Tilt == tiltAwayFromDown) return;
                 MMapboxMap.CameraPosition = new CameraPosition.Builder()
                     .Target(MMapboxMap.CameraPosition.Target)
                     .Zoom(MMapboxMap.CameraPosition.Zoom)
@@ -291,6 +285,7 @@ namespace MDSS_Project.Droid
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            ViewModel.TimeSteppedItem -= TimeStepped;
             ViewModel.RasterOverlayService.Reset();
             ViewModel.RouteOverlayService.Reset();
             ViewModel.CamerasDataLayerService.Reset();
@@ -438,6 +433,20 @@ namespace MDSS_Project.Droid
         public void OnMapReady(MapboxMap mapboxMap)
         {
             ActMapReady?.Invoke(mapboxMap);
+        }
+    }
+
+    class StyleLoaded : Java.Lang.Object, Com.Mapbox.Mapboxsdk.Maps.Style.IOnStyleLoaded
+    {
+        public System.Action<Com.Mapbox.Mapboxsdk.Maps.Style> ActStyleLoaded { get; set; }
+
+        public StyleLoaded(Action<Com.Mapbox.Mapboxsdk.Maps.Style> StyleLoaded)
+        {
+            ActStyleLoaded = StyleLoaded;
+        }
+        public void OnStyleLoaded(Com.Mapbox.Mapboxsdk.Maps.Style style)
+        {
+            ActStyleLoaded?.Invoke(style);
         }
     }
 

@@ -89,8 +89,7 @@ namespace MDSS_Project.Droid
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             mapView = view.FindViewById<MapView>(Resource.Id.mapView);
-            if (savedInstanceState != null)
-                mapView.OnCreate(savedInstanceState);
+            mapView.OnCreate(savedInstanceState);
 
 
             mapView.GetMapAsync(new MapReady(mapboxMap => 
@@ -109,13 +108,8 @@ namespace MDSS_Project.Droid
                 .WithSource(LocSource)
                 .WithLayer(LocLocationLayer)
                 .WithImage(Constants.icon_map_location, BitmapFactory.DecodeResource(Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity.Resources, Resource.Drawable.sprite_vehicle));
-                MMapboxMap.SetStyle(builder);
-                // Give the style time to load
-                Task.Run(async () =>
-                {
-                    System.Threading.Thread.Sleep(1000);
-                    await PopulateMap(mapboxMap);
-                });
+                // Populate the map once the style has loaded
+                MMapboxMap.SetStyle(builder, new StyleLoaded(style => PopulateMap(mapboxMap)));
             }));
         }
 
@@ -206,6 +200,8 @@ namespace MDSS_Project.Droid
             base.OnDestroyView();
             this.ViewModel.RasterOverlayService.Reset();
             ViewModel.IsMapStyleLoaded = false;
+            if (mapView != null)
+                mapView.OnDestroy();
         }
 
         public override void OnDestroy()
