@@ -410,7 +410,7 @@ namespace MDSS_Project
                 LastReported = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
                 token.ThrowIfCancellationRequested();
-                Thread.Sleep(IntervalMS);
+                await Task.Delay(IntervalMS, token);
 
                 token.ThrowIfCancellationRequested();
                 StartOperatorMode();

@@ -65,7 +65,10 @@ namespace MDSS_Project
 
         public void SetUpLongLiveds()
         {
-            UpdateIndexOnce();
+            if (IndexTask == null)
+            {
+                UpdateIndexOnce();
+            }
         }
 
         private Task IndexTask;
@@ -73,7 +76,7 @@ namespace MDSS_Project
         {
             IndexTask = Task.Run(async () =>
             {
-                Thread.Sleep((int)_commonService.AllSettings["index_refresh_rate_milliseconds"]);
+                await Task.Delay((int)_commonService.AllSettings["index_refresh_rate_milliseconds"]);
                 try
                 {
                     await FetchIndex(new List<string>() { _authenticationService.GetMDSSGroup() });
