@@ -412,8 +412,11 @@ namespace MDSS_Project
                 token.ThrowIfCancellationRequested();
                 await Task.Delay(IntervalMS, token);
 
-                token.ThrowIfCancellationRequested();
-                StartOperatorMode();
+                lock (OperatorModeLock)
+                {
+                    token.ThrowIfCancellationRequested();
+                    StartOperatorMode();
+                }
             }, OperatorModeCancellationSource.Token);
 
             if (ReportingStarted == -1)
@@ -423,6 +426,7 @@ namespace MDSS_Project
             OperatorModeIsRunning = true;
         }
 
+        readonly object OperatorModeLock = new object();
         CancellationTokenSource OperatorModeCancellationSource;
         CancellationToken OperatorModeCancellationToken;
         Task OperatorModeUploadTask;
@@ -430,9 +434,12 @@ namespace MDSS_Project
 
         public void StopOperatorMode()
         {
-            if(OperatorModeCancellationSource != null)
+            lock (OperatorModeLock)
             {
-                OperatorModeCancellationSource.Cancel();
+                if(OperatorModeCancellationSource != null)
+                {
+                    OperatorModeCancellationSource.Cancel();
+                }
             }
             OperatorModeIsRunning = false;
 

@@ -271,9 +271,10 @@ namespace MDSS_Project.Droid
 
             string HashKey = newTimestamp+"_"+(_commonService.RouteWorst ? "worst": "normal")+"_"+_commonService.RoutesType+"_"+_commonService.RoutesVar;
 
+            HashSet<string> loadedColors = LoadedColors;
             await Task.Run(async () =>
             {
-                if (!LoadedColors.Contains(HashKey))
+                if (!loadedColors.Contains(HashKey))
                 {
                     JObject data;
                     if (_commonService.RoutesType.Equals("alerts_mdss") && _commonService.RouteWorst)
@@ -305,7 +306,7 @@ namespace MDSS_Project.Droid
                             }
                         }
                     }
-                    this.LoadedColors.Add(HashKey);
+                    loadedColors.Add(HashKey);
                 }
                 InvokeOnMainThread(() =>
                 {

@@ -55,7 +55,7 @@ namespace MDSS_Project
             }
             catch (Exception)
             {
-
+                throw;
             }
 
         }

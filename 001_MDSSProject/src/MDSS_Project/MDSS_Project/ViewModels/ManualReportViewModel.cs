@@ -894,7 +894,7 @@ namespace MDSS_Project
                 SandUsageValue = 0;
             }
             var total = (float)SaltUsageValue + SandUsageValue;
-            var ratioSalt = (float)SaltUsageValue / total;
+            var ratioSalt = total > 0 ? (float)SaltUsageValue / total : 0;
             var salt = mat * ratioSalt;
 
             return new List<float> { salt, mat - salt };
