@@ -122,7 +122,7 @@ namespace MDSS_Project
                 JArray coords = (JArray)site["geometry"]["coordinates"];
                 double lat = (double)coords[1];
                 double lon = (double)coords[0];
-                double dist = Math.Sqrt(Math.Pow((latitude - lat), 2) + Math.Pow((longitude - (Double)lon), 2));
+                double dist = Math.Sqrt(Math.Pow((latitude - lat), 2) + Math.Pow((longitude - lon), 2));
                 site["nearby_distance"] = dist;
 
                 return dist < 2;

@@ -121,7 +121,7 @@ namespace MDSS_Project
             if (dayNightIndex % 2 == 0)
             {
                 // Night index -> date
-                return DataDailyDates[((int)dayNightIndex / 2)];
+                return DataDailyDates[dayNightIndex / 2];
             }
             // day index -> date
             return DataDailyDates[((int)Math.Floor((double)(dayNightIndex / 2)))];
@@ -189,8 +189,8 @@ namespace MDSS_Project
         public string GetComponentFloatData(String timestamp, String variable, String parentVariable)
         {
             // modify precip / timeframe for severe calcs
-            float relationPart = (float)(float)DataHourly[timestamp][variable]["value"]; // 100 - 0
-            float fromStart = ((float)(float)DataHourly[timestamp][parentVariable]["value"]) * (relationPart / 100); // 1 - 0
+            float relationPart = (float)DataHourly[timestamp][variable]["value"]; // 100 - 0
+            float fromStart = ((float)DataHourly[timestamp][parentVariable]["value"]) * (relationPart / 100); // 1 - 0
             return Math.Round(fromStart, 1).ToString() ?? "";
 
         }
@@ -392,7 +392,7 @@ namespace MDSS_Project
 
         public int NumberOfColumns()
         {
-            return ((ICollection<JToken>)(JArray)_commonService.CyneDorHourlyTableConf["order"]).Count;
+            return ((JArray)_commonService.CyneDorHourlyTableConf["order"]).Count;
         }
 
         public int NumberOfRows()
@@ -434,7 +434,7 @@ namespace MDSS_Project
         }
 
         /// <summary>
-        /// n  the url for the image on the row, given this data
+        /// Returns the url for the image on the row, given this data
         /// </summary>
         public string ImageURLForCell(int column, int row)
         {

@@ -186,7 +186,7 @@ namespace MDSS_Project
                 return new JObject();
             }
 
-            List<JToken> props = (CurrentIndex["index"]?[layerName]?.Children() ?? Enumerable.Empty<JToken>()).Where((prop, yes) =>
+            List<JToken> props = (CurrentIndex["index"]?[layerName]?.Children() ?? Enumerable.Empty<JToken>()).Where((prop, index) =>
             {
                 return ((string)prop["subtype"]).Equals(subtype);
             }).ToList();

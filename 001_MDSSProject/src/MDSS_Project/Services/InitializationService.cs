@@ -70,7 +70,7 @@ namespace MDSS_Project
                 long startTimestamp = currentTimestamp - 1800;
                 try
                 {
-                    _commonService.HomeScreenTrucks = ((JObject)(await _truckService.GetTrucksBreadth(startTimestamp, currentTimestamp, (string)_commonService.GroupConf["mdcavl_group"])))["features"] as JArray;
+                    _commonService.HomeScreenTrucks = (await _truckService.GetTrucksBreadth(startTimestamp, currentTimestamp, (string)_commonService.GroupConf["mdcavl_group"]))["features"] as JArray;
                 } catch (Exception e) { }
             }
             await geomTask;
@@ -85,7 +85,7 @@ namespace MDSS_Project
             return true;
         }
 
-        public async Task<bool> DoInitialDownloads(Action<string> a)
+        public async Task<bool> DoInitialDownloads(Action<string> doOnLoad)
         {
             int total = 23;
             int now = 0;
@@ -93,19 +93,19 @@ namespace MDSS_Project
             /*******
              * Download Favorites
              */
-            a("Loading Favorites (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Favorites (" + (++now) + "/" + total + ")");
             await _favoriteService.FetchFavorites();
 
             /*******
              * Load Index Configuration
              */
-            a("Loading Index (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Index (" + (++now) + "/" + total + ")");
             await _indexService.FetchIndex(new List<string>() { _authenticationService.GetMDSSGroup() });
 
             /*******
              * Load Configured Routes
              */
-            a("Loading Route Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Route Metadata (" + (++now) + "/" + total + ")");
             await _routeViewService.FetchRouteViewMetadata(new List<string>() { _authenticationService.GetMDSSGroup() });
 
             var versionList = new List<string>() { _commonService.VersionString };
@@ -113,7 +113,7 @@ namespace MDSS_Project
             /*******
 			 * Load Map Settings
 			 */
-            a("Loading Map Settings (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Map Settings (" + (++now) + "/" + total + ")");
             var configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.MapSettingsLocation, versionList)
             );
@@ -123,7 +123,7 @@ namespace MDSS_Project
             /*******
 			 * Load Groups Configuration
 			 */
-            a("Loading General Settings (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading General Settings (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.GroupSettingsLocation, versionList)
             );
@@ -155,7 +155,7 @@ namespace MDSS_Project
             /*******
              * Load Main Menu Configuration
              */
-            a("Loading Menu Settings (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Menu Settings (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.MainMenuSettingsLocation, versionList)
             );
@@ -166,7 +166,7 @@ namespace MDSS_Project
             /*******
 			 * Load Route Colors
 			 */
-            a("Loading Route Color Lookup (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Route Color Lookup (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.RouteColorsLocation, versionList)
             );
@@ -176,7 +176,7 @@ namespace MDSS_Project
             /*******
 			 * Load Route Table Configuration
 			 */
-            a("Loading Route Table Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Route Table Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.RouteTableConfLocation, versionList)
             );
@@ -186,7 +186,7 @@ namespace MDSS_Project
             /*******
 			 * Load METAR Table Configuration
 			 */
-            a("Loading FAA / NWS Table Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading FAA / NWS Table Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.METARTableConfLocation, versionList)
             );
@@ -196,7 +196,7 @@ namespace MDSS_Project
             /*******
 			 * Load RWIS Table Configuration
 			 */
-            a("Loading RWIS Table Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading RWIS Table Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.RWISTableConfLocation, versionList)
             );
@@ -206,7 +206,7 @@ namespace MDSS_Project
             /*******
 			 * Load Agriculture Table Configuration
 			 */
-            a("Loading 10 Day Forecast Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading 10 Day Forecast Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.CyneDorHourlyTableConfLocation, versionList)
             );
@@ -216,7 +216,7 @@ namespace MDSS_Project
             /*******
 			 * Load Legends
 			 */
-            a("Loading Legends (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Legends (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.LegendsLocation, versionList)
             );
@@ -226,7 +226,7 @@ namespace MDSS_Project
             /*******
              * Load Icon Legends
 			 */
-            a("Loading Icon Legend (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Icon Legend (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.IconLookupLocation, versionList)
             );
@@ -236,7 +236,7 @@ namespace MDSS_Project
             /*******
 			 * Load Region Conf
 			 */
-            a("Loading Region Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Region Metadata (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.RegionsConfLocation, versionList)
             );
@@ -256,7 +256,7 @@ namespace MDSS_Project
             /*******
              * Load Manual Reporting Configuration
              */
-            a("Loading Manual Report Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Manual Report Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.ManualReportingConfLocation, versionList)
             );
@@ -266,7 +266,7 @@ namespace MDSS_Project
             /*******
 			 * Load Help Configuration
 			 */
-            a("Loading Help Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Help Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.HelpConfLocation, versionList)
             );
@@ -276,7 +276,7 @@ namespace MDSS_Project
             /*******
 			 * Load Region Selector Configuration
 			 */
-            a("Loading Region Config (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Region Config (" + (++now) + "/" + total + ")");
             configurationData = await _connectionService.GetWithCache(
                 _commonService.GetURLWithEnv(_commonService.RegionSelectLocation, versionList)
             );
@@ -286,39 +286,39 @@ namespace MDSS_Project
             /*******
 			 * Load Route Boundaries
 			 */
-            a("Loading Route Boundaries (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Route Boundaries (" + (++now) + "/" + total + ")");
             await _routeViewService.FetchRouteViewBbox(new List<string>() { _authenticationService.GetMDSSGroup() });
             /*******
 			 * Load RWIS Metadata
 			 */
-            a("Loading RWIS Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading RWIS Metadata (" + (++now) + "/" + total + ")");
             await _rwisService.FetchRwisMetadata(new List<string>() { _authenticationService.GetMDSSGroup() });
             /*******
 			 * Load METAR Metadata
 			 */
-            a("Loading FAA / NWS Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading FAA / NWS Metadata (" + (++now) + "/" + total + ")");
             await _metarService.FetchMetarMetadata(new List<string>() { _authenticationService.GetMDSSGroup() });
             /*******
 			 * Load Camera Metadata
 			 */
-            a("Loading Camera Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Camera Metadata (" + (++now) + "/" + total + ")");
             await _cameraService.FetchCameraMetadata(new List<string>() { _authenticationService.GetMDSSGroup() });
             /*******
              * Load Mobile Camera Metadata
              */
-            a("Loading Mobile Camera Metadata (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Mobile Camera Metadata (" + (++now) + "/" + total + ")");
             await _cameraService.FetchMobileCameraMetadata();
             /*******
 			 * Load Route Geometry
 			 */
-            a("Loading Route Geometry (" + (++now) + "/" + total + ")");
+            doOnLoad("Loading Route Geometry (" + (++now) + "/" + total + ")");
             await _routeViewService.PrefetchGeometryForGroups(new List<string>() { _authenticationService.GetMDSSGroup() });
             if (_commonService.AgencyHasTrucks())
             {
                 /*******
                  * Load Truck Metadata
                  */
-                 a("Loading Truck Metadata (" + (++now) + "/" + total + ")");
+                 doOnLoad("Loading Truck Metadata (" + (++now) + "/" + total + ")");
                 await _truckService.FetchMetadata(new List<string>() { (string)_commonService.GroupConf["mdcavl_group"] });
                 long currentTimestamp = _indexService.GetIndexCurrentTimestamp();
                 long startTimestamp = currentTimestamp - 1800;
@@ -327,8 +327,8 @@ namespace MDSS_Project
 				    /*******
 				     * Load Trucks for homepage
 				     */
-                     a("Loading Recent Truck Observations (" + (++now) + "/" + total + ")");
-                    _commonService.HomeScreenTrucks = ((JObject)(await _truckService.GetTrucksBreadth(startTimestamp, currentTimestamp, (string)_commonService.GroupConf["mdcavl_group"])))["features"] as JArray;
+                     doOnLoad("Loading Recent Truck Observations (" + (++now) + "/" + total + ")");
+                    _commonService.HomeScreenTrucks = (await _truckService.GetTrucksBreadth(startTimestamp, currentTimestamp, (string)_commonService.GroupConf["mdcavl_group"]))["features"] as JArray;
                 }
                 catch (Exception e) { }
             }
@@ -337,13 +337,13 @@ namespace MDSS_Project
             /*******
              * Mark network stuff as done
              */
-            a("Finishing Up");
+            doOnLoad("Finishing Up");
             _indexService.SetUpLongLiveds();
 
             /*******
              * Load Preferences
              */
-            a("Applying Preferences");
+            doOnLoad("Applying Preferences");
             _commonService.LoadPreferences();
 
             if (_authenticationService.IsMeridianUser())
@@ -352,7 +352,7 @@ namespace MDSS_Project
             }
 
             // exit gracefully
-            a("Done!");
+            doOnLoad("Done!");
             _commonService.AreInitialDownloadsCompleted = true;
             return true;
         }

@@ -46,7 +46,7 @@ namespace MDSS_Project.Services
             Guids = guids;
             ResetData();
 
-            long now = (long)DateTimeOffset.Now.ToUnixTimeSeconds();
+            long now = DateTimeOffset.Now.ToUnixTimeSeconds();
             long startTime = now - (86400);
             Data = await RWISService.FetchRwisHistoryData(now, guids, startTime);
 
@@ -231,8 +231,8 @@ namespace MDSS_Project.Services
             {
                 try
                 {
-                    string variableNameTwo = SurfaceVariables[column - ((JArray)CommonService.RWISTableConf["order"]).Count];
-                    return GetData(timestamp, variableNameTwo, "value", column);
+                    string surfaceVariable = SurfaceVariables[column - ((JArray)CommonService.RWISTableConf["order"]).Count];
+                    return GetData(timestamp, surfaceVariable, "value", column);
                 }
                 catch (Exception)
                 {

@@ -153,19 +153,19 @@ namespace MDSS_Project
         public async Task<bool> FetchRwisMetadata(IList<string> groups)
         {
             Sites = new JObject();
-            JObject postItem1 = (JObject)_commonService.AllSettings["metadata_items"]["rwis_map"];
-            JObject bbox1 = _routeViewService.GetBboxForGroup(groups[0]);
-            postItem1["polygon"] = new JArray()
+            JObject metadataItems = (JObject)_commonService.AllSettings["metadata_items"]["rwis_map"];
+            JObject bbox = _routeViewService.GetBboxForGroup(groups[0]);
+            metadataItems["polygon"] = new JArray()
             {
-                new JArray() { (double) bbox1["max_lon"], (double) bbox1["max_lat"] },
-                new JArray() { (double) bbox1["max_lon"], (double) bbox1["min_lat"] },
-                new JArray() { (double) bbox1["min_lon"], (double) bbox1["min_lat"] },
-                new JArray() { (double) bbox1["min_lon"], (double) bbox1["max_lat"] }
+                new JArray() { (double) bbox["max_lon"], (double) bbox["max_lat"] },
+                new JArray() { (double) bbox["max_lon"], (double) bbox["min_lat"] },
+                new JArray() { (double) bbox["min_lon"], (double) bbox["min_lat"] },
+                new JArray() { (double) bbox["min_lon"], (double) bbox["max_lat"] }
             };
             MetadataLocation = $"{_commonService.AllSettings["stations_domain1"]}" +
                                $"{_commonService.AllSettings["stations_domain2"]}" +
                                $"{_commonService.AllSettings["stations_path"]}" +
-                               $"?item={Uri.EscapeUriString(postItem1.ToString())}";
+                               $"?item={Uri.EscapeUriString(metadataItems.ToString())}";
             var task = _connectionService.GetWithDisposable(MetadataLocation,
                                                             headers: new Dictionary<string, string>() {
                                                                 { "x-api-key", (string) _commonService.AllSettings["stations_api_key"]}
@@ -241,13 +241,13 @@ namespace MDSS_Project
                 timestamp += 600;
             }
 
-            JObject bbox2 = _routeViewService.GetBboxForGroup(Mvx.Resolve<IAuthenticationService>().GetMDSSGroup());
+            JObject bbox = _routeViewService.GetBboxForGroup(Mvx.Resolve<IAuthenticationService>().GetMDSSGroup());
             JArray polygon = new JArray()
             {
-                new JArray() { (double) bbox2["max_lon"], (double) bbox2["max_lat"] },
-                new JArray() { (double) bbox2["max_lon"], (double) bbox2["min_lat"] },
-                new JArray() { (double) bbox2["min_lon"], (double) bbox2["min_lat"] },
-                new JArray() { (double) bbox2["min_lon"], (double) bbox2["max_lat"] }
+                new JArray() { (double) bbox["max_lon"], (double) bbox["max_lat"] },
+                new JArray() { (double) bbox["max_lon"], (double) bbox["min_lat"] },
+                new JArray() { (double) bbox["min_lon"], (double) bbox["min_lat"] },
+                new JArray() { (double) bbox["min_lon"], (double) bbox["max_lat"] }
             };
 
             string url = $"{_commonService.AllSettings["stations_domain1"]}" +
@@ -340,19 +340,19 @@ namespace MDSS_Project
         public JArray GetOrderedSubsurfaceSensors(JObject site, string parentId)
         {
             JArray sensors = (JArray)site["devices"];
-            JArray surfaceSensors = new JArray();
+            JArray subsurfaceSensors = new JArray();
 
             foreach (JObject sensor in sensors)
             {
                 if (((string)sensor["sensor_type"]).Equals("rwis_subsfc") && ((string)sensor["vendor_info"]["parent"]).Equals(parentId))
                 {
-                    surfaceSensors.Add(sensor);
+                    subsurfaceSensors.Add(sensor);
                 }
             }
 
-            surfaceSensors = new JArray(surfaceSensors.OrderBy(sensor => (string)sensor["vendor_info"]["sensor"]));
+            subsurfaceSensors = new JArray(subsurfaceSensors.OrderBy(sensor => (string)sensor["vendor_info"]["sensor"]));
 
-            return surfaceSensors;
+            return subsurfaceSensors;
         }
 
         public JObject GetFirstSurfaceSensor(JObject site, string surfaceType)

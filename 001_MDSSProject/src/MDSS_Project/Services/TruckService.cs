@@ -259,7 +259,7 @@ namespace MDSS_Project
 
             try
             {
-                foreach (JObject item in (IEnumerable<JToken>)truckData["features"])
+                foreach (JObject item in truckData["features"])
                 {
                     long startTime = (long)(item["properties"]["start_time"]);
 
@@ -297,7 +297,7 @@ namespace MDSS_Project
 
         public List<JObject> GetNearby(double latitude, double longitude, int count, JArray features)
         {
-            IEnumerable<JToken> first = features.Where((JToken arg) =>
+            IEnumerable<JToken> nearby = features.Where((JToken arg) =>
             {
                 JObject obj = (JObject)arg;
                 JArray coordinates = (JArray)obj["geometry"]["coordinates"];
@@ -312,7 +312,7 @@ namespace MDSS_Project
 
             List<JObject> sorted = new List<JObject>();
 
-            foreach (var item in first)
+            foreach (var item in nearby)
             {
                 sorted.Add((JObject)item);
             }
@@ -337,12 +337,12 @@ namespace MDSS_Project
                 bool hasCamera = _cameraService.GuidLookup.ContainsKey((string)properties["group_assigned_ident"]);
                 string cameraString = hasCamera ? "camera_" : "nocamera_";
 
-                string message = (double)properties["lat_move"] > 0.001f ||
+                string stoppedString = (double)properties["lat_move"] > 0.001f ||
                           (double)properties["lon_move"] > 0.001f ? "notstopped_" : "stopped_";
 
                 string reporting = properties.ContainsKey("reported") ? "reporting" : "notreporting";
 
-                return "icon_truck_" + cameraString + message + reporting;
+                return "icon_truck_" + cameraString + stoppedString + reporting;
             }
             catch (Exception e)
             {

@@ -107,11 +107,11 @@ namespace MDSS_Project {
 		}
 
 		public METARInfoViewModel (IMvxLogProvider logProvider, IMvxNavigationService navigationService, IAggregatedService aggregatedService) : base(logProvider, navigationService, aggregatedService) {
-			string TrackingPrefix = (string)aggregatedService.AuthenticationService.GetCookieWebmdssAuthMeridian("email");
+			string email = (string)aggregatedService.AuthenticationService.GetCookieWebmdssAuthMeridian("email");
 			ShowTableCommand = new MvxAsyncCommand(async () => {
 				NavigationService.Navigate<TableViewModel, TableViewModelParameter>(new TableViewModelParameter(TableViewType.Metar, (string)this.Parameter["site_id"], "0", new JArray(DeviceGuid), null));
 				if(CommonService.iOSCanTrack){
-					Analytics.Client.Track(TrackingPrefix, "Mobile - Opened METAR Table", new Properties() { { "ident", (string)this.Parameter["ident"] } });
+					Analytics.Client.Track(email, "Mobile - Opened METAR Table", new Properties() { { "ident", (string)this.Parameter["ident"] } });
 				}
 			});
 
@@ -123,12 +123,12 @@ namespace MDSS_Project {
 
 					if(res.Equals("Table")) {
 						if(CommonService.iOSCanTrack){
-							Analytics.Client.Track(TrackingPrefix, "Mobile - Opened METAR 10-day Table", new Properties() { { "ident", (string)this.Parameter["ident"] } });
+							Analytics.Client.Track(email, "Mobile - Opened METAR 10-day Table", new Properties() { { "ident", (string)this.Parameter["ident"] } });
 						}
 						NavigationService.Navigate<TableViewModel, TableViewModelParameter>(new TableViewModelParameter(TableViewType.CyneDor, Coord, "0"));
 					} else if(res.Equals("Calendar")) {
 						if(CommonService.iOSCanTrack){
-							Analytics.Client.Track(TrackingPrefix, "Mobile - Opened METAR 10-day Calendar", new Properties() { { "ident", (string)this.Parameter["ident"] } });
+							Analytics.Client.Track(email, "Mobile - Opened METAR 10-day Calendar", new Properties() { { "ident", (string)this.Parameter["ident"] } });
 						}
 						NavigationService.Navigate<CalViewModel, TableViewModelParameter>(new TableViewModelParameter(TableViewType.CyneDor, Coord, "0"));
 					} else {
@@ -147,9 +147,9 @@ namespace MDSS_Project {
 		}
 		public override async Task Initialize () {
             await base.Initialize();
-			string TrackingPrefix = (string)AuthenticationService.GetCookieWebmdssAuthMeridian("email");
+			string email = (string)AuthenticationService.GetCookieWebmdssAuthMeridian("email");
 			if(CommonService.iOSCanTrack){
-				Analytics.Client.Track(TrackingPrefix, "Mobile - Opened METAR Info Panel", new Properties() {
+				Analytics.Client.Track(email, "Mobile - Opened METAR Info Panel", new Properties() {
 					{ "selectedHomeTab", CommonService.CurrentSelectedHomeTab.ToString() },
 					{ "ident", (string)this.Parameter["ident"] }
 				});

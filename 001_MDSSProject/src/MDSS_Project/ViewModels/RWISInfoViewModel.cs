@@ -411,11 +411,11 @@ namespace MDSS_Project
 
                 if (SelectedSurfaceSensorName == null)
                 {
-                    SelectedSurfaceSensorName = (string)sensor + " / " + (string)type + " / " + (string)direction;
+                    SelectedSurfaceSensorName = sensor + " / " + type + " / " + direction;
                 }
             }
 
-            if (((JContainer)OrderedSurfaceSensors).Count > 0)
+            if (OrderedSurfaceSensors.Count > 0)
             {
                 SelectedSurfaceSensor = (JObject)OrderedSurfaceSensors[0];
             }

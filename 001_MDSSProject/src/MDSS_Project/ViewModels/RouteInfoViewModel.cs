@@ -411,7 +411,7 @@ namespace MDSS_Project
 		{
 			CurrentSegmentTile--;
 			if (CurrentSegmentTile < 0) {
-				CurrentSegmentTile = ((JContainer)SegmentTiles).Count - 1;
+				CurrentSegmentTile = SegmentTiles.Count - 1;
 			}
 			ChangeSegmentTile ();
 		}
@@ -419,7 +419,7 @@ namespace MDSS_Project
 		private void NSegment ()
 		{
 			CurrentSegmentTile++;
-			if (CurrentSegmentTile == ((JContainer)SegmentTiles).Count) {
+			if (CurrentSegmentTile == SegmentTiles.Count) {
 				CurrentSegmentTile = 0;
 			}
 			ChangeSegmentTile ();
@@ -447,7 +447,7 @@ namespace MDSS_Project
 			}
 			SegmentTiles = segment_tiles;
 
-			if (((JContainer)SegmentTiles).Count < 2) {
+			if (SegmentTiles.Count < 2) {
 				SegmentTileSwitchDisabled = true;
 			}
 
@@ -715,7 +715,7 @@ namespace MDSS_Project
 				string status = statuses [idx];
 				long currentTimestamp = IndexService.GetIndexCurrentTimestamp ();
 				bool canAssess = CommonService.AppMode.Equals (CommonService.OperatorMode) && status.Equals (Recommendation) && maintenanceTimes [idx] - currentTimestamp < 43200d;
-				async Task pag()
+				async Task accept()
                 {
 					JObject maintenanceFull = maintenanceFulls [idx];
 					int num_alt = (int)maintenanceFull ["number_of_alt_practices"] [0] ["value"];
@@ -792,7 +792,7 @@ namespace MDSS_Project
 					}
 					await UserDialogs.ConfirmAsync("Assessment Submitted", null, "Ok");
                 };
-				async Task dec()
+				async Task decline()
 				{
 					string result = await UserDialogs.ActionSheetAsync("Decline Reason", "Cancel", null, null, "Recommendation rate was too light", "Recommendation rate was too heavy", "Required treatment highly variable, single rate not reasonable", "Incorrect material", "Recommendation present but not needed", "Recommendation inappropriate for blowing snow situation");
 					if (result.Equals("Cancel")) { return; }
@@ -845,8 +845,8 @@ namespace MDSS_Project
 					await UserDialogs.ConfirmAsync("Assessment Submitted", null, "Ok");
 				};
 				baseCellViewModels.Add (new RouteMaintCellViewModel (status, maintStrings [idx], null, c, i == maintStrings.Count - 1, i == 0, 
-																		canAssess ? new MvxAsyncCommand (async () => await pag ()) : null, 
-															    		canAssess ? new MvxAsyncCommand (async () => await dec ()) : null));
+																		canAssess ? new MvxAsyncCommand (async () => await accept ()) : null, 
+															    		canAssess ? new MvxAsyncCommand (async () => await decline ()) : null));
 				if(i == maintStrings.Count - 1 && scrollCell == -1)
                 {
 					scrollCell = i;

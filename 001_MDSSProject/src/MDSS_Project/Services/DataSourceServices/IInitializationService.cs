@@ -8,6 +8,6 @@ namespace MDSS_Project
     public interface IInitializationService
     {
         Task<bool> ResetGroupSpecificData();
-        Task<bool> DoInitialDownloads(Action<string> a);
+        Task<bool> DoInitialDownloads(Action<string> doOnLoad);
     }
 }

@@ -111,7 +111,7 @@ namespace MDSS_Project
                     }
                     else
                     {
-                        return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                        return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
                     }
                 }
 
@@ -240,7 +240,7 @@ namespace MDSS_Project
                     }
                     else
                     {
-                        return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                        return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
                     }
                 }
 
@@ -323,7 +323,7 @@ namespace MDSS_Project
                     }
                     else
                     {
-                        return NavigationService.Navigate((Type)((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
+                        return NavigationService.Navigate(((IViewModelDestination)item).ViewModelDestination, ((IViewModelDestination)item).ParameterValue);
                     }
                 }
 

@@ -86,7 +86,7 @@ namespace MDSS_Project
             "precip_prob",
             "value");
             float val = float.Parse(strVal);
-            val = (float)Math.Round((double)(val / 5f)) * 5;
+            val = (float)Math.Round(val / 5f) * 5;
             return val.ToString() + " " + CyneDorDataSourceService.GetDailyVariable(CyneDorDataSourceService.GetDate(period), period % 2 == 0 ? "day" : "night",
             "precip_prob",
             "unit");

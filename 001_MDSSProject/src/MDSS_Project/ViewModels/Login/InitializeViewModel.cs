@@ -14,14 +14,14 @@ namespace MDSS_Project
         {
         }
 
-        public async void DoInitialize(bool loggedIn, Action<string> a)
+        public async void DoInitialize(bool loggedIn, Action<string> doOnLoad)
         {
             await GetFromApi(async () =>
             {
                 var success = true;
                 if (loggedIn && !CommonService.AreInitialDownloadsCompleted)
                 {
-                    success = await InitializationService.DoInitialDownloads(a);
+                    success = await InitializationService.DoInitialDownloads(doOnLoad);
 
                     await Task.Run(() =>
                     {

@@ -163,8 +163,7 @@ namespace MDSS_Project
                 var Compact = Precompact.ToList();
                 Compact.Insert(0, NoReport);
                 var Options = Compact.ToArray();
-                var actionSheet = await UserDialogs.ActionSheetAsync("Road Conditions", "Cancel", null, null, Options);
-                var Result = actionSheet;
+                var Result = await UserDialogs.ActionSheetAsync("Road Conditions", "Cancel", null, null, Options);
                 if (!Result.Equals("Cancel"))
                 {
                     if (Result.Equals(NoReport))
@@ -198,8 +197,7 @@ namespace MDSS_Project
                 var Compact = Precompact.ToList();
                 Compact.Insert(0, NoReport);
                 var Options = Compact.ToArray();
-                var actionSheet = await UserDialogs.ActionSheetAsync("Reportable Conditions", "Cancel", null, null, Options);
-                var Result = actionSheet;
+                var Result = await UserDialogs.ActionSheetAsync("Reportable Conditions", "Cancel", null, null, Options);
                 if (!Result.Equals("Cancel"))
                 {
                     if (Result.Equals(NoReport))
