@@ -147,10 +147,10 @@ namespace MDSS_Project.Droid
             }
             NextLayer = null;
 
-            string nextTimestamp2 = _indexService.GetIndexTimestampForTimestamps(ImageLayerTimestamps, nextTimestamp.ToString());
-            if (nextTimestamp2 != null)
+            string nextLayerTimestamp = _indexService.GetIndexTimestampForTimestamps(ImageLayerTimestamps, nextTimestamp.ToString());
+            if (nextLayerTimestamp != null)
             {
-                NextLayer = RasterLayerLookup[nextTimestamp2];
+                NextLayer = RasterLayerLookup[nextLayerTimestamp];
             }
             if (NextLayer != null && NextLayer != CurrentLayer)
             {

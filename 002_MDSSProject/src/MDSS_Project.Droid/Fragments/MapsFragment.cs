@@ -103,12 +103,12 @@ namespace MDSS_Project.Droid
             Coordinate = null;
             
             //Note: layout was inflated here is where the databinding took place
-            var ignore = base.OnCreateView(inflater, container, savedInstanceState);
+            var view = base.OnCreateView(inflater, container, savedInstanceState);
             var set = this.CreateBindingSet<MapsFragment, MapsViewModel>();
             set.Bind(this).For(v => v.Coordinate).To(vm => vm.Coordinate);
             set.Apply();
             HasOptionsMenu = true;
-            return ignore;
+            return view;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
