@@ -204,62 +204,65 @@ namespace Android.App
 
         internal void MoveTo(LifeState target)
         {
-            while (!IsDestroyed && !creating && state < target)
+            lock (ActivityStack.MainThread)
             {
-                LifeState next = state + 1;
-                state = next;
-                if (next == LifeState.Created)
+                while (!IsDestroyed && !creating && state < target)
                 {
-                    creating = true;
-                    try
+                    LifeState next = state + 1;
+                    state = next;
+                    if (next == LifeState.Created)
                     {
-                        OnCreate(null);
+                        creating = true;
+                        try
+                        {
+                            OnCreate(null);
+                        }
+                        finally
+                        {
+                            creating = false;
+                        }
                     }
-                    finally
+                    else if (next == LifeState.Started)
                     {
-                        creating = false;
+                        if (stopped)
+                        {
+                            stopped = false;
+                            OnRestart();
+                        }
+                        OnStart();
                     }
-                }
-                else if (next == LifeState.Started)
-                {
-                    if (stopped)
+                    else
                     {
-                        stopped = false;
-                        OnRestart();
+                        OnResume();
                     }
-                    OnStart();
+                    if (state != next)
+                    {
+                        return;
+                    }
+                    MoveFragments(next);
+                    if (next == LifeState.Resumed)
+                    {
+                        InvalidateOptionsMenu();
+                    }
                 }
-                else
+                while (!IsDestroyed && state > target && state > LifeState.Created)
                 {
-                    OnResume();
-                }
-                if (state != next)
-                {
-                    return;
-                }
-                MoveFragments(next);
-                if (next == LifeState.Resumed)
-                {
-                    InvalidateOptionsMenu();
-                }
-            }
-            while (!IsDestroyed && state > target && state > LifeState.Created)
-            {
-                LifeState next = state - 1;
-                MoveFragments(next);
-                state = next;
-                if (next == LifeState.Started)
-                {
-                    OnPause();
-                }
-                else
-                {
-                    stopped = true;
-                    OnStop();
-                }
-                if (state != next)
-                {
-                    return;
+                    LifeState next = state - 1;
+                    MoveFragments(next);
+                    state = next;
+                    if (next == LifeState.Started)
+                    {
+                        OnPause();
+                    }
+                    else
+                    {
+                        stopped = true;
+                        OnStop();
+                    }
+                    if (state != next)
+                    {
+                        return;
+                    }
                 }
             }
         }

@@ -20,6 +20,9 @@ namespace Android.App
         private static readonly List<Activity> Stack = new List<Activity>();
         private static readonly List<Intent> Intents = new List<Intent>();
 
+        // Android takes every life-cycle step on its one main thread; here the threads that start, finish or move activities take turns.
+        internal static readonly object MainThread = new object();
+
         public static IReadOnlyList<Activity> Activities
         {
             get
@@ -55,76 +58,85 @@ namespace Android.App
 
         public static Activity Start(Type activityType, Action<Activity> beforeCreate)
         {
-            if (!typeof(Activity).IsAssignableFrom(activityType))
+            lock (MainThread)
             {
-                throw new ArgumentException(activityType + " is not an Activity", nameof(activityType));
-            }
-            Activity previous = Top;
-            previous?.Lower(LifeState.Started);
-            var activity = (Activity)Activation.Create(Activation.Constructor(activityType, Type.EmptyTypes));
-            beforeCreate?.Invoke(activity);
-            lock (Stack)
-            {
-                Stack.Add(activity);
-            }
-            activity.MoveTo(LifeState.Created);
-            if (activity.IsFinishing)
-            {
-                Remove(activity);
-                activity.Destroy();
-                if (previous != null && Top == previous)
+                if (!typeof(Activity).IsAssignableFrom(activityType))
                 {
-                    previous.MoveTo(LifeState.Resumed);
+                    throw new ArgumentException(activityType + " is not an Activity", nameof(activityType));
+                }
+                Activity previous = Top;
+                previous?.Lower(LifeState.Started);
+                var activity = (Activity)Activation.Create(Activation.Constructor(activityType, Type.EmptyTypes));
+                beforeCreate?.Invoke(activity);
+                lock (Stack)
+                {
+                    Stack.Add(activity);
+                }
+                activity.MoveTo(LifeState.Created);
+                if (activity.IsFinishing)
+                {
+                    Remove(activity);
+                    activity.Destroy();
+                    if (previous != null && Top == previous)
+                    {
+                        previous.MoveTo(LifeState.Resumed);
+                    }
+                    return activity;
+                }
+                if (Top == activity)
+                {
+                    activity.MoveTo(LifeState.Resumed);
+                }
+                if (previous != null && Top != previous && !previous.IsDestroyed)
+                {
+                    previous.Lower(LifeState.Created);
+                    if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+                    {
+                        previous.Finish();
+                    }
                 }
                 return activity;
             }
-            if (Top == activity)
-            {
-                activity.MoveTo(LifeState.Resumed);
-            }
-            if (previous != null && Top != previous && !previous.IsDestroyed)
-            {
-                previous.Lower(LifeState.Created);
-                if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
-                {
-                    previous.Finish();
-                }
-            }
-            return activity;
         }
 
         public static void Reset()
         {
-            Activity[] activities;
-            lock (Stack)
+            lock (MainThread)
             {
-                activities = Stack.ToArray();
-                Stack.Clear();
-            }
-            lock (Intents)
-            {
-                Intents.Clear();
-            }
-            for (int i = activities.Length - 1; i >= 0; i--)
-            {
-                activities[i].IsFinishing = true;
-                activities[i].Destroy();
+                Activity[] activities;
+                lock (Stack)
+                {
+                    activities = Stack.ToArray();
+                    Stack.Clear();
+                }
+                lock (Intents)
+                {
+                    Intents.Clear();
+                }
+                for (int i = activities.Length - 1; i >= 0; i--)
+                {
+                    activities[i].IsFinishing = true;
+                    activities[i].Destroy();
+                }
             }
         }
 
         internal static void Finish(Activity activity)
         {
-            bool wasTop = Top == activity;
-            if (!Remove(activity))
+            lock (MainThread)
             {
-                return;
+                bool wasTop = Top == activity;
+                if (!Remove(activity))
+                {
+                    return;
+                }
+                if (wasTop)
+                {
+                    activity.Lower(LifeState.Started);
+                    Top?.MoveTo(LifeState.Resumed);
+                }
+                activity.Destroy();
             }
-            if (wasTop)
-            {
-                activity.Lower(LifeState.Started);
-                Top?.MoveTo(LifeState.Resumed);
-            }
-            activity.Destroy();
         }
 
         internal static void StartActivity(Intent intent)
